@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine.UI;
 using MonsterLove.Data;
-using UnityEngine.Assertions;
 
 public class Bootloader : MonoBehaviour {
     public TextMeshProUGUI loadingText;

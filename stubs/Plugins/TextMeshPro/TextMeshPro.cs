@@ -1,0 +1,11 @@
+// Stand-in for TextMeshPro: text components that hold their text, colours and sizes.
+using UnityEngine.UI;
+
+namespace TMPro {
+
+    public abstract class TMP_Text : MaskableGraphic {
+        public virtual string text { get; set; } = "";
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+}
