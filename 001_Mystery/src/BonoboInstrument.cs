@@ -1,6 +1,5 @@
 using MonsterLove.StateMachine;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 public enum BonoboFormationType { Grid, Wing, Cylinder, RandomSplodge, Sphere }
 

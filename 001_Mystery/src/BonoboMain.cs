@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MonsterLove.StateMachine;
-using HorizonsInputActionSystem;
 using UnityEngine.UI;
 using System;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TouchScript.Layers;
-using TouchScript.Layers.UI;
 
 /// <summary>
 /// Sends selector effect and orientation events to the Pd client over OSC for testing without the

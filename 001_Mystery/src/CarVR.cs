@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using Vector3 = UnityEngine.Vector3;
 
-using UnityEngine.XR;
 using DG.Tweening;
 using UnityEngine.Rendering;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using MonsterLove.StateMachine;
 using MonsterLove.Data;
 using DG.Tweening;
-using PathologicalGames;
 
 /// <summary>
 /// Grabbable flame driven by a state machine: Init, Out (pointer away), Over (pointer on it),

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Audio;
 
 /// <summary>
 /// Feeds the sound engine the first flame's per-frame movement and the number of active control

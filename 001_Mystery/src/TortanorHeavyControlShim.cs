@@ -4,7 +4,6 @@ using UnityEngine;
 
 using MonsterLove.StateMachine;
 using DG.Tweening;
-using UnityEngine.Assertions;
 
 
 

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: the attributes that scripts put on their classes and fields.
+// Stand-in for the Unity engine: the attributes that scripts put on their classes, fields and
+// native callbacks.
 using System;
 
 namespace UnityEngine {
@@ -36,4 +37,20 @@ namespace UnityEngine {
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
+    public sealed class CreateAssetMenuAttribute : Attribute {
+        public string menuName { get; set; }
+        public string fileName { get; set; }
+        public int order { get; set; }
+    }
+}
+
+namespace AOT {
+
+    // Marks a static method that native code calls back.
+    [AttributeUsage(AttributeTargets.Method)]
+    public class MonoPInvokeCallbackAttribute : Attribute {
+        public MonoPInvokeCallbackAttribute(Type type) { }
+    }
 }

@@ -22,6 +22,9 @@ namespace UnityEngine
         public Vector3 min => m_Center - m_Extents;
         public Vector3 max => m_Center + m_Extents;
 
+        public bool Intersects(Bounds other) =>
+            min.x <= other.max.x && max.x >= other.min.x && min.y <= other.max.y && max.y >= other.min.y && min.z <= other.max.z && max.z >= other.min.z;
+
         public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 
         // Slab test. distance is where the ray enters the box (negative when the origin is inside).

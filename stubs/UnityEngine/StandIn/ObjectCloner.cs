@@ -62,6 +62,17 @@ namespace UnityEngine.StandIn {
                 if (TryCopy(f.GetValue(source), f.FieldType, out object value)) f.SetValue(target, value);
         }
 
+        // An asset's copy (Instantiate of a ScriptableObject) gets its serialized fields deep-copied.
+        internal static void CopyAsset(Object source, Object target) {
+            map = new Dictionary<Object, Object> { [source] = target };
+            try {
+                foreach (FieldInfo f in Fields(source.GetType(), typeof(ScriptableObject)).Where(Serialized))
+                    if (TryCopy(f.GetValue(source), f.FieldType, out object value)) f.SetValue(target, value);
+            } finally {
+                map = null;
+            }
+        }
+
         // Engine components are copied member by member; only their object references move.
         static void Remap(Object target) {
             foreach (FieldInfo f in Fields(target.GetType(), typeof(Component)))
