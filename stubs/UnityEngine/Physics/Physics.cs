@@ -34,7 +34,7 @@ namespace UnityEngine {
             return found;
         }
 
-        static IEnumerable<Collider> Colliders() =>
+        static Collider[] Colliders() =>
             World.GameObjects.ToArray().SelectMany(g => g.ComponentList.OfType<Collider>()).Where(c => c.Live).ToArray();
 
         // Runs once the first collider exists.
@@ -46,7 +46,7 @@ namespace UnityEngine {
         // A pair overlaps when one of them is a trigger and one has a Rigidbody; a new pair gets
         // OnTriggerEnter on both objects and on their bodies' objects.
         static void TriggerPass() {
-            Collider[] all = Colliders().ToArray();
+            Collider[] all = Colliders();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Length; i++)
                 for (int j = i + 1; j < all.Length; j++) {
