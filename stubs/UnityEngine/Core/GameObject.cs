@@ -40,6 +40,8 @@ namespace UnityEngine {
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => activeSelfFlag && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public bool isStatic { get; set; }
+        [Obsolete("Use activeSelf or activeInHierarchy.")]
+        public bool active => activeInHierarchy;
 
         public void SetActive(bool value) {
             if (activeSelfFlag == value) return;

@@ -173,6 +173,32 @@ namespace UnityEngine {
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+
+        // The corners relative to the anchors, as the engine keeps them.
+        public Vector2 offsetMin {
+            get => new Vector2(anchoredPosition.x - sizeDelta.x * pivot.x, anchoredPosition.y - sizeDelta.y * pivot.y);
+            set {
+                Vector2 d = value - offsetMin;
+                sizeDelta = sizeDelta - d;
+                anchoredPosition = anchoredPosition + new Vector2(d.x * (1f - pivot.x), d.y * (1f - pivot.y));
+            }
+        }
+        public Vector2 offsetMax {
+            get => new Vector2(anchoredPosition.x + sizeDelta.x * (1f - pivot.x), anchoredPosition.y + sizeDelta.y * (1f - pivot.y));
+            set {
+                Vector2 d = value - offsetMax;
+                sizeDelta = sizeDelta + d;
+                anchoredPosition = anchoredPosition + new Vector2(d.x * pivot.x, d.y * pivot.y);
+            }
+        }
+
+        // The size follows the parent's rect between the anchors, plus sizeDelta.
+        public Rect rect {
+            get {
+                Vector2 parentSize = parent is RectTransform p ? new Vector2(p.rect.width, p.rect.height) : Vector2.zero;
+                var size = new Vector2(parentSize.x * (anchorMax.x - anchorMin.x) + sizeDelta.x, parentSize.y * (anchorMax.y - anchorMin.y) + sizeDelta.y);
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+            }
+        }
     }
 }

@@ -110,7 +110,9 @@ namespace UnityEngine {
     }
 
     // Its mesh is not held, so the ray and the trigger pass skip it.
-    public class MeshCollider : Collider { }
+    public class MeshCollider : Collider {
+        public Mesh sharedMesh { get; set; }
+    }
 
     public class Rigidbody : Component { }
 
