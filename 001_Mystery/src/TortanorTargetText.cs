@@ -1,6 +1,5 @@
 using DG.Tweening;
 using MonsterLove.Data;
-using MonsterLove.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -22,6 +22,7 @@ namespace TMPro {
     // The text of a UI canvas.
     public class TextMeshProUGUI : TMP_Text { }
 
-    // The text in the 3D world.
+    // The text in the 3D world, drawn by its MeshRenderer.
+    [RequireComponent(typeof(MeshRenderer))]
     public class TextMeshPro : TMP_Text { }
 }
