@@ -74,30 +74,30 @@ public class HeavyCarInterface : HeavyInterface
         switch(id)
         {
             case CarInputEffect.build_on:
-                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.ToggleBuild, value ? 1f : 0f );
+                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Build_on, value ? 1f : 0f );
                 break;
             case CarInputEffect.drum_break_on:
-                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.DrumBreak, value ? 1f : 0f );
+                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Drum_break_on, value ? 1f : 0f );
                 break;
             case CarInputEffect.delay_on:
-                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.DrumsDelayFxOn, value ? 1f : 0f );
+                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Delay_on, value ? 1f : 0f );
                 break;
             case CarInputEffect.organ_filter_on:
-                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.OrganLopFilterEnable, value ? 1f : 0f );
+                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Organ_filter_on, value ? 1f : 0f );
                 break;
             case CarInputEffect.solo_synth_on:
-                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.SoloBass, value ? 1f : 0f );
+                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Solo_synth_on, value ? 1f : 0f );
                 break;
             case CarInputEffect.glitcher_on:
-                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.ToggleGlitcher, value ? 1f : 0f );
+                heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Glitcher_on, value ? 1f : 0f );
                 break;
         }
     }
 
     public void OnOrientation( Vector3 o  )
     {
-        heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.MusicTransitionBpmRateOffset, o.x );
-        heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.MusicTransitionFilterPanRateOffset, o.y );
+        heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Pitch, o.x );
+        heavyWrapper.SetFloatParameter( Hv_horizons_car_AudioLib.Parameter.Roll, o.y );
     }
 
     /// <summary>
@@ -145,9 +145,9 @@ public class HeavyCarInterface : HeavyInterface
 
     void SetInitState()
     {
-        heavyWrapper.go_to_state = -1;
-        heavyWrapper.start = 1;
-        heavyWrapper.reset = 1;
+        heavyWrapper.SetFloatParameter(Hv_horizons_car_AudioLib.Parameter.Go_to_state, -1);
+        heavyWrapper.SetFloatParameter(Hv_horizons_car_AudioLib.Parameter.Start, 1);
+        heavyWrapper.SetFloatParameter(Hv_horizons_car_AudioLib.Parameter.Reset, 1);
     }
 
     /// <summary>

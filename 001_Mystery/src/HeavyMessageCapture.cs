@@ -44,6 +44,7 @@ public class HeavyMessageCapture : MonoBehaviour
             HeavyMessageHistory thisHistory = history[hindex];
             thisHistory.lastValue = value;
             thisHistory.history.Add( value );
+            history[hindex] = thisHistory;
         }else
         {
             HeavyMessageHistory h = new HeavyMessageHistory();

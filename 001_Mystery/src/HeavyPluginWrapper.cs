@@ -74,9 +74,7 @@ public class HeavyPluginWrapper : HeavyInterface
 
             for( int i = 0; i < 10; i++ )
             {
-                // Random.value can return 1, which would give idx equal to src.samples, one past
-                // the last index.
-                int idx = Mathf.FloorToInt( Random.value * src.samples );
+                int idx = Random.Range( 0, src.samples );
                 
                 // Even picks read the first channel and odd picks the last; for mono both are
                 // channel 0.
@@ -107,12 +105,12 @@ public class HeavyPluginWrapper : HeavyInterface
 
     public override void SendFloat (int receiverHash, float x)
     {
-        heavyWrapper.SendFloatToReceiver(receiverHash, x);
+        heavyWrapper.SendFloatToReceiver((uint)receiverHash, x);
     }
 
     public override void SendBang (int receiverHash)
     {
-        heavyWrapper.SendBangToReceiver(receiverHash);
+        heavyWrapper.SendBangToReceiver((uint)receiverHash);
     }
 
     void onHeavyFloatMessage (Hv_horizons_fly_LibWrapper.FloatMessage message)

@@ -24,6 +24,9 @@ public class Hv_horizons_car_AudioLib : MonoBehaviour {
   public float start;
   public float test_noise;
   public float test_notes;
+  public float isDrumSyncSource;
+  public float drumFreeWeightOffset;
+  public float tick;
 
   public enum Parameter : uint {
     Bass_solo_synth_on = 3001828391u,
@@ -40,7 +43,10 @@ public class Hv_horizons_car_AudioLib : MonoBehaviour {
     Solo_synth_on = 2257133707u,
     Start = 1878359220u,
     Test_noise = 2712754016u,
-    Test_notes = 2660371073u
+    Test_notes = 2660371073u,
+    IsDrumSyncSource = 1927490287u,
+    DrumFreeWeightOffset = 2212611556u,
+    Tick = 1532375204u
   }
 
   private Hv_horizons_car_Context _context;
@@ -65,6 +71,9 @@ public class Hv_horizons_car_AudioLib : MonoBehaviour {
     _context.SendFloatToReceiver(1878359220u, start);
     _context.SendFloatToReceiver(2712754016u, test_noise);
     _context.SendFloatToReceiver(2660371073u, test_notes);
+    _context.SendFloatToReceiver(1927490287u, isDrumSyncSource);
+    _context.SendFloatToReceiver(2212611556u, drumFreeWeightOffset);
+    _context.SendFloatToReceiver(1532375204u, tick);
   }
 
   void Update() {
@@ -118,6 +127,12 @@ public class Hv_horizons_car_AudioLib : MonoBehaviour {
         return test_noise;
       case Parameter.Test_notes:
         return test_notes;
+      case Parameter.IsDrumSyncSource:
+        return isDrumSyncSource;
+      case Parameter.DrumFreeWeightOffset:
+        return drumFreeWeightOffset;
+      case Parameter.Tick:
+        return tick;
       default:
         return 0;
     }
@@ -184,6 +199,18 @@ public class Hv_horizons_car_AudioLib : MonoBehaviour {
       case Parameter.Test_notes:
         x = Mathf.Clamp(x, 0.0f, 1.0f);
         test_notes = x;
+        break;
+      case Parameter.IsDrumSyncSource:
+        x = Mathf.Clamp(x, -1.0f, 1.0f);
+        isDrumSyncSource = x;
+        break;
+      case Parameter.DrumFreeWeightOffset:
+        x = Mathf.Clamp(x, 0.0f, 1.0f);
+        drumFreeWeightOffset = x;
+        break;
+      case Parameter.Tick:
+        x = Mathf.Clamp(x, 0.0f, 1.0f);
+        tick = x;
         break;
       default:
         return;

@@ -37,6 +37,11 @@ public class Hv_outlier_flock_AudioLib : MonoBehaviour
     public float pulse_width = 4.7300000190734863f;
     public float set_speed = 1.0f;
     public float speed = 0.0f;
+    public float boid_0_speed = 0.0f;
+    public float boid_0_pan = 0.0f;
+    public float boid_speed_scale = 0.0f;
+    public float pan2 = 0.0f;
+    public float stage_Bonobo_5_Outro_ReverbR1Set_LowPass = 0.0f;
 
     private Hv_outlier_flock_Context _context;
 
@@ -79,6 +84,11 @@ public class Hv_outlier_flock_AudioLib : MonoBehaviour
         Pulse_width = (uint)0x6150D345,
         Set_speed = (uint)0xC223DB4E,
         Speed = (uint)0x29E4A0EF,
+        Boid_0_speed = (uint)0x4A2FC1F4,
+        Boid_0_pan = (uint)0x9E4F4700,
+        Boid_speed_scale = (uint)0xA9EF1AC2,
+        Pan2 = (uint)0xC247077A,
+        Stage_Bonobo_5_Outro_ReverbR1Set_LowPass = (uint)0xF7C36559,
     }
 
     /**
@@ -112,6 +122,11 @@ public class Hv_outlier_flock_AudioLib : MonoBehaviour
             case Parameter.Pulse_width: return pulse_width;
             case Parameter.Set_speed: return set_speed;
             case Parameter.Speed: return speed;
+            case Parameter.Boid_0_speed: return boid_0_speed;
+            case Parameter.Boid_0_pan: return boid_0_pan;
+            case Parameter.Boid_speed_scale: return boid_speed_scale;
+            case Parameter.Pan2: return pan2;
+            case Parameter.Stage_Bonobo_5_Outro_ReverbR1Set_LowPass: return stage_Bonobo_5_Outro_ReverbR1Set_LowPass;
         }
         return 0.0f;
     }
@@ -164,6 +179,26 @@ public class Hv_outlier_flock_AudioLib : MonoBehaviour
             case Parameter.Speed:
                 x = Mathf.Clamp(x, -1.0f, 3.0f);
                 speed = x;
+                break;
+            case Parameter.Boid_0_speed:
+                x = Mathf.Clamp(x, 0.0f, 10.0f);
+                boid_0_speed = x;
+                break;
+            case Parameter.Boid_0_pan:
+                x = Mathf.Clamp(x, -1.0f, 1.0f);
+                boid_0_pan = x;
+                break;
+            case Parameter.Boid_speed_scale:
+                x = Mathf.Clamp(x, 0.0f, 100.0f);
+                boid_speed_scale = x;
+                break;
+            case Parameter.Pan2:
+                x = Mathf.Clamp(x, 0.0f, 360.0f);
+                pan2 = x;
+                break;
+            case Parameter.Stage_Bonobo_5_Outro_ReverbR1Set_LowPass:
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                stage_Bonobo_5_Outro_ReverbR1Set_LowPass = x;
                 break;
             // An unknown enum value is neither stored nor sent.
             default:
@@ -222,6 +257,11 @@ public class Hv_outlier_flock_AudioLib : MonoBehaviour
         _context.SendFloatToReceiver((uint)Parameter.Pulse_width, pulse_width);
         _context.SendFloatToReceiver((uint)Parameter.Set_speed, set_speed);
         _context.SendFloatToReceiver((uint)Parameter.Speed, speed);
+        _context.SendFloatToReceiver((uint)Parameter.Boid_0_speed, boid_0_speed);
+        _context.SendFloatToReceiver((uint)Parameter.Boid_0_pan, boid_0_pan);
+        _context.SendFloatToReceiver((uint)Parameter.Boid_speed_scale, boid_speed_scale);
+        _context.SendFloatToReceiver((uint)Parameter.Pan2, pan2);
+        _context.SendFloatToReceiver((uint)Parameter.Stage_Bonobo_5_Outro_ReverbR1Set_LowPass, stage_Bonobo_5_Outro_ReverbR1Set_LowPass);
     }
 
     void Update()

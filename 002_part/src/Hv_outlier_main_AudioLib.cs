@@ -17,7 +17,9 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
         Go_to_4   = 2628517210,
         Go_to_5   = 1510970761,
         Master_timebase_reset   = 844803468,
-        Rerandomize_drums   = 1425157751
+        Rerandomize_drums   = 1425157751,
+        Twist_release   = 348827622,
+        Touchup   = 1717542501
     }
 
     /// <summary>
@@ -79,7 +81,28 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
         Swell_drum_fade_time   = 3054879212,
         Swell_on   = 1454910880,
         Test_noise   = 2712754016,
-        Thumb_piano_routing   = 1966166184
+        Thumb_piano_routing   = 1966166184,
+        Amplitude   = 376728226,
+        Twist_amount   = 2954959937,
+        Pan_2   = 526812193,
+        Bang   = 798301107,
+        Boid   = 3701615683,
+        Synth   = 3223408473,
+        Bang_1   = 72300783,
+        Reso_master   = 2315935741,
+        Stage2   = 3315637965,
+        Groove_Boid_Morph   = 230743347,
+        Resonance   = 958726815,
+        Pitch   = 3174189745,
+        WF__RRP   = 3311817294,
+        BonoboStage5_OutroOberheimIsAttractorR1Set_Bool   = 2127197912,
+        BonoboWorld_OutroOberheimEnableEffectR1Set_Bool   = 899957411,
+        BonoboWorld_OutroOberheimDistanceR1Set_Pan   = 4057998741,
+        BonoboStage5_OutroOberheimAngleR1Set_Pan   = 3993303750,
+        BonoboStage5_OutroOberheimInfluenceR1Set_Pan   = 1400732946,
+        BonoboStage5_OutroOberheimInfluenceR1Set_Decay   = 3861026995,
+        Vl8_scene_swells_theta_relative_to_look   = 2884876665,
+        Pap_distanceToTrigger_0   = 2879011708
     }
 
     // patch message handling
@@ -156,6 +179,27 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
     public float swell_on = 0f;
     public float test_noise = 0f;
     public float thumb_piano_routing = 0f;
+    public float amplitude = 0f;
+    public float twist_amount = 0f;
+    public float pan_2 = 0f;
+    public float bang = 0f;
+    public float boid = 0f;
+    public float synth = 0f;
+    public float bang_1 = 0f;
+    public float reso_master = 0f;
+    public float stage2 = 0f;
+    public float groove_Boid_Morph = 0f;
+    public float resonance = 0f;
+    public float pitch = 0f;
+    public float WF__RRP = 0f;
+    public float bonoboStage5_OutroOberheimIsAttractorR1Set_Bool = 0f;
+    public float bonoboWorld_OutroOberheimEnableEffectR1Set_Bool = 0f;
+    public float bonoboWorld_OutroOberheimDistanceR1Set_Pan = 0f;
+    public float bonoboStage5_OutroOberheimAngleR1Set_Pan = 0f;
+    public float bonoboStage5_OutroOberheimInfluenceR1Set_Pan = 0f;
+    public float bonoboStage5_OutroOberheimInfluenceR1Set_Decay = 0f;
+    public float vl8_scene_swells_theta_relative_to_look = 0f;
+    public float pap_distanceToTrigger_0 = 0f;
 
     // private members
 
@@ -346,6 +390,69 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
             } break;
             case Parameter.Thumb_piano_routing: {
                 return thumb_piano_routing;
+            } break;
+            case Parameter.Amplitude: {
+                return amplitude;
+            } break;
+            case Parameter.Twist_amount: {
+                return twist_amount;
+            } break;
+            case Parameter.Pan_2: {
+                return pan_2;
+            } break;
+            case Parameter.Bang: {
+                return bang;
+            } break;
+            case Parameter.Boid: {
+                return boid;
+            } break;
+            case Parameter.Synth: {
+                return synth;
+            } break;
+            case Parameter.Bang_1: {
+                return bang_1;
+            } break;
+            case Parameter.Reso_master: {
+                return reso_master;
+            } break;
+            case Parameter.Stage2: {
+                return stage2;
+            } break;
+            case Parameter.Groove_Boid_Morph: {
+                return groove_Boid_Morph;
+            } break;
+            case Parameter.Resonance: {
+                return resonance;
+            } break;
+            case Parameter.Pitch: {
+                return pitch;
+            } break;
+            case Parameter.WF__RRP: {
+                return WF__RRP;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimIsAttractorR1Set_Bool: {
+                return bonoboStage5_OutroOberheimIsAttractorR1Set_Bool;
+            } break;
+            case Parameter.BonoboWorld_OutroOberheimEnableEffectR1Set_Bool: {
+                return bonoboWorld_OutroOberheimEnableEffectR1Set_Bool;
+            } break;
+            case Parameter.BonoboWorld_OutroOberheimDistanceR1Set_Pan: {
+                return bonoboWorld_OutroOberheimDistanceR1Set_Pan;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimAngleR1Set_Pan: {
+                return bonoboStage5_OutroOberheimAngleR1Set_Pan;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimInfluenceR1Set_Pan: {
+                return bonoboStage5_OutroOberheimInfluenceR1Set_Pan;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimInfluenceR1Set_Decay: {
+                return bonoboStage5_OutroOberheimInfluenceR1Set_Decay;
+            } break;
+            case Parameter.Vl8_scene_swells_theta_relative_to_look: {
+                return vl8_scene_swells_theta_relative_to_look;
+            } break;
+            case Parameter.Pap_distanceToTrigger_0: {
+                return pap_distanceToTrigger_0;
             } break;
             default: break;
         }
@@ -579,6 +686,90 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
                 x = Mathf.Clamp(x, 0.0f, 3.0f);
                 thumb_piano_routing = x;
             } break;
+            case Parameter.Amplitude: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                amplitude = x;
+            } break;
+            case Parameter.Twist_amount: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                twist_amount = x;
+            } break;
+            case Parameter.Pan_2: {
+                x = Mathf.Clamp(x, 0.0f, 360.0f);
+                pan_2 = x;
+            } break;
+            case Parameter.Bang: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                bang = x;
+            } break;
+            case Parameter.Boid: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                boid = x;
+            } break;
+            case Parameter.Synth: {
+                x = Mathf.Clamp(x, 0.0f, 360.0f);
+                synth = x;
+            } break;
+            case Parameter.Bang_1: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                bang_1 = x;
+            } break;
+            case Parameter.Reso_master: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                reso_master = x;
+            } break;
+            case Parameter.Stage2: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                stage2 = x;
+            } break;
+            case Parameter.Groove_Boid_Morph: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                groove_Boid_Morph = x;
+            } break;
+            case Parameter.Resonance: {
+                x = Mathf.Clamp(x, 0.0f, 10.0f);
+                resonance = x;
+            } break;
+            case Parameter.Pitch: {
+                x = Mathf.Clamp(x, 0.0f, 360.0f);
+                pitch = x;
+            } break;
+            case Parameter.WF__RRP: {
+                x = Mathf.Clamp(x, 0.0f, 10.0f);
+                WF__RRP = x;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimIsAttractorR1Set_Bool: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                bonoboStage5_OutroOberheimIsAttractorR1Set_Bool = x;
+            } break;
+            case Parameter.BonoboWorld_OutroOberheimEnableEffectR1Set_Bool: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                bonoboWorld_OutroOberheimEnableEffectR1Set_Bool = x;
+            } break;
+            case Parameter.BonoboWorld_OutroOberheimDistanceR1Set_Pan: {
+                x = Mathf.Clamp(x, 0.0f, 100.0f);
+                bonoboWorld_OutroOberheimDistanceR1Set_Pan = x;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimAngleR1Set_Pan: {
+                x = Mathf.Clamp(x, 0.0f, 360.0f);
+                bonoboStage5_OutroOberheimAngleR1Set_Pan = x;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimInfluenceR1Set_Pan: {
+                x = Mathf.Clamp(x, 0.0f, 1.0f);
+                bonoboStage5_OutroOberheimInfluenceR1Set_Pan = x;
+            } break;
+            case Parameter.BonoboStage5_OutroOberheimInfluenceR1Set_Decay: {
+                x = Mathf.Clamp(x, 0.0f, 100.0f);
+                bonoboStage5_OutroOberheimInfluenceR1Set_Decay = x;
+            } break;
+            case Parameter.Vl8_scene_swells_theta_relative_to_look: {
+                x = Mathf.Clamp(x, 0.0f, 360.0f);
+                vl8_scene_swells_theta_relative_to_look = x;
+            } break;
+            case Parameter.Pap_distanceToTrigger_0: {
+                x = Mathf.Clamp(x, 0.0f, 1000.0f);
+                pap_distanceToTrigger_0 = x;
+            } break;
             // An unknown parameter returns before the send, so no message reaches the engine and
             // no field changes.
             default: return;
@@ -684,6 +875,27 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
         _context.SendFloatToReceiver(1454910880, swell_on);
         _context.SendFloatToReceiver(2712754016, test_noise);
         _context.SendFloatToReceiver(1966166184, thumb_piano_routing);
+        _context.SendFloatToReceiver(376728226, amplitude);
+        _context.SendFloatToReceiver(2954959937, twist_amount);
+        _context.SendFloatToReceiver(526812193, pan_2);
+        _context.SendFloatToReceiver(798301107, bang);
+        _context.SendFloatToReceiver(3701615683, boid);
+        _context.SendFloatToReceiver(3223408473, synth);
+        _context.SendFloatToReceiver(72300783, bang_1);
+        _context.SendFloatToReceiver(2315935741, reso_master);
+        _context.SendFloatToReceiver(3315637965, stage2);
+        _context.SendFloatToReceiver(230743347, groove_Boid_Morph);
+        _context.SendFloatToReceiver(958726815, resonance);
+        _context.SendFloatToReceiver(3174189745, pitch);
+        _context.SendFloatToReceiver(3311817294, WF__RRP);
+        _context.SendFloatToReceiver(2127197912, bonoboStage5_OutroOberheimIsAttractorR1Set_Bool);
+        _context.SendFloatToReceiver(899957411, bonoboWorld_OutroOberheimEnableEffectR1Set_Bool);
+        _context.SendFloatToReceiver(4057998741, bonoboWorld_OutroOberheimDistanceR1Set_Pan);
+        _context.SendFloatToReceiver(3993303750, bonoboStage5_OutroOberheimAngleR1Set_Pan);
+        _context.SendFloatToReceiver(1400732946, bonoboStage5_OutroOberheimInfluenceR1Set_Pan);
+        _context.SendFloatToReceiver(3861026995, bonoboStage5_OutroOberheimInfluenceR1Set_Decay);
+        _context.SendFloatToReceiver(2884876665, vl8_scene_swells_theta_relative_to_look);
+        _context.SendFloatToReceiver(2879011708, pap_distanceToTrigger_0);
     }
 
     void Update()
