@@ -55,7 +55,7 @@ public class BonoboStage1Controller : StageController, IStageController
         // Unsubscribing first keeps a repeated trigger from running this twice.
         this.main.stageTriggerManager.stageTriggered -= this.OnNextStageTriggered;
 
-        this.main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Next_stage);
+        this.main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Go_to_2);
 
         // Height stops steering the build. The target jumps to 0.9, and Stage_Update then eases
         // build_2 toward it.

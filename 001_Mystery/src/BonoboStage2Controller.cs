@@ -52,7 +52,7 @@ public class BonoboStage2Controller : StageController, IStageController {
 		main.stageTriggerManager.stageTriggered -= OnNextStageTriggered;
 		
 		// Transition to stage 3
-		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Transition3);
+		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Go_to_3);
 		
 		trackHeight = false;
 	}
@@ -72,7 +72,7 @@ public class BonoboStage2Controller : StageController, IStageController {
 
 		float targetStrength = main.heavy.build_3;
 		targetStrength = Lerpy(targetStrength, build3Target, 0.1f);
-		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build3, targetStrength);
+		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_3, targetStrength);
 
 
 		// ATTRACTOR MODE

@@ -85,7 +85,7 @@ public class BonoboStage3Controller : StageController, IStageController {
 		build4Target = 2;
 
 		// Transition to stage 4
-		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Transition4);
+		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Go_to_4);
 	}
 
 	public float Stage_Update() {
@@ -106,7 +106,7 @@ public class BonoboStage3Controller : StageController, IStageController {
 			build4Target = build4Curve.Evaluate(build4Target);
 		}
 		float targetStrength = Lerpy(main.heavy.build_4, build4Target, 0.1f);
-		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build4, targetStrength);
+		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_4, targetStrength);
 
 
 		// ATTRACTOR MODE

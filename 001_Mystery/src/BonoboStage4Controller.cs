@@ -72,12 +72,12 @@ public class BonoboStage4Controller : StageController, IStageController {
 		main.stageTriggerManager.stageTriggered -= OnNextStageTriggered;
 
 		// Transition to stage 5
-		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Transition5);
+		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Go_to_5);
 		
 		trackHeight = false;
 
 		// On transition, build5 tweens from its current value up to 3 over two seconds, while
-		// Stage_Update keeps feeding it into Loudness.
+		// Stage_Update keeps feeding it into Build_5.
 		DOVirtual.Float(build5, 3f, 2f, (val) => build5 = val).OnComplete(() => {
 		});
 	}
@@ -172,14 +172,14 @@ public class BonoboStage4Controller : StageController, IStageController {
 			
 			// Lower flight gives a bigger build: height 0 gives 3, and height 1 gives 0.
 			build5 = (1f - main.steering.normalisedHeight) * 3;
-			// Loudness is build5 scaled by the five-second fade-in, so the output is silent at
+			// Build_5 is build5 scaled by the five-second fade-in, so the output is silent at
 			// stage entry.
-			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Loudness, build5 * buildStrength);
+			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_5, build5 * buildStrength);
 
 			return Mathf.Lerp(0.4f, 0.5f, Mathf.Min(build5 / 3f, 0.9f));
 		}
 		else {
-			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Loudness, build5 * buildStrength);
+			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_5, build5 * buildStrength);
 			
 			return Mathf.Lerp(0.4f, 0.5f, 0.9f);
 		}

@@ -280,14 +280,14 @@ public class BonoboStage5Controller : StageController, IStageController {
 				main.stageTriggerManager.armed = false;
 			}
 
-			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonobo5_OutroVerticalHigh, build_outro); // region goes 0-4
+			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_outro, build_outro); // region goes 0-4
 
 			//this is to match the build_4 PERCUSSION <3
 			float percussion_level = Mathf.Lerp(0.5f, 0.6f, Mathf.Min(build_outro / 4, 0.9f) );
 			return percussion_level;
 		}
 
-		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonobo5_OutroVerticalHigh, 4); // region goes 0-4
+		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_outro, 4); // region goes 0-4
 
 		//max drums
 		float _percussion_level = Mathf.Lerp(0.5f, 0.6f, 0.9f );

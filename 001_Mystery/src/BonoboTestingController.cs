@@ -46,7 +46,7 @@ public class BonoboTestingController : StageController, IStageController {
 		Stage_Enter(true);
 		main.stageTriggerManager.armed = false;
 
-		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourFlowerR1Set_LowPass, 0);
+		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Stage2, 0);
 
 		foreach(BonoboidsGroup g in main.boidGroups.groups){
 			g.SetCaptured();
@@ -65,7 +65,7 @@ public class BonoboTestingController : StageController, IStageController {
 		// With height tracking off, build4 eases toward 2 through Lerpy.
 		build4Target = 2;
 		
-		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.StageBonoboBuildFourFlowerR1StartBang);
+		main.heavy.SendEvent(Hv_outlier_main_AudioLib.Event.Go_to_4);
 
 	}
 
@@ -83,7 +83,7 @@ public class BonoboTestingController : StageController, IStageController {
 		}
 
 		float build4 = Lerpy(main.heavy.build_4, build4Target, 0.1f);
-		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourPercussionR1Set_Pan, build4);
+		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_4, build4);
 
 
 		// angle between attractor & camera
@@ -120,23 +120,23 @@ public class BonoboTestingController : StageController, IStageController {
 
 		if(main.boidGroups.attractorEnabled){
 			// let da boids take control and change dySTHE VIBEAR!!
-			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourFlowerR1Set_LowPass, 1f);
-			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourGrowInvR1Set_Pan, absInv );
+			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Stage2, 1f);
+			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Groove_Boid_Morph, absInv );
 
 			// le gros change des accords de guitar
-			main.heavySwells.SetFloatParameter(Hv_outlier_swells_AudioLib.Parameter.StageBonoboBuildFourSTABSR1Set_Pan, 1 - ( (GvrController.Orientation.x + 1) / 2 ) );
+			main.heavySwells.SetFloatParameter(Hv_outlier_swells_AudioLib.Parameter.WRP, 1 - ( (GvrController.Orientation.x + 1) / 2 ) );
 
 			// oberheim ftw
-			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourOBERHEIMSR1Set_Pan, main.boidGroups.attractorPosition.y / oberheim_y_divider + oberheim_y_floor  );
+			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Resonance, main.boidGroups.attractorPosition.y / oberheim_y_divider + oberheim_y_floor  );
 
 		}else{
-			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourFlowerR1Set_LowPass, 0);
+			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Stage2, 0);
 		}
 
 		// Better to send every frame independent of boids since angle is constantly changing
-		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourGrowR1Set_Pan, attactor_to_cam_angle);
+		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Pitch, attactor_to_cam_angle);
 
-		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourDistanceR1Set_Pan, attractorDistFromCamera / 60 + 0.7f);
+		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.WF__RRP, attractorDistFromCamera / 60 + 0.7f);
 
 		if(trackHeight) {
 			return Mathf.Lerp(0.3f, 0.4f, Mathf.Min(main.steering.normalisedHeight, 0.9f)  );
@@ -145,7 +145,7 @@ public class BonoboTestingController : StageController, IStageController {
 	}
 
     public void Stage_Exit() {
-    	main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.StageBonoboBuildFourFlowerR1Set_LowPass, 0);
+    	main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Stage2, 0);
     }
 
 	public void OnHeavyMessage(string type, float value) {

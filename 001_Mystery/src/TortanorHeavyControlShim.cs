@@ -67,65 +67,65 @@ public class TortanorHeavyControlShim : MonoBehaviour
     }
 
     void OnChannel0Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorGpVol1Inlong, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_0, value);
     }
 
     void OnChannel1Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorCoralFreshSliceSeq1Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_1, value);
     }
 
     void OnChannel2Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorCoralFreshSliceSeq2Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_2, value);
     }
 
     void OnChannel3Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorCoralFreshSliceSeq3Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_3, value);
     }
 
     void OnChannel4Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorCoralSliceSeq4, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_4, value);
     }
 
     
 
     void OnChannel5Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorCoralLpVerb5, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_5, value);
     }
 
     void OnChannel6Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorMushInlongVol6Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_6, value);
     }
 
     void OnChannel7Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorMushPointsSectionVol7Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_7, value);
     }
 
     void OnChannel8Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorMushStemVol8Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_8, value);
     }
 
     void OnChannel9Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorMushTransitionFnVol9Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_9, value);
     }
 
     void OnChannel10Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorPodOpeningVol10Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_10, value);
     }
 
     void OnChannel11Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorPrecussiveLpSplatIntroVol11Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_11, value);
     }
 
     void OnChannel12Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorPresenceAirSection12Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_12, value);
     }
 
     void OnChannel13Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorWaveformContactVol13Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_13, value);
     }
 
     void OnChannel14Changed(float value) {
-        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorWillowSplatsVol14Atten, value);
+        hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.Control_14, value);
     }
 
     void OnChapterTransitionChanged(float value) {
@@ -138,18 +138,18 @@ public class TortanorHeavyControlShim : MonoBehaviour
         // it.
         switch(model.chapter.Value) {
             case TortanorModel.Chapters.Chapter2:
-                hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorOpeningTransitionChp2ToChp, value);
+                hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.To_chapter_2, value);
             break;
             case TortanorModel.Chapters.Chapter3:
-                hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorPodShardTransitionChp3ToChp1, value);
+                hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.To_chapter_3, value);
             break;
             case TortanorModel.Chapters.Chapter1:
                 // Entering chapter 1 picks the parameter by whether the chapter cycle has
                 // completed.
                 if (model.chapterCycleComplete.Value) {
-                    hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorPodStepIntoTransitionChp3ToChp2, value);
+                    hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.To_end, value);
                 } else {
-                    hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.TortanorPostTransitionChp1ToChp3, value);
+                    hv.SetFloatParameter(Hv_horizons_tortanor_AudioLib.Parameter.To_chapter_1, value);
                 }
             break;
         }
