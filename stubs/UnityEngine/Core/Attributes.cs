@@ -45,12 +45,3 @@ namespace UnityEngine {
         public int order { get; set; }
     }
 }
-
-namespace AOT {
-
-    // Marks a static method that native code calls back.
-    [AttributeUsage(AttributeTargets.Method)]
-    public class MonoPInvokeCallbackAttribute : Attribute {
-        public MonoPInvokeCallbackAttribute(Type type) { }
-    }
-}
