@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using ExtensionMethods;
 using DG.Tweening;
 
 public class BonoboStageTrigger : MonoBehaviour

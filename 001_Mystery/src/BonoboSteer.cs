@@ -1,5 +1,4 @@
 using UnityEngine;
-using ExtensionMethods;
 using System;
 
 public class BonoboSteer : MonoBehaviour, IRayListener
