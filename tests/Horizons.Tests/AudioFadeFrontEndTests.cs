@@ -1,6 +1,6 @@
 // The car front end and HeavyFade fade through DOTween and iTween: these tests join the build
 // with those stand-ins, when HeavyCarInterface.cs and HeavyFade.cs leave the Compile Remove list.
-#if HEAVY_TWEENS
+
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -69,4 +69,4 @@ public class AudioFadeFrontEndTests {
         Assert.Equal(1f, fade.target.volume);
     }
 }
-#endif
+
