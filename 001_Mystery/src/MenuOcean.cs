@@ -111,7 +111,7 @@ public class MenuOcean : MonoBehaviour {
 
                 // All three vertices of a triangle get its centroid as UV, giving the shader one
                 // sample point per face.
-                Vector3 avg1 = (a + b + c) / 3, avg2 = (b + d + c) / 3;
+                Vector3 avg1 = z_row_even ? (a + b + c) / 3 : (a + c + d) / 3, avg2 = z_row_even ? (b + d + c) / 3 : (b + a + d) / 3;
                 for (int i = 0; i < 3; ++i) uvList.Add(new Vector3(avg1.x, avg1.z));
                 for (int i = 0; i < 3; ++i) uvList.Add(new Vector3(avg2.x, avg2.z));
             }

@@ -129,12 +129,13 @@ public class MenuSynapseManager : MonoBehaviour {
 			int prev = Mathf.RoundToInt(lastT * edges.Count);
 			int current = Mathf.RoundToInt(offsetT * edges.Count);
 
-			if(current >= edges.Count) {
-				prev = current = 0;
+			// Past the wrap the count goes on from the end, so the first edges fire too.
+			if(current < prev) {
+				current += edges.Count;
 			}
 
 			for(int i = prev + 1; i <= current; i++) {
-				edges[i].Fire();
+				edges[i % edges.Count].Fire();
 			}
 
 			lastT = offsetT;
