@@ -113,6 +113,7 @@ public class SymbolController : MonoBehaviour
 
     void onColorUpdate(Color newColor)
     {
+        currentColor = newColor;
         for (int i = 0; i < numElements; i++)
         {
             // Accessing .material creates a per-renderer material copy on first use. Every element

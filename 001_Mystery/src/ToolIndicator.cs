@@ -104,10 +104,11 @@ public class ToolIndicator : MonoBehaviour
                 // Active when nearness is at least 0.25, that is within 0.375 of the hotspot.
                 bool currentStatus = dist >= 0.25f;
 
-                // Moving onto another hotspot while clicked sends an on event for it without an
-                // off event for the previous one.
+                // Moving onto another hotspot while clicked switches the previous effect off and
+                // this one on.
                 if (currentStatus && FxIsActive && CurrentActiveFx != i)
                 {
+                    if (CurrentActiveFx >= 0) OnFxChange(CurrentActiveFx, false);
                     CurrentActiveFx = i;
                     OnFxChange(CurrentActiveFx, FxIsActive);
                 }

@@ -48,8 +48,7 @@ public class ToolSelector : MonoBehaviour
             ClickIsDown = GvrController.ClickButton;
             if (!GvrController.IsTouching)
             {
-                // On lift, each tool still hovered sends a hover-off, reported with the current
-                // tool index, not the loop index.
+                // On lift, each tool still hovered sends a hover-off.
                 for (int i = 0; i < ToolStatus.Count; i++)
                 {
                     if (ToolStatus[i] != false)
@@ -57,7 +56,7 @@ public class ToolSelector : MonoBehaviour
                         ToolStatus[i] = false;
                         if (OnToolHover != null)
                         {
-                            OnToolHover(CurrentActiveTool, ToolStatus[i]);
+                            OnToolHover(i, ToolStatus[i]);
                         }
                     }
                 }
