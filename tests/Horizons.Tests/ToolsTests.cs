@@ -32,6 +32,7 @@ public class ToolsTests : IDisposable {
     void ListenAsPd() {
         pd = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         pd.Client.ReceiveTimeout = 2000;
+        OSCHandler.PdHost = IPAddress.Loopback.ToString();
         OSCHandler.PdPort = ((IPEndPoint)pd.Client.LocalEndPoint).Port;
     }
 
