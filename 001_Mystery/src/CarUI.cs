@@ -121,9 +121,9 @@ public class CarUI : MonoBehaviour
                 if(i == 0)
                 {
                     seg_stop = 2 * Mathf.PI;
-                    // Starts from last frame's endAngle. With count 1 and offset 0, the last end
-                    // is 2π, so the start is 0 and the ring is full.
-                    seg_start = segments[i].endAngle - segmentCount * Mathf.PI * 2;
+                    // Starts count full turns before the end, so count 1 gives a full ring
+                    // whatever the offset.
+                    seg_start = seg_stop - segmentCount * Mathf.PI * 2;
                 }
                 else
                 {

@@ -171,6 +171,7 @@ public class TunnelTexture : MonoBehaviour
         Hashtable args2 = new Hashtable();
         args2.Add("from", splatBlend);
         args2.Add("to", val);
+        args2.Add("time", time);
         args2.Add("easetype", iTween.EaseType.linear);
         // iTween calls onBlendUpdate by name, so renaming that method breaks the blend.
         args2.Add("onupdate", "onBlendUpdate");
