@@ -110,7 +110,7 @@ public class AnimatedGPUBoids : GPUBoidsSource
 			Vector3 pos = animationSourceObject.transform.position;
 			positionHistory [i] = new Vector4 (pos.x, pos.y, pos.z, 1f);
 		}
-		UpdateHomePositions ();
+		StartCoroutine (UpdateHomePositions ());
 		initialised = true;
 
 

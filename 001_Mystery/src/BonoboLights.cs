@@ -148,30 +148,6 @@ public class BonoboLights : MonoBehaviour
 					}
 				}
 
-				if (attractorCrossfade > 0f)
-				{
-					for (int k = 0; k < lightSet.Count; k++)
-					{
-						if (k == 0)
-						{
-
-
-							if (attractorCrossfade < 0.5f)
-							{
-								lightSet[0].color *= (1f - attractorCrossfade * 2f);
-							}
-							else
-							{							
-								lightSet[0].position = main.boidGroups.attractorPosition;
-								lightSet[0].color = new Vector3(main.boidGroups.attractorLightColor.r, main.boidGroups.attractorLightColor.g, main.boidGroups.attractorLightColor.b) *main.boidGroups.attractorLightIntensity * ((attractorCrossfade - 0.5f) * 2f);
-							}
-						}
-						else
-						{
-							lightSet[k].color *= (1f - attractorCrossfade * 0.25f);
-						}
-					}
-				}
 			}
 
 			// The crossfade is updated after the lights are scaled, so this frame uses last

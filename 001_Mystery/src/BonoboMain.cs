@@ -42,7 +42,7 @@ public class BonoboMain : MonoBehaviour
     StateMachine<States> sm = null;
 
     [Header("State Control")]
-    public States currentState = States.Intro;
+    public States currentState = States.None;
     public float mainProgress { get; private set; }
 
     public Text progressIndicator;
@@ -147,10 +147,9 @@ public class BonoboMain : MonoBehaviour
 
     public float GetSpeed()
     {
-        // Reduced motion takes precedence and ignores the underwater slowdown: 0.1 * 1 * 0.8 =
-        // 0.08, against 0.02 underwater or 0.1 on land normally.
+        // Reduced motion slows the world further: 0.1 * 1 * 0.8 = 0.08 on land, 0.016 underwater.
         if (PlayerPrefs.GetInt ("reducedMotion") == 1)
-            return this.baseSpeed * this.speedMultiplier * 0.8f;
+            return this.baseSpeed * this.speedMultiplier * 0.8f * (this.cameraIsUnderwater ? 0.2f : 1.0f);
         else
             return this.baseSpeed * this.speedMultiplier * (this.cameraIsUnderwater ? 0.2f : 1.0f);
     }

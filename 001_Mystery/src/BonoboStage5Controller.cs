@@ -274,6 +274,7 @@ public class BonoboStage5Controller : StageController, IStageController {
 			if( build_outro > 3.9f && buildStrength == 1 ){
 				if(!outroInstructionsTriggered){
 					outroInstructionsTriggered = true;
+					main.instructions.DoExitSequence();
 				}
 				main.stageTriggerManager.armed = true;
 			}else{

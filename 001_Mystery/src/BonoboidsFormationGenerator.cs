@@ -39,9 +39,7 @@ public class BonoboidsFormationGenerator : GPUBoidsSource
     /// </summary>
     static void setFloatingPointRenderTexture(RenderTexture texture, float[] data){
         byte[] bytes = floatsToBytes(data);
-        // The texture is RGBAHalf but floatsToBytes writes 4-byte floats, so the byte count is
-        // twice what RGBAHalf expects for width*height texels.
-        Texture2D orignalPositions = new Texture2D(texture.width, texture.height, TextureFormat.RGBAHalf, false);
+        Texture2D orignalPositions = new Texture2D(texture.width, texture.height, TextureFormat.RGBAFloat, false);
         orignalPositions.LoadRawTextureData(bytes);
         orignalPositions.Apply();
         Graphics.Blit(orignalPositions, texture);
@@ -50,7 +48,7 @@ public class BonoboidsFormationGenerator : GPUBoidsSource
     static Texture2D createFloatingPointTextureFromData(int width, int height, float[] data)
     {
         byte[] bytes = floatsToBytes(data);
-        var tex = new Texture2D(width, height, TextureFormat.RGBAHalf, false);
+        var tex = new Texture2D(width, height, TextureFormat.RGBAFloat, false);
         tex.LoadRawTextureData(bytes);
         tex.Apply();
         return tex;

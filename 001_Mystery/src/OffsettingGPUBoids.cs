@@ -269,9 +269,8 @@ public class OffsettingGPUBoids : GPUBoidsSource
             var numOffsets = offsetTransforms.Count;
             for (int i = 0; i < boidParams.NUM_BOIDS; ++i)
             {
-                // Cycles over numOffsets + 1 values, so every (numOffsets + 1)th boid gets 1.0,
-                // one step past the last index. Example with 4 offsets: 0, .25, .5, .75, 1.
-                float index = i % (numOffsets+1) / (float)numOffsets;
+                // Cycles over the offsets. Example with 4 offsets: 0, .25, .5, .75, 0.
+                float index = i % numOffsets / (float)numOffsets;
                 data.Add(index); // x
                 j += 4;
 

@@ -64,7 +64,7 @@ public class PathGPUFlockingBoids : GPUBoidsSource
         {
             for(int j = 0;j < boidTexSize;j++)
             {
-                var path_idx = Mathf.FloorToInt(randomCount / path.Count);
+                var path_idx = Mathf.FloorToInt(randomCount / (boidTexSize * boidTexSize) * path.Count);
                 var pos = path[path_idx].position;
                 positionList.Add(pos.x);
                 positionList.Add(pos.y);
@@ -79,8 +79,8 @@ public class PathGPUFlockingBoids : GPUBoidsSource
                 velocityList.Add(0f);
                 var normal = Vector3.up;
                 normalList.Add(normal.x);
-                normalList.Add(normal.x);
-                normalList.Add(normal.x);
+                normalList.Add(normal.y);
+                normalList.Add(normal.z);
                 normalList.Add(0f);
 
                 // Four values per particle, each in [-1, 1], read by all three shaders as
