@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+using Param = Hv_outlier_main_AudioLib.Parameter;
+using Ev = Hv_outlier_main_AudioLib.Event;
+
+public class OutlierTests {
+    public OutlierTests() {
+        Player.Reset();
+        Main.firstTime = true;
+    }
+
+    [Fact]
+    public void ThePatchMovesThePieceThroughItsStages() {
+        var s = new OutlierScene().Start();
+
+        s.EnterState(0);
+        Assert.Equal(BonoboMain.States.Intro, s.main.currentState);
+        Assert.True(s.main.intro.gameObject.activeSelf);
+        Assert.Equal(9999f, s.ocean.minZ);
+
+        s.EnterState(1);
+        Assert.Equal(BonoboMain.States.State1, s.main.currentState);
+        Assert.False(s.main.intro.gameObject.activeSelf);
+        Assert.True(s.main.stage1.gameObject.activeSelf);
+        Assert.True(s.groups.groups[0].captured);
+        Assert.Equal(1, s.groups.numGroupsActive);
+        Assert.Same(s.main.stage1.lightColours, s.lights.colourPalette);
+        Assert.Same(s.main.stage1.bottomSkyColor, s.lights.bottomSkyColor);
+        Assert.Equal(1, s.portals.currentStage);
+
+        s.EnterState(2);
+        s.EnterState(3);
+        Assert.Equal(s.terrain.front, s.ocean.minZ, 1);
+        s.EnterState(4);
+        s.EnterState(5);
+        Assert.Equal(BonoboMain.States.State5, s.main.currentState);
+        Assert.True(s.groups.groups[4].captured);
+        Assert.Equal(5, s.groups.numGroupsActive);
+        Assert.Equal(0.5f, s.main.mainProgress);
+        Assert.True(s.Logged("outlierState {param=State3}"));
+        Assert.True(s.Logged("outlierTimeInStateState4"));
+        Assert.False(s.Logged("Exception"));
+    }
+
+    [Fact]
+    public void TicksLaunchArmedPortalsAndFlyingThroughOneAdvancesThePiece() {
+        var s = new OutlierScene().Start();
+        s.EnterState(1);
+        s.FlyTo(0, 5);
+
+        for (int tick = 1; tick <= 9; tick++) s.Send("global_tick", tick);
+        Assert.Empty(s.portals.flyingStageTriggers);
+
+        s.Send("1-bass_vol", 1);
+        for (int tick = 10; tick <= 25; tick++) s.Send("global_tick", tick);
+        Assert.Single(s.portals.flyingStageTriggers);
+        Assert.Equal(0u, s.Sent(Ev.Go_to_2));
+
+        Player.Run(2f);
+        Assert.Equal(1u, s.Sent(Ev.Go_to_2));
+
+        s.EnterState(2);
+        Assert.Equal(BonoboMain.States.State2, s.main.currentState);
+        Assert.False(s.Logged("Exception"));
+    }
+
+    [Fact]
+    public void TheLastPortalEndsThePieceAndFadesToTheMenu() {
+        var loaded = new List<string>();
+        SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);
+        var s = new OutlierScene().Start();
+        AudioSource music = s.heavy.GetComponent<AudioSource>();
+        s.EnterState(5);
+        s.Send("global_tick", 1);
+        s.Send("global_tick", 128);
+        s.FlyTo(0, 2);
+        Player.Run(5f);
+        Assert.True(s.portals.armed);
+
+        s.Send("global_tick", 129);
+        Player.Run(1f);
+        Assert.Equal(s.instructions.t_ExitSequence, s.instructionText.text);
+        Player.Run(3f);
+        Assert.True(music.volume < 1f);
+        Assert.False(s.Logged("Exception"));
+        Assert.Equal(new[] { Main.BootScene }, loaded);
+        Main.ReportBootloaderReady();
+        Player.Step();
+        Assert.Equal(new[] { Main.BootScene, "Menu" }, loaded);
+    }
+
+    [Fact]
+    public void TheControllerRaySteersTheRigWithinItsLimits() {
+        var s = new OutlierScene().Start();
+        s.steering.tiltScale = 1f;
+        s.EnterState(1);
+        s.FlyTo(0, 10);
+
+        GvrController.Orientation = Quaternion.Euler(-20f, 30f, 0f);
+        Player.Step();
+        Assert.True(s.cameraGroup.transform.localPosition.y > 10f);
+        Assert.NotEqual(Quaternion.identity, s.cameraGroup.transform.localRotation);
+        Assert.False(s.borderGrid.gridObject.activeSelf);
+
+        Player.Run(3f);
+        Vector3 rig = s.cameraGroup.transform.localPosition;
+        Assert.InRange(rig.x, 15f, 20f);
+        Assert.InRange(rig.y, 30f, 42f);
+        Assert.Equal(Mathf.InverseLerp(2f, 42f, rig.y), s.steering.normalisedHeight, 3);
+        Assert.True(s.borderGrid.gridObject.activeSelf);
+        Assert.True(s.borderGrid.gridMaterial.GetColor("_Color").a > 0f);
+        Assert.True(s.borderGrid.particles.isPlaying);
+        Assert.Equal(22f, s.borderGrid.gridObject.transform.position.x);
+    }
+
+    [Fact]
+    public void ReducedMotionKeepsTheRigLevelAndSlowsTheWorld() {
+        PlayerPrefs.SetInt("reducedMotion", 1);
+        var s = new OutlierScene().Start();
+        s.steering.tiltScale = 1f;
+        GvrController.Orientation = Quaternion.Euler(-20f, 0f, 0f);
+        s.FlyTo(0, 10);
+        Player.Step();
+        Assert.True(s.cameraGroup.transform.localPosition.y > 10f);
+        Assert.Equal(Quaternion.identity, s.cameraGroup.transform.localRotation);
+        Assert.Equal(0.08f, s.main.GetSpeed(), 5);
+
+        s.main.cameraIsUnderwater = true;
+        Assert.Equal(0.016f, s.main.GetSpeed(), 5);
+    }
+
+    [Theory]
+    [InlineData(1, Param.Build_2, 0.5f, 0.15f)]
+    [InlineData(2, Param.Build_3, 0.5f, 0.25f)]
+    [InlineData(3, Param.Build_4, 1f, 0.35f)]
+    [InlineData(4, Param.Build_5, 1.5f, 0.45f)]
+    [InlineData(5, Param.Build_outro, 2f, 0.55f)]
+    public void EachStageBuildsItsMusicFromTheHeight(int stage, Param build, float value, float progress) {
+        var s = new OutlierScene().Start();
+        s.EnterState(stage);
+        s.Send("global_tick", 128);
+        s.FlyTo(0, 22);
+        Player.Run(6f);
+
+        Assert.Equal(value, s.Received(build), 2);
+        Assert.Equal(progress, s.main.mainProgress, 2);
+    }
+}
