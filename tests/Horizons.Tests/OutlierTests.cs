@@ -148,4 +148,90 @@ public class OutlierTests {
         Assert.Equal(value, s.Received(build), 2);
         Assert.Equal(progress, s.main.mainProgress, 2);
     }
+
+    static Material Pass(GPUBoidsSource flock, string material) =>
+        (Material)typeof(GPUBoidsSource).GetField(material, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(flock);
+
+    [Fact]
+    public void HoldingTheClickGathersTheCapturedGroupsAtThePointedSpot() {
+        var s = new OutlierScene().Start();
+        s.EnterState(1);
+        s.FlyTo(0, 10);
+        Vector3 home = s.groups.groups[0].transform.position;
+
+        GvrController.TouchPos = new Vector2(0.5f, 0f);
+        GvrController.ClickButton = true;
+        Player.Run(1f);
+
+        Assert.True(s.groups.attractorEnabled);
+        Assert.Equal(40f, s.groups.attractorPosition.z, 3);
+        Assert.Equal(10f, s.groups.attractorPosition.y, 3);
+        Assert.Equal(1f, s.boidTexture.sourceCrossfade);
+        Assert.Equal(s.groups.attractorPosition, s.trail.trailTransform.position);
+        Assert.True(Vector3.Distance(s.groups.groups[0].transform.position, home) > 10f);
+        Assert.Equal(home, s.groups.groups[1].transform.position);
+        Material sky = s.main.sky.GetComponent<MeshRenderer>().material;
+        Assert.Equal((Vector4)s.groups.attractorPosition, sky.GetVectorArray("_LightPositions")[0]);
+        Material velocities = Pass(s.boids, "updateVelocitiesMaterial");
+        Assert.Equal(s.groups.groups[0].sourceBlend, velocities.GetFloatArray("_GroupBlend")[0]);
+        Assert.True(s.groups.groups[0].sourceBlend > 0.3f);
+        Assert.Same(s.attractor.positionTexture, velocities.GetTexture("_sourceBTexture"));
+        Assert.Same(s.flocking.positionTexture, velocities.GetTexture("_sourceATexture"));
+
+        GvrController.ClickButton = false;
+        Player.Step();
+        Assert.False(s.groups.attractorEnabled);
+        Assert.Equal(0f, s.boidTexture.sourceCrossfade);
+        Assert.True(s.boids.sourceBWeight < 0f);
+        Assert.False(s.Logged("Exception"));
+    }
+
+    [Fact]
+    public void TwistingTheHeldFlockChangesItsSynthShapeAndColour() {
+        var s = new OutlierScene().Start();
+        s.EnterState(2);
+        s.main.stage2.effectTwistScale = 0.25f;
+        GvrController.ClickButton = true;
+        GvrController.IsTouching = true;
+        Player.Step();
+        GvrController.Orientation = Quaternion.Euler(0f, 0f, 90f);
+        Player.Run(2f);
+
+        float twist = Mathf.Sin(0.25f * Mathf.PI);
+        Assert.Equal(twist, s.swells.attractorMode, 3);
+        Assert.Equal(1f, s.swells.bang);
+        Assert.Equal(twist * twist, s.Received(Param.Boid), 3);
+        Assert.Equal(s.main.stage2.attractorColorGradient.Evaluate(twist), s.groups.attractorLightColor);
+        Assert.Equal(2f * twist, s.boidsGPU.sourceTransformB.transform.localScale.x, 2);
+        Assert.Equal(twist * 0.1f, s.boidsGPU.sizeVariationAmplitude, 3);
+
+        GvrController.ClickButton = false;
+        Player.Run(0.1f);
+        Assert.Equal(0f, s.swells.bang);
+    }
+
+    [Fact]
+    public void AnimationsLightsOceanAndPalettesFollowTheProgress() {
+        var s = new OutlierScene().Start();
+        s.EnterState(1);
+        s.FlyTo(0, 22);
+        Player.Run(1f);
+
+        Assert.Equal(0.15f, s.main.mainProgress, 4);
+        AnimatorStateInfo played = s.animator.GetCurrentAnimatorStateInfo(0);
+        Assert.True(played.IsName("main"));
+        Assert.Equal(s.main.mainProgress, played.normalizedTime);
+        Material sky = s.main.sky.GetComponent<MeshRenderer>().material;
+        Assert.Equal(s.main.stage1.bottomSkyColor.Evaluate(0.15f), sky.GetColor("_BottomSkyColor"));
+        Assert.Equal(15f, s.ocean.GetComponent<MeshRenderer>().material.GetFloat("_Front"), 3);
+        Assert.Equal(s.main.stage1.GetColor(1), s.poles.poles[1].color);
+        Assert.Equal(2f, s.sands.GetComponent<MeshRenderer>().material.GetMatrix("_NormalColourMatrix").m00, 3);
+
+        Input.PressKey(KeyCode.LeftShift);
+        Input.PressKey(KeyCode.T);
+        Player.Step();
+        s.FlyTo(0, 42);
+        Assert.False(s.main.ANIMATOR_ACTIVE);
+        Assert.Equal(0.15f, s.animator.GetCurrentAnimatorStateInfo(0).normalizedTime, 4);
+    }
 }
