@@ -28,6 +28,9 @@ public class BonoboAmbienceAudio : MonoBehaviour
 
 	void Update()
 	{
+		// Once faded out, the sources are left to their fade.
+		if (!animatorControlled) return;
+
 		if (animatorControlled)
 		{
 			// Each frame covers 10% of the remaining gap, so easing speed depends on frame rate;
