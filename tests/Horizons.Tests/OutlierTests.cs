@@ -234,4 +234,75 @@ public class OutlierTests {
         Assert.False(s.main.ANIMATOR_ACTIVE);
         Assert.Equal(0.15f, s.animator.GetCurrentAnimatorStateInfo(0).normalizedTime, 4);
     }
+
+    [Fact]
+    public void TheTutorialGuidesThePlayerThroughTheFirstStages() {
+        var s = new OutlierScene().Start(tutorial: true);
+        BonoboInstructions t = s.instructions;
+        s.EnterState(0);
+        Assert.True(s.steering.freezeX);
+        Assert.Equal(0f, s.flowLines.lineWidth);
+
+        Player.Run(4f);
+        Assert.Equal(t.t_PointLeftRight, s.instructionText.text);
+        Assert.False(s.steering.freezeX);
+        Assert.Equal(Vector3.one, t.controllerGO.transform.localScale);
+        Assert.Equal(0.4f, s.main.intro.targetProgress, 3);
+
+        Player.Run(10f);
+        Assert.False(t.controllerGO.activeSelf);
+        Assert.Equal(t.t_Portals, s.instructionText.text);
+        Assert.Equal(0.06f, s.main.mainProgress, 2);
+        Player.Run(1f);
+        Assert.Equal(1f, s.heavy.reso_master);
+
+        GvrController.IsTouching = true;
+        Player.Step();
+        GvrController.IsTouching = false;
+        Player.Step();
+        Assert.Equal(1u, s.Sent(Ev.Touchup));
+
+        s.EnterState(1);
+        Player.Run(5f);
+        Assert.Equal(t.t_GatherFlock, s.instructionText.text);
+        Assert.True(t.controllerGO.activeSelf);
+
+        GvrController.ClickButton = true;
+        Player.Run(5f);
+        Assert.Equal(t.t_twistController, s.instructionText.text);
+        GvrController.IsTouching = true;
+        Player.Step();
+        GvrController.Orientation = Quaternion.Euler(0f, 0f, 90f);
+        Player.Run(10f);
+        Assert.Equal("", s.instructionText.text);
+        Assert.Equal(Vector3.zero, t.controllerGO.transform.localScale);
+
+        GvrController.ClickButton = false;
+        Player.Run(5f);
+        Assert.Equal(t.t_TiltUp, s.instructionText.text);
+        Player.Run(12f);
+        Assert.Equal(t.t_Flow, s.instructionText.text);
+        Assert.Equal(0.8f, s.main.intro.targetProgress, 3);
+        Assert.Equal(0.5f, s.flowLines.lineWidth, 3);
+        s.FlyTo(0, 25);
+        Player.Run(7f);
+        Assert.Equal("", s.instructionText.text);
+        Assert.False(s.Logged("Exception"));
+    }
+
+    [Fact]
+    public void TheFourthStageAsksThePlayerToDiveUntilTheyDo() {
+        var s = new OutlierScene().Start();
+        s.steering.yLimitLow = -30;
+        s.EnterState(4);
+        s.FlyTo(0, 10);
+        Player.Run(11f);
+        Assert.Equal(-999f, s.steering.temporaryYLimitLow);
+        Assert.Equal(s.instructions.t_Ocean, s.instructionText.text);
+
+        s.FlyTo(0, -10);
+        Player.Run(1f);
+        Assert.True(s.main.stage4.hasDived);
+        Assert.Equal("", s.instructionText.text);
+    }
 }

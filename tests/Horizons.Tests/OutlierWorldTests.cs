@@ -118,7 +118,9 @@ public class OutlierWorldTests {
 
         s.lights.attractorCrossfadeSpeed = 0f;
         s.lights.attractorCrossfade = 0.25f;
-        Player.Step();
+        s.poles.poles[0].z = s.poles.poles[1].z = 60f;
+        Player.Run(0.1f);
+        Assert.True(s.poles.poles[0].light.color.magnitude > 0.1f);
         Vector4 halved = (Vector4)(s.poles.poles[0].light.color * 0.5f);
         Vector4 dimmed = (Vector4)(s.poles.poles[1].light.color * (1f - 0.25f * s.lights.attractorModePoleDimAmount));
         Assert.True(Gap(halved, sky.GetVectorArray("_LightColors")[0]) < 0.01f);

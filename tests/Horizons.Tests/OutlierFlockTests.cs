@@ -1,0 +1,172 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+public class OutlierFlockTests {
+    readonly BoidParams boidParams;
+    readonly ParticleSystem debug;
+    readonly SphericalGPUBoids leader;
+
+    public OutlierFlockTests() {
+        Player.Reset();
+        boidParams = new GameObject("BoidParams").AddComponent<BoidParams>();
+        boidParams.NUM_BOIDS = 16;
+        boidParams.WORLD_SIZE = boidParams.SPAWN_SIZE = Vector3.one * 10;
+        debug = new GameObject("Debug").AddComponent<ParticleSystem>();
+        leader = Flock<SphericalGPUBoids>();
+        leader.sphereRadius = 5;
+    }
+
+    T Flock<T>() where T : GPUBoidsSource {
+        var go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T flock = go.AddComponent<T>();
+        flock.boidParams = boidParams;
+        flock.debugPSystem = debug;
+        flock.childSimulations = new List<GPUBoidsSource>();
+        flock.updatePositionsShader = flock.updateVelocitiesShader = flock.updateNormalsShader = OutlierScene.Shader;
+        return flock;
+    }
+
+    static Transform At(float x) {
+        var t = new GameObject("Point").transform;
+        t.position = new Vector3(x, 1, 2);
+        return t;
+    }
+
+    GPUBoidsSource Build(string kind) {
+        switch (kind) {
+            case "Spherical": return leader;
+            case "Curl": return Flock<CurlGPUBoids>();
+            case "Grid": return Flock<GridGPUBoids>();
+            case "SingleSpiral": { var f = Flock<SingleSpiralGPUBoids>(); return f; }
+            case "MultiSpiral": return Flock<MultiSpiralGPUBoids>();
+            case "Following": { var f = Flock<FollowingGPUBoids>(); f.leaderSystem = leader; return f; }
+            case "SphereFollowing": { var f = Flock<SphereFollowingGPUBoids>(); f.leaderSystem = leader; return f; }
+            case "Path": { var f = Flock<PathGPUFlockingBoids>(); f.path = new List<Transform> { At(0), At(5), At(10) }; return f; }
+            case "Offsetting": { var f = Flock<OffsettingGPUBoids>(); f.sourceBoids = leader; f.offsetTransforms = new List<Transform> { At(0), At(5) }; return f; }
+            case "SimpleOffset": { var f = Flock<SimpleOffsetGPUBoids>(); f.sourceBoids = leader; f.offsetTransform = At(3); return f; }
+            case "Animated": { var f = Flock<AnimatedGPUBoids>(); f.animationSourceObject = At(1).gameObject; f.historyLength = 2; return f; }
+            default: { var f = Flock<BonoboidsFormationGenerator>(); f.formationType = BonoboFormationType.Grid; f.size = new Vector3(4, 2, 6); return f; }
+        }
+    }
+
+    static float[] Read(RenderTexture texture) {
+        var t = new Texture2D(texture.width, texture.height, TextureFormat.RGBAFloat, false);
+        RenderTexture.active = texture;
+        t.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
+        RenderTexture.active = null;
+        return GPUtils.GPUtils.bytesToFloats(t.GetRawTextureData());
+    }
+
+    static Material Pass(GPUBoidsSource flock, string material) =>
+        (Material)typeof(GPUBoidsSource).GetField(material, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(flock);
+
+    void Wake(GPUBoidsSource flock) {
+        leader.gameObject.SetActive(true);
+        flock.gameObject.SetActive(true);
+        Player.Step();
+    }
+
+    [Theory]
+    [InlineData("Spherical")]
+    [InlineData("Curl")]
+    [InlineData("Grid")]
+    [InlineData("SingleSpiral")]
+    [InlineData("MultiSpiral")]
+    [InlineData("Following")]
+    [InlineData("SphereFollowing")]
+    [InlineData("Path")]
+    [InlineData("Offsetting")]
+    [InlineData("SimpleOffset")]
+    [InlineData("Animated")]
+    [InlineData("Formation")]
+    public void EachFlockSourceSeedsItsFloatTexturesAndStepsEachFrame(string kind) {
+        GPUBoidsSource flock = Build(kind);
+        Wake(flock);
+
+        Assert.Equal(4, flock.positionTexture.width);
+        Assert.Equal(flock.getPositionData(), Read(flock.positionTexture));
+        RenderTexture seeded = flock.positionTexture;
+
+        flock.UpdateSim(1f);
+        if (kind == "Formation") {
+            Assert.Equal(Read(seeded), Read((RenderTexture)typeof(GPUBoidsSource).GetField("positionTextureTemp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(flock)));
+        } else {
+            Assert.NotSame(seeded, flock.positionTexture);
+            Assert.Equal(seeded.width, flock.positionTexture.width);
+            Assert.Equal(1f, Pass(flock, "updatePositionsMaterial").GetFloat("_NormalisedDeltaTime"));
+        }
+    }
+
+    [Fact]
+    public void PathFlocksStartAlongTheirPathFacingUp() {
+        var path = (PathGPUFlockingBoids)Build("Path");
+        Wake(path);
+
+        float[] positions = Read(path.positionTexture), normals = Read(path.normalsTexture);
+        for (int i = 0; i < 16; i++) {
+            Assert.Equal(path.path[i * 3 / 16].position.x, positions[i * 4]);
+            Assert.Equal(i / 16f, positions[i * 4 + 3]);
+            Assert.Equal(new[] { 0f, 1f, 0f }, normals.Skip(i * 4).Take(3));
+        }
+    }
+
+    [Fact]
+    public void FormationsComeOutWithinTheirSize() {
+        var formation = (BonoboidsFormationGenerator)Build("Formation");
+        Wake(formation);
+
+        float[] positions = Read(formation.positionTexture);
+        for (int i = 0; i < 16; i++) {
+            Assert.InRange(positions[i * 4], -2f, 2f);
+            Assert.InRange(positions[i * 4 + 2], -3f, 3f);
+            Assert.Equal(1f, positions[i * 4 + 3]);
+        }
+    }
+
+    [Fact]
+    public void AnimatedFlocksSettleOnTheirHomeGrid() {
+        var animated = (AnimatedGPUBoids)Build("Animated");
+        animated.clusterFeather = 0f;
+        Wake(animated);
+        Player.Run(0.1f);
+
+        animated.UpdateSim(1f);
+        Texture home = Pass(animated, "updatePositionsMaterial").GetTexture("_homePositions");
+        float[] homes = GPUtils.GPUtils.bytesToFloats(((Texture2D)home).GetRawTextureData());
+        Assert.All(homes.Where((v, i) => i % 4 < 3), v => Assert.InRange(v, -1f, 1f));
+    }
+
+    [Theory]
+    [InlineData(OffsettingGPUBoids.MappingMode.WorldPosition)]
+    [InlineData(OffsettingGPUBoids.MappingMode.Decimation)]
+    public void EachBoidIsCopiedThroughOneOfTheOffsets(OffsettingGPUBoids.MappingMode mode) {
+        var offsetting = (OffsettingGPUBoids)Build("Offsetting");
+        offsetting.mappingMode = mode;
+        Wake(offsetting);
+
+        float[] mapping = GPUtils.GPUtils.bytesToFloats(offsetting.offsetMappingTexture.GetRawTextureData());
+        float[] offsets = mapping.Where((v, i) => i % 4 == 0).Distinct().OrderBy(v => v).ToArray();
+        Assert.Equal(new[] { 0f, 0.5f }, offsets);
+    }
+
+    [Fact]
+    public void TheDrawnFlockTakesOverANewSourceFromWhereTheBoidsAre() {
+        var s = new OutlierScene().Start();
+        Player.Step();
+        float[] boids = Read(s.boids.positionTexture);
+
+        s.boids.SetSourceA(MultiGPUBoids.SourceType.RaveSpherical);
+        Assert.Same(s.rave, s.boids.sourceA);
+        Assert.Equal(boids, Read(s.rave.positionTexture));
+        Assert.True(s.rave.simulationEnabled);
+        Assert.False(s.flocking.simulationEnabled);
+        RenderTexture rave = s.rave.positionTexture;
+        Player.Step();
+        Assert.NotSame(rave, s.rave.positionTexture);
+    }
+}
