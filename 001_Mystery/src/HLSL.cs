@@ -22,12 +22,9 @@ public struct float3 {
     public float3 zxy => new float3(z, x, y);
     public float4 yyyy => new float4(y, y, y, y);
 
-    public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
     public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
-    public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
     public static float3 operator +(float3 a, float b) => new float3(a.x + b, a.y + b, a.z + b);
-    public static float3 operator -(float3 a, float b) => new float3(a.x - b, a.y - b, a.z - b);
     public static float3 operator -(float a, float3 b) => new float3(a - b.x, a - b.y, a - b.z);
     public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
     public static float3 operator *(float a, float3 b) => b * a;

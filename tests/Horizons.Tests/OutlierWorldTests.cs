@@ -187,4 +187,24 @@ public class OutlierWorldTests {
         Assert.Equal(1f, s.main.speedMultiplier);
         Assert.Equal(0.005f, s.jellyfish.speedScale);
     }
+
+    [Fact]
+    public void PolesStandOnTheHighestSurfaceUnderThem() {
+        var s = new OutlierScene().Start();
+        s.EnterState(1);
+        BonoboPoles.Pole pole = s.poles.poles[2];
+        Player.Step();
+        Vector3 onSands = new Vector3(pole.x, s.sands.EvaluateHeight(pole.x, pole.z), pole.z) + s.sands.EvaluateNormal(pole.x, pole.z) * pole.height;
+        Assert.True((onSands - pole.light.position).magnitude < 0.001f);
+
+        s.EnterState(4);
+        pole.terrainHeight = 30f;
+        Player.Step();
+        Assert.Equal(new Vector3(pole.x, 30f + pole.height, pole.z), pole.light.position);
+
+        pole.terrainHeight = -30f;
+        Player.Step();
+        Vector3 onOcean = new Vector3(pole.x, s.ocean.EvaluateHeight(pole.x, pole.z), pole.z) + s.ocean.EvaluateNormal(pole.x, pole.z) * pole.height;
+        Assert.True((onOcean - pole.light.position).magnitude < 0.001f);
+    }
 }
