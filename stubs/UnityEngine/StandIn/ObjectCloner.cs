@@ -55,7 +55,7 @@ namespace UnityEngine.StandIn {
         }
 
         static bool Serialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
+            !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 
         static void CopySerialized(MonoBehaviour source, Object target) {
             foreach (FieldInfo f in Fields(source.GetType(), typeof(MonoBehaviour)).Where(Serialized))
@@ -101,7 +101,7 @@ namespace UnityEngine.StandIn {
             }
             if (vt.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(vt)) {
                 object result = vt.IsValueType ? value : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(vt);
-                foreach (FieldInfo f in Fields(vt, null).Where(f => !f.IsNotSerialized))
+                foreach (FieldInfo f in Fields(vt, null).Where(f => !f.IsDefined(typeof(NonSerializedAttribute), false)))
                     if (TryCopy(f.GetValue(value), f.FieldType, out object e)) f.SetValue(result, e);
                 copy = result;
                 return true;
