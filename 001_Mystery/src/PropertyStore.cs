@@ -3,12 +3,15 @@ using System;
 namespace MonsterLove.Data {
 
     /// <summary>
-    /// An observable value: setting a different value calls every bound handler, and Bind calls
-    /// the new handler at once with the current value, so views start in step with their model.
+    /// An observable value: every assignment calls every bound handler, even with the same value,
+    /// so views that step each frame follow it, and Bind calls the new handler at once with the
+    /// current value, so views start in step with their model. A store bound to another follows it.
     /// </summary>
     public class PropertyStore<T> {
         T value;
         event Action<T> changed;
+
+        public PropertyStore() { }
 
         public PropertyStore(T initialValue) {
             value = initialValue;
@@ -17,7 +20,6 @@ namespace MonsterLove.Data {
         public T Value {
             get { return value; }
             set {
-                if (Equals(this.value, value)) return;
                 this.value = value;
                 if (changed != null) changed(value);
             }
@@ -30,6 +32,18 @@ namespace MonsterLove.Data {
 
         public void Unbind(Action<T> handler) {
             changed -= handler;
+        }
+
+        public void Bind(PropertyStore<T> target) {
+            Bind(target.Set);
+        }
+
+        public void Unbind(PropertyStore<T> target) {
+            Unbind(target.Set);
+        }
+
+        void Set(T newValue) {
+            Value = newValue;
         }
     }
 }

@@ -31,9 +31,9 @@ public class TortanorFlameManager : MonoBehaviour {
 
   // i don't like this, but don't feel like hooking up state
   private void Update() {
-    // Respawns a flame only in chapter mode, with the controller in Init and progress below 1,
+    // Respawns a flame only in chapter mode, with the controller in Idle and progress below 1,
     // while no flame exists and respawn is allowed.
-    if (manager.IsInChapterMode && controller.state.Value == TortanorStillnessController.States.Init && model.progress.Value < 1f) {
+    if (manager.IsInChapterMode && controller.state.Value == TortanorStillnessController.States.Idle && model.progress.Value < 1f) {
       if (flames.Count < 1 && allowRespawn) {
         viewModel.RequestRespawn();
       }

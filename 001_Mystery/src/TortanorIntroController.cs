@@ -64,6 +64,7 @@ public class TortanorIntroController : MonoBehaviour
 
     private void Active_Enter()
     {
+        runes.IntroComplete += OnIntroComplete;
         // Fixed three-second delay; the duration field is not used for this.
         DOVirtual.DelayedCall(3.0f, () =>
         {

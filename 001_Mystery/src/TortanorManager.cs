@@ -175,7 +175,7 @@ public class TortanorManager : MonoBehaviour {
         model.chapterTransition.Value = 0.0f;
     }
 
-    void StillnessExit() {
+    void Stillness_Exit() {
         stillness.Complete -= Stillness_OnComplete;
     }
 

@@ -120,7 +120,7 @@ public class TortanorModel : MonoBehaviour {
             return;
         }
 
-		EventExtensions.Dispatch (ChannelValueChanged, Mathf.Abs(channels[channel].Value - value));
+		ExtensionMethods.Dispatch (ChannelValueChanged, Mathf.Abs(channels[channel].Value - value));
 
         channels[channel].Value = value;
 

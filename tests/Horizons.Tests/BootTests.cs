@@ -80,7 +80,7 @@ public class BootTests {
     }
 
     [Fact]
-    public void PropertyStoreBindsWithTheCurrentValueAndReportsOnlyChanges() {
+    public void PropertyStoreBindsWithTheCurrentValueAndReportsEveryAssignment() {
         var store = new PropertyStore<string>("a");
         var seen = new List<string>();
         System.Action<string> handler = seen.Add;
@@ -91,6 +91,6 @@ public class BootTests {
         store.Unbind(handler);
         store.Value = "c";
 
-        Assert.Equal(new[] { "a", "b" }, seen);
+        Assert.Equal(new[] { "a", "a", "b" }, seen);
     }
 }

@@ -15,6 +15,7 @@ namespace UnityEngine
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Sqrt(float f) => MathF.Sqrt(f);
         public static float Pow(float f, float p) => MathF.Pow(f, p);
+        public static float Exp(float power) => MathF.Exp(power);
 
         public static float Abs(float f) => MathF.Abs(f);
         public static int Abs(int value) => Math.Abs(value);
