@@ -21,6 +21,7 @@ class TortanorScene {
     public TortanorChapter2Controller chapter2;
     public TortanorChapter3Controller chapter3;
     public readonly TortanorXYPanel[,] panels = new TortanorXYPanel[3, 5];
+    public readonly TortanorChapterBaseView[] views = new TortanorChapterBaseView[3];
     public TortanorFlameManager flames;
     public TortanorFlameHint flameHint;
     public Hv_horizons_tortanor_AudioLib music;
@@ -119,7 +120,9 @@ class TortanorScene {
         var view = Add<T>(root, "View" + (c + 1), Vector3.zero);
         view.model = model;
         view.chapter = (TortanorModel.Chapters)(c + 1);
-        for (int i = 0; i < 5; i++) {
+        views[c] = view;
+        // Chapter 2 uses four panels.
+        for (int i = 0; i < (c == 1 ? 4 : 5); i++) {
             var panel = Add<TortanorXYPanel>(view.gameObject, "Hotspot" + (i + 1), new Vector3(-4f + 2f * i, 2.5f + c, 6f));
             panel.mode = TortanorXYPanel.Modes.XY;
             panel.maxOffset = 0.5f;
@@ -144,8 +147,7 @@ class TortanorScene {
         view.hotspot2 = panels[c, 1];
         view.hotspot3 = panels[c, 2];
         view.hotspot4 = panels[c, 3];
-        // Chapter 2 uses four panels: its fifth is left unassigned.
-        if (c != 1) view.hotspot5 = panels[c, 4];
+        view.hotspot5 = panels[c, 4];
     }
 
     GameObject FlamePrefab() {
@@ -274,6 +276,31 @@ class TortanorScene {
         Point(TargetAt);
         GvrController.Gyro = Vector3.zero;
         Player.Run(3f);
+    }
+
+    // Picks up the first flame, carries it to a chapter's panel and lets go, then waits while it
+    // flies there and lights the panel.
+    public void Ignite(int chapter, int panel) {
+        Point(flames.flames[0].transform.position);
+        Player.Step();
+        GvrController.ClickButton = true;
+        Player.Step();
+        Point(Trigger(chapter, panel).transform.position);
+        Player.Run(0.5f);
+        GvrController.ClickButton = false;
+        Player.Run(2f);
+    }
+
+    // Takes hold of a lit panel's handle, points at a place for a second and lets go.
+    public static void Drag(TortanorTrigger trigger, Vector3 to) {
+        Point(trigger.transform.position);
+        Player.Step();
+        GvrController.ClickButton = true;
+        Player.Step();
+        Point(to);
+        Player.Run(1f);
+        GvrController.ClickButton = false;
+        Player.Step();
     }
 
     public TortanorTrigger Trigger(int chapter, int panel) => panels[chapter - 1, panel - 1].GetComponentInChildren<TortanorTrigger>(true);
