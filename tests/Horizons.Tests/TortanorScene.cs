@@ -23,6 +23,7 @@ class TortanorScene {
     public readonly TortanorXYPanel[,] panels = new TortanorXYPanel[3, 5];
     public readonly TortanorChapterBaseView[] views = new TortanorChapterBaseView[3];
     public TortanorFlameManager flames;
+    public TortanorChapterHint hint;
     public TortanorFlameHint flameHint;
     public Hv_horizons_tortanor_AudioLib music;
     public Hv_horizons_tortanor_noise_AudioLib noise;
@@ -174,8 +175,9 @@ class TortanorScene {
     }
 
     void BuildHint(GameObject root) {
-        var hint = Add<TortanorChapterHint>(root, "Hint", Vector3.zero);
+        hint = Add<TortanorChapterHint>(root, "Hint", Vector3.zero);
         hint.model = model;
+        hint.channelActivityThreshold = 1f;
         hint.flameManager = flames;
         hint.firstTrigger = panels[0, 0].GetComponentInChildren<TortanorTrigger>(true).transform;
         hintText = Add<TextMeshPro>(root, "HintText", Vector3.zero);
