@@ -12,13 +12,6 @@ public class TortanorRuleTests {
         Application.logMessageReceived += (message, stack, type) => log.Add(message);
     }
 
-    static TortanorScene ChapterOne() {
-        var scene = new TortanorScene();
-        Player.Run(3f);
-        TortanorScene.PassStillness();
-        return scene;
-    }
-
     [Fact]
     public void AControlCountsOnceAboveItsThresholdInItsChaptersSlot() {
         var model = new GameObject("Model").AddComponent<TortanorModel>();
@@ -76,7 +69,7 @@ public class TortanorRuleTests {
 
     [Fact]
     public void AFlameDroppedOffAPanelOrOnALitOneStaysToBePickedUpAgain() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         scene.Ignite(1, 1);
         Player.Run(4f);
         Transform panel = scene.panels[0, 0].transform;
@@ -90,10 +83,7 @@ public class TortanorRuleTests {
         Assert.Equal(TortanorFlame.States.Over, flame.state.Value);
         Assert.Equal(TortanorTrigger.States.Out, scene.Trigger(1, 1).state.Value);
 
-        TortanorScene.Point(flame.transform.position);
-        Player.Step();
-        GvrController.ClickButton = true;
-        Player.Step();
+        TortanorScene.Hold(flame.transform.position);
         Assert.Equal(TortanorFlame.States.Selected, flame.state.Value);
         TortanorScene.Point(new Vector3(-5f, -3f, 5f));
         Player.Step();
@@ -104,12 +94,9 @@ public class TortanorRuleTests {
 
     [Fact]
     public void AFlameLeftAloneAfterBeingHeldBurnsOutAndANewOneSpawns() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         TortanorFlame flame = scene.flames.flames[0];
-        TortanorScene.Point(flame.transform.position);
-        Player.Step();
-        GvrController.ClickButton = true;
-        Player.Step();
+        TortanorScene.Hold(flame.transform.position);
         TortanorScene.Point(new Vector3(-5f, -3f, 5f));
         Player.Step();
         GvrController.ClickButton = false;
@@ -142,7 +129,7 @@ public class TortanorRuleTests {
 
     [Fact]
     public void MalformedLightMessagesAreLoggedAndLightNothing() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         System.IntPtr patch = Patch.Of(scene.music);
         Patch.hv_standin_send(patch, "light_x", 1f);
         Patch.hv_standin_send(patch, "light_16", 1f);
@@ -155,7 +142,7 @@ public class TortanorRuleTests {
 
     [Fact]
     public void ThePlantsFollowTheChannelsOfTheCurrentChapterOnly() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         var env = Object.FindObjectOfType<TortanorEnvViewModel>();
         scene.model.SetChannel(1, 0.4f);
         Assert.Equal(0.4f, env.mushrooms.Value);

@@ -266,6 +266,14 @@ class TortanorScene {
         GvrController.Orientation = Quaternion.LookRotation(at);
     }
 
+    // Points at what is there and presses the button, holding it down.
+    public static void Hold(Vector3 at) {
+        Point(at);
+        Player.Step();
+        GvrController.ClickButton = true;
+        Player.Step();
+    }
+
     public static void Click() {
         GvrController.ClickButton = true;
         Player.Step();
@@ -280,13 +288,18 @@ class TortanorScene {
         Player.Run(3f);
     }
 
+    // Runs the intro and the first gate, to the start of chapter 1.
+    public static TortanorScene AtChapterOne() {
+        var scene = new TortanorScene();
+        Player.Run(3f);
+        PassStillness();
+        return scene;
+    }
+
     // Picks up the first flame, carries it to a chapter's panel and lets go, then waits while it
     // flies there and lights the panel.
     public void Ignite(int chapter, int panel) {
-        Point(flames.flames[0].transform.position);
-        Player.Step();
-        GvrController.ClickButton = true;
-        Player.Step();
+        Hold(flames.flames[0].transform.position);
         Point(Trigger(chapter, panel).transform.position);
         Player.Run(0.5f);
         GvrController.ClickButton = false;
@@ -295,10 +308,7 @@ class TortanorScene {
 
     // Takes hold of a lit panel's handle, points at a place for a second and lets go.
     public static void Drag(TortanorTrigger trigger, Vector3 to) {
-        Point(trigger.transform.position);
-        Player.Step();
-        GvrController.ClickButton = true;
-        Player.Step();
+        Hold(trigger.transform.position);
         Point(to);
         Player.Run(1f);
         GvrController.ClickButton = false;

@@ -82,20 +82,12 @@ public class TortanorTests {
         Assert.Equal(TortanorFlame.States.Out, scene.flames.flames[0].state.Value);
     }
 
-    // Runs the intro and the first gate, to the start of chapter 1.
-    static TortanorScene ChapterOne() {
-        var scene = new TortanorScene();
-        Player.Run(3f);
-        TortanorScene.PassStillness();
-        return scene;
-    }
-
     bool[] Shown(TortanorScene scene, int chapter) =>
         Enumerable.Range(0, 5).Select(i => scene.panels[chapter - 1, i]).Where(p => p != null).Select(p => p.gameObject.activeSelf).ToArray();
 
     [Fact]
     public void ChapterOneRevealsItsControlsInThreeActsAndCompletesWithAllFive() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         var view = scene.views[0];
         Player.Run(3.5f);
         Assert.Equal(new[] { true, false, false, false, false }, Shown(scene, 1));
@@ -150,7 +142,7 @@ public class TortanorTests {
 
     [Fact]
     public void AFlameCarriedToAPanelFliesInAndLightsIt() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         TortanorFlame flame = scene.flames.flames[0];
         TortanorTrigger trigger = scene.Trigger(1, 1);
         var states = new List<TortanorFlame.States>();
@@ -170,7 +162,7 @@ public class TortanorTests {
 
     [Fact]
     public void DraggingALitPanelSetsItsChannelInTheModelAndThePatch() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         scene.Ignite(1, 1);
         TortanorTrigger trigger = scene.Trigger(1, 1);
         Transform panel = scene.panels[0, 0].transform;
@@ -186,7 +178,7 @@ public class TortanorTests {
 
     [Fact]
     public void AfterAChapterThePromptAsksForNextAndAClickOnTheTargetGoesOn() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         scene.chapter1.DebugProgressAll();
         TortanorScene.Point(new Vector3(5f, 0f, 1f));
         Player.Run(1f);
@@ -224,16 +216,13 @@ public class TortanorTests {
 
     [Fact]
     public void TheFirstChapterTeachesPickingUpDroppingAndDragging() {
-        TortanorScene scene = ChapterOne();
+        TortanorScene scene = TortanorScene.AtChapterOne();
         TortanorTrigger trigger = scene.Trigger(1, 1);
         Transform panel = scene.panels[0, 0].transform;
         Player.Run(1f);
         Assert.Equal("pick up", scene.hintText.text);
 
-        TortanorScene.Point(scene.flames.flames[0].transform.position);
-        Player.Step();
-        GvrController.ClickButton = true;
-        Player.Step();
+        TortanorScene.Hold(scene.flames.flames[0].transform.position);
         TortanorScene.Point(trigger.transform.position);
         Player.Run(1f);
         Assert.Equal("", scene.hintText.text);
@@ -273,10 +262,7 @@ public class TortanorTests {
         Assert.All(plays, p => Assert.Equal(4f, p.distance, 3));
 
         TortanorScene.PassStillness();
-        TortanorScene.Point(scene.flames.flames[0].transform.position);
-        Player.Step();
-        GvrController.ClickButton = true;
-        Player.Step();
+        TortanorScene.Hold(scene.flames.flames[0].transform.position);
         TortanorScene.Point(new Vector3(1f, 0f, 5f));
         Player.Step();
         Assert.True(Received(scene.noise, Hv_horizons_tortanor_noise_AudioLib.Parameter.FlameDistance) > 1f);
