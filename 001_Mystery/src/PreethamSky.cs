@@ -3,8 +3,9 @@ using UnityEngine;
 /// <summary>
 /// The sky by Preetham's analytic daylight model: the Perez distribution for the sun at zenith
 /// angle sunTheta and azimuth sunPhi (radians) through a haze of the given turbidity. Each frame it
-/// hands these to the sky shader, projects the model's colour onto the spherical harmonics, scaled
-/// by coefficientsScale, and keeps the sky's mean colour, hue shifted, in averagedSky.
+/// hands these to the sky shader, gives Sky the model's colour to project onto the spherical
+/// harmonics, scaled by coefficientsScale, and keeps the sky's mean colour, hue shifted, in
+/// averagedSky.
 /// </summary>
 public class PreethamSky : Sky {
     public float sunTheta = 1f;
@@ -26,8 +27,18 @@ public class PreethamSky : Sky {
     static readonly float[,] zenithX = { { 0.00166f, -0.00375f, 0.00209f, 0f }, { -0.02903f, 0.06377f, -0.03202f, 0.00394f }, { 0.11693f, -0.21196f, 0.06052f, 0.25886f } };
     static readonly float[,] zenithY = { { 0.00275f, -0.00610f, 0.00317f, 0f }, { -0.04214f, 0.08970f, -0.04153f, 0.00516f }, { 0.15346f, -0.26756f, 0.06670f, 0.26688f } };
 
-    public Vector3 SunDirection {
+    Vector3 SunDirection {
         get { return new Vector3(Mathf.Sin(sunTheta) * Mathf.Cos(sunPhi), Mathf.Cos(sunTheta), Mathf.Sin(sunTheta) * Mathf.Sin(sunPhi)); }
+    }
+
+    Color skySum;
+
+    // Update asks for the sky along each of its sample directions once a frame; the colours are
+    // summed here for their mean, and handed on scaled for the harmonics.
+    protected override Vector3 ComputeSky(Vector3 ray) {
+        Color c = SkyColor(ray);
+        skySum += c;
+        return new Vector3(c.r, c.g, c.b) * coefficientsScale;
     }
 
     void LateUpdate() {
@@ -37,31 +48,17 @@ public class PreethamSky : Sky {
         material.SetFloat("_Brightness", skyboxBrightness);
         material.SetFloat("_HueShift", hueShift);
 
-        Color sum = Color.black;
-        float weight = 4f * Mathf.PI / shSamples.Count * coefficientsScale;
-        for (int i = 0; i < coefficientsR.Count; i++) {
-            coefficientsR[i] = coefficientsG[i] = coefficientsB[i] = 0f;
-        }
-        foreach (SHSample sample in shSamples) {
-            Color c = SkyColor(-sample.direction);
-            sum += c;
-            for (int i = 0; i < coefficientsR.Count; i++) {
-                coefficientsR[i] += c.r * sample.coefficients[i] * weight;
-                coefficientsG[i] += c.g * sample.coefficients[i] * weight;
-                coefficientsB[i] += c.b * sample.coefficients[i] * weight;
-            }
-        }
-        Color mean = sum * (1f / shSamples.Count);
         float h, s, v;
-        Color.RGBToHSV(mean, out h, out s, out v);
+        Color.RGBToHSV(skySum * (1f / shSamples.Count), out h, out s, out v);
         averagedSky = Color.HSVToRGB((h + hueShift) % 1f, s, v);
+        skySum = Color.black;
     }
 
     /// <summary>
     /// The model's linear RGB looking along direction (y up), with the zenith's luminance at
     /// skyboxBrightness; below the horizon it is the horizon's.
     /// </summary>
-    public Color SkyColor(Vector3 direction) {
+    Color SkyColor(Vector3 direction) {
         Vector3 sun = SunDirection;
         float cosTheta = Mathf.Max(direction.normalized.y, 0.01f);
         float gamma = Mathf.Acos(Mathf.Clamp(Vector3.Dot(direction.normalized, sun), -1f, 1f));

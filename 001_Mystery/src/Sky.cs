@@ -147,7 +147,7 @@ public class Sky : MonoBehaviour
         return SH(lFromIndex[index], mFromIndex[index], theta, phi);
     }
 
-    static Vector3 ComputeSky(Vector3 ray)
+    protected virtual Vector3 ComputeSky(Vector3 ray)
     {
         // Maps each direction component from [-1,1] to [0,1]. For example, (0,1,0) becomes
         // (0.5,1,0.5).
