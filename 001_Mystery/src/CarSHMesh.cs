@@ -16,6 +16,20 @@ public class CarSHMesh : MonoBehaviour
 	// Use this for initialization
     void Start()
     {
+		Mesh newMesh = LoadMesh(resourceName, reverseWindingOrder);
+
+		MeshRenderer thisRenderer = this.gameObject.AddComponent<MeshRenderer>();
+		thisRenderer.material = this.material;
+
+        MeshFilter thisFilter = this.gameObject.AddComponent<MeshFilter>();
+		thisFilter.mesh = newMesh;
+    }
+
+    /// <summary>
+    /// The SH mesh of the named resource, its nine coefficients packed into uv0, uv1 and uv2.x.
+    /// </summary>
+    public static Mesh LoadMesh(string resourceName, bool reverseWindingOrder)
+    {
         TextAsset textFile = Resources.Load(resourceName) as TextAsset;
 
 		byte[] fileData = textFile.bytes;
@@ -72,12 +86,7 @@ public class CarSHMesh : MonoBehaviour
 		newMesh.SetUVs(2, finalCoefficientsVec8);
 
 		newMesh.triangles = newTriangles.ToArray();
-
-		MeshRenderer thisRenderer = this.gameObject.AddComponent<MeshRenderer>();
-		thisRenderer.material = this.material;
-
-        MeshFilter thisFilter = this.gameObject.AddComponent<MeshFilter>();
-		thisFilter.mesh = newMesh;
+		return newMesh;
     }
     
     void Update()

@@ -139,38 +139,12 @@ public class SectionCreator : MonoBehaviour
 
     /// <summary>
     /// One section configuration: the SH mesh of the named resource, loaded as CarSHMesh loads
-    /// its own, its nine coefficients packed into uv0, uv1 and uv2.x.
+    /// its own.
     /// </summary>
     private List<Mesh> loadMeshes(string resourceName)
     {
-        TextAsset textFile = Resources.Load(resourceName) as TextAsset;
-        List<SHMesh.MeshVertex> vertices = SHMesh.loadMeshVertices(textFile.bytes, 1f);
-
-        var positions = new List<Vector3>();
-        var normals = new List<Vector3>();
-        var coefficients04 = new List<Vector4>();
-        var coefficients47 = new List<Vector4>();
-        var coefficients8 = new List<Vector4>();
-        var triangles = new List<int>();
-        for (var i = 0; i < vertices.Count; i++)
-        {
-            var c = vertices[i].coefficients;
-            positions.Add(vertices[i].position);
-            normals.Add(vertices[i].normal);
-            coefficients04.Add(new Vector4(c[0], c[1], c[2], c[3]));
-            coefficients47.Add(new Vector4(c[4], c[5], c[6], c[7]));
-            coefficients8.Add(new Vector4(c[8], 0f, 0f, 0f));
-            triangles.Add(i);
-        }
-
-        var mesh = new Mesh();
+        Mesh mesh = CarSHMesh.LoadMesh(resourceName, false);
         mesh.name = resourceName;
-        mesh.vertices = positions.ToArray();
-        mesh.normals = normals.ToArray();
-        mesh.SetUVs(0, coefficients04);
-        mesh.SetUVs(1, coefficients47);
-        mesh.SetUVs(2, coefficients8);
-        mesh.triangles = triangles.ToArray();
         return new List<Mesh> { mesh };
     }
 
