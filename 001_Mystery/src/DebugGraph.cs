@@ -4,7 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The app's debug plotter: keeps values and lines per named graph for the graph renderers.
-/// Values logged without a name go to the graph named after their type, as do lines.
+/// Values logged without a name go to the graph that a renderer shows by default (named after
+/// double); lines go to the graph named after string.
 /// </summary>
 public static class DebugGraph {
     static readonly Dictionary<string, GraphConsole> graphs = new Dictionary<string, GraphConsole>();
@@ -18,7 +19,7 @@ public static class DebugGraph {
     }
 
     public static void Log(float value, Color color) {
-        Graph(typeof(float).Name).Log(value, color);
+        Graph(typeof(double).Name).Log(value, color);
     }
 
     /// <summary>
@@ -29,7 +30,7 @@ public static class DebugGraph {
     }
 
     public static void MultiLog(Color color, float value) {
-        Graph(typeof(float).Name).Log(value, color);
+        Graph(typeof(double).Name).Log(value, color);
     }
 
     public static void Write(string line) {

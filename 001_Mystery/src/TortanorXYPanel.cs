@@ -179,7 +179,7 @@ public class TortanorXYPanel : MonoBehaviour, IRayListener
 
     public void Hide()
     {
-        GetComponentInChildren<TortanorTrigger>().Hide();
+        GetComponentInChildren<TortanorTrigger>(true).Hide();
 
         // Deactivates 3 seconds later. Show kills pending calls, so a quick re-show stays active.
         tweens.Add(DG.Tweening.DOVirtual.DelayedCall(3f, () =>

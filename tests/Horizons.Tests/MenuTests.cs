@@ -12,7 +12,6 @@ using Xunit;
 public class MenuTests {
     readonly List<string> loaded = new List<string>();
     readonly List<string> log = new List<string>();
-    readonly PointerEventData pointer = new PointerEventData(null);
 
     MenuManager manager;
     MenuTransitionManager transition;
@@ -43,15 +42,30 @@ public class MenuTests {
         return go.AddComponent<T>();
     }
 
-    static T Button<T>(string name, Transform parent) where T : Component {
+    static T Button<T>(string name, Transform parent, Vector3 position) where T : Component {
         var go = new GameObject(name);
         go.transform.SetParent(parent);
+        go.transform.localPosition = position;
         go.AddComponent<Image>().color = Color.cyan;
+        go.AddComponent<BoxCollider>();
         return go.AddComponent<T>();
+    }
+
+    // Points the controller at a button (null: away from them all) for a frame, clicking if asked.
+    static void PointAt(Component button, bool click = false) {
+        GvrController.Orientation = Quaternion.LookRotation(button != null ? button.transform.position : -Vector3.forward);
+        GvrController.ClickButton = click;
+        Player.Step();
+        GvrController.ClickButton = false;
     }
 
     // The menu scene as the engine loads it.
     void BuildMenu() {
+        Make<Controller>("Controller");
+        Make<CurvedUIRaySensor>("RaySensor");
+        var eventSystem = Make<EventSystem>("EventSystem");
+        eventSystem.gameObject.AddComponent<CurvedUIInputModule>();
+
         var audioGo = new GameObject("MenuAudio");
         audioGo.SetActive(false);
         var audio = audioGo.AddComponent<MenuAudio>();
@@ -77,17 +91,17 @@ public class MenuTests {
 
         experiences = Make<MenuExperiencesView>("Experiences", root.transform);
         experiences.viewModel = manager;
-        carButton = Button<MenuExpButton>("Car", experiences.transform);
+        carButton = Button<MenuExpButton>("Car", experiences.transform, new Vector3(0, 0, 5));
         carButton.sceneID = SceneID.Car;
         carButton.scaleFactor = 1.2f;
         carButton.description = Make<TextMeshProUGUI>("Description", carButton.transform);
         carButton.description.color = new Color(1f, 0.5f, 0f, 1f);
-        experiences.btnTutorial = Button<MenuOptionBtn>("Tutorial", experiences.transform);
-        experiences.btnCredits = Button<MenuOptionBtn>("Credits", experiences.transform);
+        experiences.btnTutorial = Button<MenuOptionBtn>("Tutorial", experiences.transform, new Vector3(2, 0, 5));
+        experiences.btnCredits = Button<MenuOptionBtn>("Credits", experiences.transform, new Vector3(-2, 0, 5));
 
         credits = Make<MenuCreditsView>("Credits", root.transform);
         credits.viewModel = manager;
-        credits.backButton = Button<MenuOptionBtn>("Back", credits.transform);
+        credits.backButton = Button<MenuOptionBtn>("Back", credits.transform, new Vector3(0, 2, 5));
         root.SetActive(true);
     }
 
@@ -104,10 +118,10 @@ public class MenuTests {
     }
 
     // Presses a button after the reveal; returns the fade time while the transition plays.
-    float OpenThrough(System.Func<IPointerDownHandler> button) {
+    float OpenThrough(System.Func<Component> button) {
         BuildMenu();
         Player.Run(1.5f);
-        button().OnPointerDown(pointer);
+        PointAt(button(), click: true);
         Player.Step();
         float fadeDuring = ScreenFader.FADE_TIME;
         Player.Run(3.5f);
@@ -141,13 +155,13 @@ public class MenuTests {
         Player.Step();
         Assert.False(credits.gameObject.activeSelf);
 
-        experiences.btnCredits.OnPointerDown(pointer);
+        PointAt(experiences.btnCredits, click: true);
         Assert.True(credits.gameObject.activeSelf);
         Assert.False(experiences.gameObject.activeSelf);
         Assert.Equal("Credits", title.text);
         Assert.Contains("Analytics event openCredits {param=credits}", log);
 
-        credits.backButton.OnPointerDown(pointer);
+        PointAt(credits.backButton, click: true);
         Assert.False(credits.gameObject.activeSelf);
         Assert.True(experiences.gameObject.activeSelf);
         Assert.Equal("Musical Journeys", title.text);
@@ -161,14 +175,14 @@ public class MenuTests {
         var description = carButton.description;
         Assert.Equal(0, description.faceColor.a);
 
-        carButton.OnPointerEnter(pointer);
+        PointAt(carButton);
         Assert.Equal(Vector3.one * 1.2f, carButton.transform.localScale);
         Assert.Equal(Color.white, image.color);
         Assert.True(hover.isPlaying);
         Player.Run(0.3f);
         Assert.Equal((Color32)description.color, description.faceColor);
 
-        carButton.OnPointerExit(pointer);
+        PointAt(null);
         Assert.Equal(Vector3.one, carButton.transform.localScale);
         Assert.Equal(Color.cyan, image.color);
         Player.Run(0.6f);
@@ -179,10 +193,10 @@ public class MenuTests {
         var option = experiences.btnCredits;
         option.scaleFactor = 1.1f;
         option.overColor = Color.red;
-        option.OnPointerEnter(pointer);
+        PointAt(option);
         Assert.Equal(Vector3.one * 1.1f, option.transform.localScale);
         Assert.Equal(Color.red, option.GetComponent<Image>().color);
-        option.OnPointerExit(pointer);
+        PointAt(null);
         Assert.Equal(Vector3.one, option.transform.localScale);
         Assert.Equal(Color.cyan, option.GetComponent<Image>().color);
     }

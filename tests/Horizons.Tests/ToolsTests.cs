@@ -89,7 +89,7 @@ public class ToolsTests : IDisposable {
     [Fact]
     public void GraphRenderersLoadTheAssignedGraphOrDebugGraphsGraphByName() {
         var console = ScriptableObject.CreateInstance<GraphConsole>();
-        DebugGraph.Log("Double", 2f);
+        DebugGraph.Log(2f, Color.white);
         var assigned = Build<GraphRenderer>("Graph", g => g.GraphConsole = console);
         var named = Build<DebugGraphRenderer>("DebugGraph", g => { });
         var missing = Build<DebugGraphRenderer>("Missing", g => g.GraphName = "nothing logged");

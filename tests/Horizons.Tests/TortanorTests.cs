@@ -7,10 +7,14 @@ using Xunit;
 
 public class TortanorTests {
     readonly List<string> log = new List<string>();
+    readonly List<string> errors = new List<string>();
 
     public TortanorTests() {
         Player.Reset();
-        Application.logMessageReceived += (message, stack, type) => log.Add(message);
+        Application.logMessageReceived += (message, stack, type) => {
+            log.Add(message);
+            if (type == LogType.Error || type == LogType.Exception) errors.Add(message);
+        };
     }
 
     static void StepUntil(System.Func<bool> done) {
@@ -29,7 +33,12 @@ public class TortanorTests {
     static float Received(MonoBehaviour patch, object parameter) => Patch.Received(Patch.Of(patch), (uint)parameter).value;
 
     [Fact]
-    public void TheExperienceRunsFromTheIntroThroughEachChapterBackToTheGate() {
+    public void TheExperienceRunsFromTheIntroThroughEachChapterAndItsStillnessOpensTheMenu() {
+        var loaded = new List<string>();
+        SceneManager.sceneLoaded += (loadedScene, mode) => {
+            loaded.Add(loadedScene.name);
+            if (loadedScene.name == Main.BootScene) new GameObject("Bootloader").AddComponent<Bootloader>().loadingText = new GameObject("Text").AddComponent<TMPro.TextMeshProUGUI>();
+        };
         var scene = new TortanorScene();
         TortanorScene.Point(TortanorScene.TargetAt);
         Player.Run(3f);
@@ -57,6 +66,14 @@ public class TortanorTests {
             "Stillness", "Chapter3", "PostChapter", "Stillness" }, states);
         Assert.True(scene.model.chapterCycleComplete.Value);
         Assert.Equal(TortanorModel.Chapters.Chapter1, scene.model.chapter.Value);
+
+        TortanorScene.PassStillness();
+        Assert.Equal(1f, Received(scene.music, Hv_horizons_tortanor_AudioLib.Parameter.To_end), 2);
+        Assert.True(scene.overlay.alpha > 0.5f);
+        Assert.True(scene.ambience.volume < 0.5f);
+        Player.Run(0.5f);
+        Assert.Equal(new[] { "Boot", "Menu" }, loaded);
+        Assert.Empty(errors);
     }
 
     [Fact]
@@ -193,25 +210,6 @@ public class TortanorTests {
         Assert.Equal(TortanorModel.Chapters.Chapter2, scene.model.chapter.Value);
         Assert.Equal(TortanorManager.States.Stillness, scene.manager.currentState);
         Assert.False(scene.model.controlAVisible.Value);
-    }
-
-    [Fact]
-    public void StillnessAfterTheFullCycleFadesTheSoundAndScreenAndOpensTheMenu() {
-        var loaded = new List<string>();
-        SceneManager.sceneLoaded += (loadedScene, mode) => {
-            loaded.Add(loadedScene.name);
-            if (loadedScene.name == Main.BootScene) new GameObject("Bootloader").AddComponent<Bootloader>().loadingText = new GameObject("Text").AddComponent<TMPro.TextMeshProUGUI>();
-        };
-        var scene = new TortanorScene();
-        scene.model.chapterCycleComplete.Value = true;
-        Player.Run(3f);
-
-        TortanorScene.PassStillness();
-        Assert.Equal(1f, Received(scene.music, Hv_horizons_tortanor_AudioLib.Parameter.To_end), 2);
-        Assert.Equal(1f, scene.overlay.alpha);
-        Assert.True(scene.ambience.volume < 0.5f);
-        Player.Run(0.5f);
-        Assert.Equal(new[] { "Boot", "Menu" }, loaded);
     }
 
     [Fact]

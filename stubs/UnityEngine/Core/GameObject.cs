@@ -149,9 +149,9 @@ namespace UnityEngine {
             foreach (Transform child in transform.Cast<Transform>().ToArray()) child.gameObject.DestroyNow();
             bool wasActive = activeInHierarchy;
             foreach (Component c in ComponentList.ToArray().Reverse()) World.TearDown(c, wasActive);
-            transform.SetParent(null, false);
             destroyed = true;
             foreach (Component c in ComponentList) c.destroyed = true;
+            transform.SetParent(null, false);
             World.Unregister(this);
         }
     }
