@@ -156,8 +156,10 @@ public class Hv_e_repeater_AudioLib : MonoBehaviour {
       Debug.LogWarning("Hv_e_repeater_AudioLib: Only loading first channel of '" + clip.name + "' into table '" + tableName + "'. Multi-channel files are not supported.");
     }
 
-    float[] floatBuffer = new float[clip.samples];
+    float[] floatBuffer = new float[clip.samples * clip.channels];
     clip.GetData(floatBuffer, 0);
+    for (int i = 1; i < clip.samples; i++) floatBuffer[i] = floatBuffer[i * clip.channels];
+    System.Array.Resize(ref floatBuffer, clip.samples);
 
     _context.FillTableWithFloatBuffer(tableName, floatBuffer);
   }
@@ -254,6 +256,7 @@ internal class Hv_e_repeater_Context {
   private readonly System.Runtime.InteropServices.GCHandle gch;
   private readonly System.IntPtr _context;
   private SendHook _sendHook;
+  private PrintHook _printHook;
 
   public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
@@ -261,7 +264,7 @@ internal class Hv_e_repeater_Context {
     gch = System.Runtime.InteropServices.GCHandle.Alloc(msgQueue);
     _context = hv_e_repeater_new_with_options(sampleRate, poolKb, queueKb);
 
-    hv_setPrintHook(_context, new PrintHook(OnPrint));
+    hv_setPrintHook(_context, _printHook = new PrintHook(OnPrint));
     hv_setUserData(_context, System.Runtime.InteropServices.GCHandle.ToIntPtr(gch));
   }
 

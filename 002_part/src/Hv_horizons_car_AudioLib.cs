@@ -228,8 +228,10 @@ public class Hv_horizons_car_AudioLib : MonoBehaviour {
       Debug.LogWarning("Hv_horizons_car_AudioLib: Only loading first channel of '" + clip.name + "' into table '" + tableName + "'. Multi-channel files are not supported.");
     }
 
-    float[] floatBuffer = new float[clip.samples];
+    float[] floatBuffer = new float[clip.samples * clip.channels];
     clip.GetData(floatBuffer, 0);
+    for (int i = 1; i < clip.samples; i++) floatBuffer[i] = floatBuffer[i * clip.channels];
+    System.Array.Resize(ref floatBuffer, clip.samples);
 
     _context.FillTableWithFloatBuffer(tableName, floatBuffer);
   }
@@ -326,6 +328,7 @@ internal class Hv_horizons_car_Context {
   private readonly System.Runtime.InteropServices.GCHandle gch;
   private readonly System.IntPtr _context;
   private SendHook _sendHook;
+  private PrintHook _printHook;
 
   public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
@@ -333,7 +336,7 @@ internal class Hv_horizons_car_Context {
     gch = System.Runtime.InteropServices.GCHandle.Alloc(msgQueue);
     _context = hv_horizons_car_new_with_options(sampleRate, poolKb, queueKb);
 
-    hv_setPrintHook(_context, new PrintHook(OnPrint));
+    hv_setPrintHook(_context, _printHook = new PrintHook(OnPrint));
     hv_setUserData(_context, System.Runtime.InteropServices.GCHandle.ToIntPtr(gch));
   }
 

@@ -63,10 +63,12 @@ public class Hv_horizons_fly_LibWrapper : MonoBehaviour
         if (clip.channels > 1) {
             Debug.LogWarning("Hv_horizons_fly_LibWrapper: Only loading first channel of '" + clip.name + "' into table '" + tableName + "'. Multi-channel files are not supported.");
         }
-        // clip.samples is the clip length in sample frames. A clip with 44100 samples gives a
-        // buffer of 44100 floats.
-        float[] buffer = new float[clip.samples];
+        // clip.samples is the clip length in sample frames; GetData reads them interleaved. A clip
+        // with 44100 samples gives a table of 44100 floats.
+        float[] buffer = new float[clip.samples * clip.channels];
         clip.GetData(buffer, 0);
+        for (int i = 1; i < clip.samples; i++) buffer[i] = buffer[i * clip.channels];
+        System.Array.Resize(ref buffer, clip.samples);
         _context.FillTableWithFloatBuffer(tableName, buffer);
     }
 

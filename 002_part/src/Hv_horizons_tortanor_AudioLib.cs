@@ -443,10 +443,12 @@ public class Hv_horizons_tortanor_AudioLib : MonoBehaviour
                 "not supported.");
         }
 
-        var bufferLength = clip.samples;
+        var bufferLength = clip.samples * clip.channels;
         var buffer = new float[bufferLength];
 
         clip.GetData(buffer, 0);
+        for (int i = 1; i < clip.samples; i++) buffer[i] = buffer[i * clip.channels];
+        System.Array.Resize(ref buffer, clip.samples);
 
         // If the patch has no table of this name, only a log line is written and nothing is
         // copied.

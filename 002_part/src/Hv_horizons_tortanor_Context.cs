@@ -169,7 +169,7 @@ class Hv_horizons_tortanor_Context
         gch = GCHandle.Alloc(msgQueue);
         // The same size is used for both the input and output message queues.
         _context = hv_horizons_tortanor_new_with_options(sampleRate, poolKb, queueKb, queueKb);
-        hv_setPrintHook(_context, OnPrint);
+        hv_setPrintHook(_context, _printHook = OnPrint);
         // The user data carries the handle, so the static callbacks can find this instance's
         // queue. The handle also keeps the queue reachable while native code holds it.
         hv_setUserData(_context, GCHandle.ToIntPtr(gch));
@@ -305,4 +305,5 @@ class Hv_horizons_tortanor_Context
     readonly IntPtr _context;
 
     SendHook _sendHook;
+    PrintHook _printHook;
 }

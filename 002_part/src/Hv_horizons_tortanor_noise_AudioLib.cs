@@ -457,10 +457,12 @@ public class Hv_horizons_tortanor_noise_AudioLib : MonoBehaviour
                 "not supported.");
         }
 
-        var bufferLength = clip.samples;
+        var bufferLength = clip.samples * clip.channels;
         var buffer = new float[bufferLength];
 
         clip.GetData(buffer, 0);
+        for (int i = 1; i < clip.samples; i++) buffer[i] = buffer[i * clip.channels];
+        System.Array.Resize(ref buffer, clip.samples);
 
         // If the patch has no table of this name, only a log line is written and nothing is
         // copied.
@@ -706,6 +708,7 @@ class Hv_horizons_tortanor_noise_Context
     /// send hook.
     /// </summary>
     SendHook _sendHook;
+    PrintHook _printHook;
     public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
     public Hv_horizons_tortanor_noise_Context(double sampleRate, int poolKb = 10, int queueKb = 2)
@@ -715,7 +718,7 @@ class Hv_horizons_tortanor_noise_Context
         _context = hv_horizons_tortanor_noise_new_with_options(sampleRate, poolKb, queueKb, queueKb);
 
         // setup hooks
-        hv_setPrintHook(_context, OnPrint);
+        hv_setPrintHook(_context, _printHook = OnPrint);
         hv_setUserData(_context, GCHandle.ToIntPtr(gch));
     }
 

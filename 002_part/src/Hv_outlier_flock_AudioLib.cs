@@ -223,8 +223,10 @@ public class Hv_outlier_flock_AudioLib : MonoBehaviour
                 + clip.name + "' into table '" + tableName + "'. Multi-channel files are not supported.");
         }
 
-        var buffer = new float[clip.samples];
+        var buffer = new float[clip.samples * clip.channels];
         clip.GetData(buffer, 0);
+        for (int i = 1; i < clip.samples; i++) buffer[i] = buffer[i * clip.channels];
+        System.Array.Resize(ref buffer, clip.samples);
 
         _context.FillTableWithFloatBuffer(tableName, buffer);
     }
@@ -405,6 +407,7 @@ class Hv_outlier_flock_Context
     /// The delegate is kept in a field so it survives while native code holds it.
     /// </summary>
     SendHook _sendHook;
+    PrintHook _printHook;
     public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
     public Hv_outlier_flock_Context(double sampleRate, int poolKb = 10, int queueKb = 2)
@@ -414,7 +417,7 @@ class Hv_outlier_flock_Context
         _context = hv_outlier_flock_new_with_options(sampleRate, poolKb, queueKb, queueKb);
 
         // setup hooks
-        hv_setPrintHook(_context, OnPrint);
+        hv_setPrintHook(_context, _printHook = OnPrint);
         hv_setUserData(_context, GCHandle.ToIntPtr(gch));
     }
 

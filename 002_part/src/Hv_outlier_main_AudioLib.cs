@@ -785,12 +785,14 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
 
     public void FillTableWithMonoAudioClip(string tableName, AudioClip clip)
     {
-        // Only the first channel is kept. The buffer is sized to clip.samples, which counts frames
-        // per channel, so GetData fills exactly one channel's worth of data.
+        // Only the first channel is kept. clip.samples counts frames per channel and GetData reads
+        // them interleaved, so the buffer holds every channel and keeps each frame's first sample.
         if(clip.channels > 1)
             Debug.LogWarning("Hv_outlier_main_AudioLib: Only loading first channel of '" + clip.name + "' into table '" + tableName + "'. Multi-channel files are not supported.");
-        float[] buffer = new float[clip.samples];
+        float[] buffer = new float[clip.samples * clip.channels];
         clip.GetData(buffer, 0);
+        for (int i = 1; i < clip.samples; i++) buffer[i] = buffer[i * clip.channels];
+        System.Array.Resize(ref buffer, clip.samples);
         // Unlike SendEvent, this requires the context to exist, so table loading must wait until
         // after Awake.
         _context.FillTableWithFloatBuffer(tableName, buffer);

@@ -65,8 +65,10 @@ public class Hv_outlier_wind_AudioLib : MonoBehaviour
                 + clip.name + "' into table '" + tableName + "'. Multi-channel files are not supported.");
         }
 
-        var buffer = new float[clip.samples];
+        var buffer = new float[clip.samples * clip.channels];
         clip.GetData(buffer, 0);
+        for (int i = 1; i < clip.samples; i++) buffer[i] = buffer[i * clip.channels];
+        System.Array.Resize(ref buffer, clip.samples);
 
         _context.FillTableWithFloatBuffer(tableName, buffer);
     }

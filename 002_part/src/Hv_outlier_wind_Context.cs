@@ -14,6 +14,7 @@ internal class Hv_outlier_wind_Context
     private readonly System.Runtime.InteropServices.GCHandle gch;
     private readonly System.IntPtr _context;
     private Hv_outlier_wind_Context.SendHook _sendHook;
+    private Hv_outlier_wind_Context.PrintHook _printHook;
 
     [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_outlier_wind_new_with_options")]
     private static extern System.IntPtr hv_outlier_wind_new_with_options(double sampleRate, int poolKb, int inQueueKb, int outQueueKb);
@@ -63,7 +64,7 @@ internal class Hv_outlier_wind_Context
       this.gch = System.Runtime.InteropServices.GCHandle.Alloc((object) this.msgQueue);
       // queueKb sizes both the inbound and the outbound message queue.
       this._context = Hv_outlier_wind_Context.hv_outlier_wind_new_with_options(sampleRate, poolKb, queueKb, queueKb);
-      Hv_outlier_wind_Context.hv_setPrintHook(this._context, new Hv_outlier_wind_Context.PrintHook(Hv_outlier_wind_Context.OnPrint));
+      Hv_outlier_wind_Context.hv_setPrintHook(this._context, this._printHook = new Hv_outlier_wind_Context.PrintHook(Hv_outlier_wind_Context.OnPrint));
       Hv_outlier_wind_Context.hv_setUserData(this._context, System.Runtime.InteropServices.GCHandle.ToIntPtr(this.gch));
     }
 

@@ -122,6 +122,7 @@ class Hv_s_operator_Context
     /// The delegate is kept in a field so it survives while native code holds it.
     /// </summary>
     SendHook _sendHook;
+    PrintHook _printHook;
     public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
     public Hv_s_operator_Context(double sampleRate, int poolKb = 10, int queueKb = 2)
@@ -131,7 +132,7 @@ class Hv_s_operator_Context
         _context = hv_s_operator_new_with_options(sampleRate, poolKb, queueKb, queueKb);
 
         // setup hooks
-        hv_setPrintHook(_context, OnPrint);
+        hv_setPrintHook(_context, _printHook = OnPrint);
         hv_setUserData(_context, GCHandle.ToIntPtr(gch));
     }
 

@@ -124,6 +124,9 @@ public class AudioPatchTests {
 
         Assert.Equal(new[] { 0.1f, 0.2f, 0.3f }, Patch.Table(ctx, "notes"));
         Assert.Equal(new[] { 1f, -1f, 0.5f, 0f }, Patch.Table(ctx, "hit"));
+
+        wrapper.GetMethod("FillTableWithMonoAudioClip").Invoke(w, new object[] { "pad", Patch.Clip("pad", 2, 1f, 9f, -1f, 9f, 0.5f, 9f) });
+        Assert.Equal(new[] { 1f, -1f, 0.5f }, Patch.Table(ctx, "pad"));
     }
 
     class Recorder {
