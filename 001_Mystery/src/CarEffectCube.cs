@@ -31,7 +31,7 @@ public class CarEffectCube : MonoBehaviour {
 			DOTween.Kill(transform, false);
 			// Loops forever at one turn per second; the spin ends only when the object is
 			// destroyed.
-			transform.DOLocalRotate (new Vector3 (0, transform.rotation.eulerAngles.y + 360, 0), 1.0f, RotateMode.FastBeyond360).SetEase (Ease.Linear).SetLoops (-1);
+			transform.DOLocalRotate (new Vector3 (0, transform.localRotation.eulerAngles.y + 360, 0), 1.0f, RotateMode.FastBeyond360).SetEase (Ease.Linear).SetLoops (-1);
 			collided.Dispatch (id);
 		}
 	}

@@ -169,8 +169,10 @@ public class CarEffectTutorial : MonoBehaviour
         hintArrow.gameObject.SetActive(true);
         hintArrow.DOKill();
         hintArrow.DOColor(new Color(1f,1f,1f,1f), 0.5f);
-        // The arrow bobs from its current height to half of it, restarting every 1.5 seconds after
-        // a 0.5 second delay.
+        // The bob of an earlier hint is rewound and killed, so the arrow bobs from its resting
+        // height to half of it, restarting every 1.5 seconds after a 0.5 second delay.
+        hintArrow.transform.DORewind();
+        hintArrow.transform.DOKill();
         hintArrow.transform.DOLocalMoveY(hintArrow.transform.localPosition.y / 2f, 1.5f).SetDelay(0.5f).SetLoops(-1);
     }
 

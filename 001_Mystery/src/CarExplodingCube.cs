@@ -29,6 +29,7 @@ public class CarExplodingCube : MonoBehaviour
     
     Tween currentTween;
     Sequence beatSequence;
+    int flyingFragments;
 
     [InspectorButton("Explode")]
     public bool debugExplode;
@@ -108,11 +109,13 @@ public class CarExplodingCube : MonoBehaviour
         solid.SetActive(false);
         if (beatSequence != null)
             beatSequence.Kill();
+        flyingFragments = 0;
         for (int i = 0; i < fragments.Length; i++)
         {
             if (fragments[i] == transform || fragments[i] == solid.transform) continue;
 
             Transform tf = fragments[i];
+            flyingFragments++;
             tf.gameObject.SetActive(true);
             tf.localPosition = fragOrigins[i];
             tf.localScale = Vector3.one;
@@ -126,8 +129,9 @@ public class CarExplodingCube : MonoBehaviour
             tf.DOLocalMove(fragOrigins[i] * (distance * (1 + Random.Range(-distanceVariance, distanceVariance))), fragDuration).SetEase(customEase);
             tf.DOScale(Vector3.zero, fragDuration).SetEase(customEase).OnComplete(() => {
                 tf.gameObject.SetActive(false);
-                // Reset inside every fragment's completion, so it clears when the first fragment
-                // finishes.
+                // Reset only when the last fragment finishes, so the burst is not restarted or
+                // hidden while others are still flying.
+                if (--flyingFragments > 0) return;
                 exploding = false;
                 if (deactivateAfterExplode)
                     gameObject.SetActive(false);

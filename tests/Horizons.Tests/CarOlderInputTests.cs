@@ -44,6 +44,7 @@ public class CarOlderInputTests {
     [Fact]
     public void CarEffectSelectorLocksTheCubesTouchedOnClickAndDropsThemOnRelease() {
         GameObject controller = Child(root, "Controller");
+        controller.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
         CarEffectSelector selector = Selector(controller);
 
         GvrController.IsTouching = true;
@@ -54,6 +55,12 @@ public class CarOlderInputTests {
         controller.transform.position = cubes[0].transform.position;
         Player.Step();
         Assert.Equal(new[] { 0 }, selector.fx);
+        // The touched cube spins about its own axis without a jump, whatever the controller's yaw.
+        for (int i = 0; i < 90; i++) {
+            float last = cubes[0].transform.localEulerAngles.y;
+            Player.Step();
+            Assert.InRange((cubes[0].transform.localEulerAngles.y - last + 540f) % 360f - 180f, 0f, 10f);
+        }
 
         GvrController.ClickButton = true;
         Player.Run(0.6f);

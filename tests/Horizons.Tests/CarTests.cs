@@ -209,6 +209,35 @@ public class CarTests : IDisposable {
     }
 
     [Fact]
+    public void CarExplodingCubeBurstsOnceAndHidesOnlyAfterItsLastFragmentLands() {
+        GameObject cubeGo = Child(s.root, "Cube");
+        GameObject solid = Child(cubeGo, "Solid");
+        GameObject a = Child(cubeGo, "A"), b = Child(cubeGo, "B");
+        a.transform.localPosition = Vector3.right;
+        b.transform.localPosition = Vector3.left;
+        var cube = cubeGo.AddComponent<CarExplodingCube>();
+        cube.solid = solid;
+        cube.heavy = s.hvy;
+        cube.customEase = AnimationCurve.Linear(0, 0, 1, 1);
+        cube.deactivateAfterExplode = true;
+        UnityEngine.Random.InitState(3);
+        s.Open();
+        Player.Run(1.1f);
+        while (a.activeSelf && b.activeSelf) Player.Step();
+        GameObject flying = a.activeSelf ? a : b;
+        Assert.True(flying.activeSelf);
+
+        Assert.True(cubeGo.activeSelf);
+        float distance = flying.transform.localPosition.magnitude;
+        s.Send("state", 1f);
+        Player.Step();
+        Assert.True(flying.transform.localPosition.magnitude > distance);
+        Assert.False((a.activeSelf ? b : a).activeSelf);
+        Player.Run(3f);
+        Assert.False(cubeGo.activeSelf);
+    }
+
+    [Fact]
     public void CarStaticRailsShowOnlyUnderReducedMotionAndFollowItsChange() {
         GameObject left = Child(s.root, "LeftRail"), right = Child(s.root, "RightRail");
         left.transform.localScale = right.transform.localScale = new Vector3(0.05f, 2f, 0.05f);
@@ -291,10 +320,17 @@ public class CarTests : IDisposable {
 
     [Fact]
     public void CarTutorialHintsEveryTenSecondsAndGoesBackToClickWhenTheHoldIsLetGo() {
+        Transform arrow = s.tutorial.hintArrow.transform;
+        arrow.localPosition = Vector3.up;
         s.Begin();
         Player.Run(18f);
         Assert.Equal("TUT_LOOK_AT_CONTROLLER", s.tutorial.hintText.text);
         Assert.True(s.tutorial.hintArrow.gameObject.activeSelf);
+        // Each repeat of the hint bobs the arrow between its resting height and half of it.
+        for (int i = 0; i < 1200; i++) {
+            Player.Step();
+            Assert.InRange(arrow.localPosition.y, 0.5f - 1e-4f, 1f);
+        }
 
         Click(true);
         Player.Run(1.1f);

@@ -84,6 +84,9 @@ namespace DG.Tweening {
 
         public static int DOKill(this Component target, bool complete = false) => TweenManager.Kill(target, complete);
 
+        // Sends the target's tweens back to their start values.
+        public static int DORewind(this Component target, bool includeDelay = true) => TweenManager.Rewind(target);
+
         static Vector3 Snap(Vector3 v) => new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z));
     }
 }

@@ -224,6 +224,13 @@ namespace DG.Tweening {
             }
         }
 
+        internal static int Rewind(object target) {
+            int count = 0;
+            foreach (Tween t in tweens.ToArray())
+                if (t.active && ReferenceEquals(t.target, target)) { t.Rewind(); count++; }
+            return count;
+        }
+
         internal static int Kill(object target, bool complete) {
             int count = 0;
             foreach (Tween t in tweens.ToArray())
