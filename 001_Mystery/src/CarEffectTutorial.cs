@@ -120,7 +120,7 @@ public class CarEffectTutorial : MonoBehaviour
             pulseTween.Kill();
         }
         
-        label.GetComponent<MeshRenderer>().DOKill();
+        DOTween.Kill(label.GetComponent<MeshRenderer>().material);
 
         label.GetComponent<MeshRenderer>().material.DOColor(new Color(1f,1f,1f,0f), "_FaceColor", 0.5f).OnComplete(() =>
         {

@@ -61,9 +61,10 @@ public class CarExplodingCube : MonoBehaviour
         // The previous tween is killed first so a re-enable cannot leave two pending explosions.
         currentTween = DOVirtual.DelayedCall(delayTime, () => { Explode(); });
 
-        // The beat pulse starts two beats after enabling; a loop from an earlier enable is killed
-        // before the new one is built.
+        // The beat pulse starts two beats after enabling unless the cube has already burst; a loop
+        // from an earlier enable is killed before the new one is built.
         DOVirtual.DelayedCall(60f / TEMPO * 2f, () => {
+            if (!solid.activeSelf) return;
             if (beatSequence != null)
                 beatSequence.Kill();
             beatSequence = DOTween.Sequence();

@@ -32,10 +32,11 @@ public class CarTickWiggle : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        float lastSine = Mathf.Sin(wiggleIndex);
         wiggleIndex += wiggleSpeed * Time.deltaTime;
-        // Adds the sine offset each frame instead of setting it, so displacement accumulates as
-        // the integral of the sine.
-        this.transform.localPosition += Mathf.Sin(wiggleIndex) * wiggleDirection * wiggleAmplitude;
+        // Adds only the frame's change of the sine offset, so the marker oscillates instead of
+        // accumulating the offset.
+        this.transform.localPosition += (Mathf.Sin(wiggleIndex) - lastSine) * wiggleDirection * wiggleAmplitude;
 
         if (this.transform.localPosition.z < safeRadius)
         {

@@ -53,7 +53,7 @@ public class CarUI : MonoBehaviour
         
         t.anchorMin = new Vector2(0, 0);
         t.anchorMax = new Vector2(1, 1);
-        t.offsetMin = new Vector2(1, 1);
+        t.offsetMin = new Vector2(0, 0);
         t.offsetMax = new Vector2(0, 0);
 
         seg.anglePerStep = anglePerStep;
@@ -76,7 +76,7 @@ public class CarUI : MonoBehaviour
 
         t.anchorMin = new Vector2(0, 0);
         t.anchorMax = new Vector2(1, 1);
-        t.offsetMin = new Vector2(1, 1);
+        t.offsetMin = new Vector2(0, 0);
         t.offsetMax = new Vector2(0, 0);
 
         seg.radius = buttonRadius;

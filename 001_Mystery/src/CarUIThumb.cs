@@ -33,7 +33,7 @@ public class CarUIThumb : MonoBehaviour
 		rectTransform.anchorMin = new Vector2(0, 0);
 
 		rectTransform.anchorMax = new Vector2(1, 1);
-		rectTransform.offsetMin = new Vector2(1, 1);
+		rectTransform.offsetMin = new Vector2(0, 0);
 		rectTransform.offsetMax = new Vector2(0, 0);
 
 		segmentScript.anglePerStep = this.anglePerStep;

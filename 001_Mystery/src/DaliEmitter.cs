@@ -168,7 +168,7 @@ public class DaliEmitter : MonoBehaviour
         for (int i = 0; i < rotateCount; i++)
         {
             GameObject go = flying[Random.Range(0, flying.Count)];
-            go.transform.DOLocalRotate(go.transform.localRotation.eulerAngles + additionalEuler, (((60f / CarMain.TEMPO) * 0.5f)) ,RotateMode.LocalAxisAdd).SetEase(Ease.InOutSine);
+            go.transform.DOLocalRotate(additionalEuler, (((60f / CarMain.TEMPO) * 0.5f)) ,RotateMode.LocalAxisAdd).SetEase(Ease.InOutSine);
         }
     }
 

@@ -188,11 +188,12 @@ public class HeavyCarInterface : HeavyInterface
 	}
 
 	/// <summary>
-	/// Any receiver whose name contains "tick" counts as a beat and is not passed on as a message.
+	/// Any receiver whose name contains "tick", save tick_global, counts as a beat and is not passed
+	/// on as a message.
 	/// </summary>
 	void onHeavyFloatMessage (Hv_horizons_car_AudioLib.FloatMessage message)
 	{
-		if (message.receiverName.IndexOf ("tick") != -1)
+		if (message.receiverName.IndexOf ("tick") != -1 && message.receiverName != "tick_global")
         {
             OnTick.Dispatch();
 		}

@@ -142,6 +142,7 @@ public class Tunnel : MonoBehaviour
 		initBuf.SetRenderTarget(heightsTexture);
 		initBuf.ClearRenderTarget(true, true, Color.black);
 		Graphics.ExecuteCommandBuffer(initBuf);
+		initBuf.Release();
 
         setHeightMaterial = new Material(setHeightShader);
     }
@@ -185,5 +186,14 @@ public class Tunnel : MonoBehaviour
         gameObject.GetComponent<MeshRenderer>().SetPropertyBlock(propertyBlock);
     }
 
+    // Releases what Start created; there is nothing to release if Start never ran.
+    void OnDestroy()
+    {
+        if (heightsTexture == null) return;
+        heightsTexture.Release();
+        Destroy(mesh);
+        Destroy(GetComponent<MeshRenderer>().sharedMaterial);
+        Destroy(setHeightMaterial);
+    }
 
 }

@@ -55,5 +55,6 @@ namespace UnityEngine.Rendering {
         public void SetRenderTarget(RenderTexture rt) => commands.Add(() => { target = rt; RenderTexture.active = rt; });
         public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) =>
             commands.Add(() => { if (clearColor && target != null) target.Fill(backgroundColor); });
+        public void Release() => commands.Clear();
     }
 }

@@ -111,6 +111,7 @@ namespace UnityEngine {
         }
 
         public bool Create() { _ = Pixels; return true; }
+        public void Release() { }
 
         internal void Fill(Color c) => Array.Fill(Pixels, c);
 
