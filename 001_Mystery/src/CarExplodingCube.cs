@@ -29,6 +29,7 @@ public class CarExplodingCube : MonoBehaviour
     
     Tween currentTween;
     Sequence beatSequence;
+    int flyingFragments;
 
     [InspectorButton("Explode")]
     public bool debugExplode;
@@ -60,9 +61,10 @@ public class CarExplodingCube : MonoBehaviour
         // The previous tween is killed first so a re-enable cannot leave two pending explosions.
         currentTween = DOVirtual.DelayedCall(delayTime, () => { Explode(); });
 
-        // The beat pulse starts two beats after enabling; a loop from an earlier enable is killed
-        // before the new one is built.
+        // The beat pulse starts two beats after enabling unless the cube has already burst; a loop
+        // from an earlier enable is killed before the new one is built.
         DOVirtual.DelayedCall(60f / TEMPO * 2f, () => {
+            if (!solid.activeSelf) return;
             if (beatSequence != null)
                 beatSequence.Kill();
             beatSequence = DOTween.Sequence();
@@ -108,11 +110,13 @@ public class CarExplodingCube : MonoBehaviour
         solid.SetActive(false);
         if (beatSequence != null)
             beatSequence.Kill();
+        flyingFragments = 0;
         for (int i = 0; i < fragments.Length; i++)
         {
             if (fragments[i] == transform || fragments[i] == solid.transform) continue;
 
             Transform tf = fragments[i];
+            flyingFragments++;
             tf.gameObject.SetActive(true);
             tf.localPosition = fragOrigins[i];
             tf.localScale = Vector3.one;
@@ -126,8 +130,9 @@ public class CarExplodingCube : MonoBehaviour
             tf.DOLocalMove(fragOrigins[i] * (distance * (1 + Random.Range(-distanceVariance, distanceVariance))), fragDuration).SetEase(customEase);
             tf.DOScale(Vector3.zero, fragDuration).SetEase(customEase).OnComplete(() => {
                 tf.gameObject.SetActive(false);
-                // Reset inside every fragment's completion, so it clears when the first fragment
-                // finishes.
+                // Reset only when the last fragment finishes, so the burst is not restarted or
+                // hidden while others are still flying.
+                if (--flyingFragments > 0) return;
                 exploding = false;
                 if (deactivateAfterExplode)
                     gameObject.SetActive(false);
