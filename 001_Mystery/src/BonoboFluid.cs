@@ -98,4 +98,13 @@ public class BonoboFluid : MonoBehaviour
             heightfieldTextureTemp = swap;
         }
     }
+
+    void OnDestroy()
+    {
+        Destroy(heightfieldTexture);
+        Destroy(heightfieldTextureTemp);
+        Destroy(advectMaterial);
+        Destroy(impulseMaterial);
+        Destroy(shiftMaterial);
+    }
 }

@@ -184,10 +184,9 @@ public class BonoboInstructions : MonoBehaviour
         // wait until we've attracted the boids for a number of frames to hold attraction
         while ( flockAttractCount < 120 )
         {
-            flockAttractCount++;
-
             if ( main.boidGroups.attractorEnabled )
             {
+                flockAttractCount++;
                 controllerGO.GetComponentInChildren<MeshRenderer>().material.SetTexture( "_MainTex", controllerTexMainButton );
             }
             else

@@ -271,4 +271,19 @@ public class BonoboJellyfishTendrils : MonoBehaviour
 		mt.SetColor("_UnderwaterBase", main.ocean.underwaterBase);
 		mt.SetFloat("_UnderwaterFalloff", main.ocean.underwaterFalloff);
 	}
+
+	void OnDestroy()
+	{
+		Destroy(positionsTexture);
+		Destroy(projectedPositionsTexture);
+		Destroy(projectedPositionsTextureTemp);
+		Destroy(velocitiesTexture);
+		Destroy(parametersTextureA);
+		Destroy(parametersTextureB);
+		Destroy(tendrilMaterial);
+		Destroy(setBaseMaterial);
+		Destroy(distanceConstraintMaterial);
+		Destroy(integratePositionMaterial);
+		Destroy(updateVelocityMaterial);
+	}
 }

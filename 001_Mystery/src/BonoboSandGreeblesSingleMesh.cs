@@ -273,9 +273,9 @@ public class BonoboSandGreeblesSingleMesh : MonoBehaviour {
 			surface.GetY() >= surfaceMinY &&
 			armed )
         {
-			// Reactivates the object, which the recycle loop deactivates once it is empty and
+			// Shows the greebles again, which the recycle loop hides once it is empty and
 			// disarmed.
-			gameObject.SetActive(true);
+			mr.enabled = true;
 			StartCoroutine( TriggerGreebles() );
         }
 
@@ -318,7 +318,7 @@ public class BonoboSandGreeblesSingleMesh : MonoBehaviour {
             float iScale = scaleCurve.Evaluate(y);
 
 			Quaternion r = Quaternion.LookRotation(Vector3.forward,
-													new Vector3(greeble.x, y,  greeble.z) + normal * 999f);
+													normal * 999f);
 
 			if (greeble.levitatable)
 			{
@@ -368,7 +368,7 @@ public class BonoboSandGreeblesSingleMesh : MonoBehaviour {
 
 				if (activeGreebles.Count == 0 && !armed)
 				{
-					gameObject.SetActive(false);
+					mr.enabled = false;
 				}
             }
         }

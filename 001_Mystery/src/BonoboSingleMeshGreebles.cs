@@ -43,6 +43,10 @@ using UnityEngine;
 	        // mergeSubMeshes true gives a single submesh for the single material; useMatrices
 	        // false ignores the transforms above.
 	        mf.mesh.CombineMeshes(combine, true, false, false);
+	        for (int i = 0; i < NUM_GREEBLES; i++)
+	        {
+	            Destroy(combine[i].mesh);
+	        }
 	        mf.mesh.RecalculateBounds();
 	        mf.mesh.RecalculateNormals();
 	        mf.mesh.RecalculateTangents();

@@ -34,6 +34,7 @@ public class BonoboStage5Controller : StageController, IStageController {
 	private bool playgroundMode;
 	private Coroutine goToPlaygroundMode;
 	private Coroutine exitPlaygroundMode;
+	private Tween playgroundEnterTween;
 
 	public Vector3 defaultFormationDeform = Vector3.one;
 	public Vector3 attractorFormationDeform = Vector3.one;
@@ -150,9 +151,9 @@ public class BonoboStage5Controller : StageController, IStageController {
 				startingTwistPos.x = 0;
 				startingTwistPos.y = 0;
 
-				// Releasing the button while the enter timer is held launches the same coroutine,
-				// which runs the exit branch if playground mode was reached by then.
-				if(goToPlaygroundMode != null){
+				// Releasing the button once playground mode was reached launches the same coroutine,
+				// which runs the exit branch; before that, the enter countdown aborts on its own.
+				if(goToPlaygroundMode != null && playgroundMode){
 					StopCoroutine(goToPlaygroundMode);
 
 					exitPlaygroundMode = StartCoroutine(PlaygroundModeTimer());
@@ -317,6 +318,8 @@ public class BonoboStage5Controller : StageController, IStageController {
 				if(main.boidGroups.attractorEnabled){
 				}else{
 					timer = 0;
+					main.speedMultiplier = 1;
+					main.jellyfish.speedScale = 0.005f;
 					yield break;
 				}
 			}
@@ -341,7 +344,7 @@ public class BonoboStage5Controller : StageController, IStageController {
 
 	void OnEnterPlaygroundMode(){
 		playgroundMode = true;
-		DOVirtual.Float(0,1,15, (val) => {
+		playgroundEnterTween = DOVirtual.Float(0,1,15, (val) => {
 			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.BonoboWorld_OutroOberheimEnableEffectR1Set_Bool, val);
 			// Distance cap fades from 51 to 1 over the 15 s tween.
 			maxFadeToGreyDistance = ((1-val) * 50) + 1;
@@ -355,6 +358,7 @@ public class BonoboStage5Controller : StageController, IStageController {
 		main.speedMultiplier = 1;
 		main.jellyfish.speedScale = 0.005f;
 		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.BonoboStage5_OutroOberheimIsAttractorR1Set_Bool, 0);
+		playgroundEnterTween.Kill();
 		DOVirtual.Float(1,0,3, (val) => {
 			main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.BonoboWorld_OutroOberheimEnableEffectR1Set_Bool, val);
 			maxFadeToGreyDistance = ((1-val) * 50) + 1;

@@ -112,9 +112,9 @@ public class BonoboStageTrigger : MonoBehaviour
     public void DoParticleExplosion(Action callback)
     {
         particleTrail.Stop();
-        particleTrail.GetParticles(particles);
+        int count = particleTrail.GetParticles(particles);
         Vector3 centre = transform.position;
-        for (int i = 0; i < particles.Length; i++)
+        for (int i = 0; i < count; i++)
         {
             ParticleSystem.Particle particle = particles[i];
             // Centre is moved to each particle's own depth so the push is radial in the portal
@@ -124,7 +124,7 @@ public class BonoboStageTrigger : MonoBehaviour
 
             particles[i] = particle;
         }
-        particleTrail.SetParticles(particles, particles.Length);
+        particleTrail.SetParticles(particles, count);
 
         // Waits three seconds for the burst to play out before the callback, which usually hides
         // and recycles the portal.

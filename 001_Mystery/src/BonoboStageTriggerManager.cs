@@ -89,6 +89,9 @@ public class BonoboStageTriggerManager : MonoBehaviour
             // can fire after a reset.
             if (thisTrigger.isTriggerForStage < currentStage)
             {
+                // Stops the flight tween so its completion cannot hide and recycle the portal
+                // before the explosion's callback does.
+                thisTrigger.transform.DOKill();
                 thisTrigger.DoParticleExplosion(() =>
                 {
                     thisTrigger.Hide(() =>
@@ -117,6 +120,7 @@ public class BonoboStageTriggerManager : MonoBehaviour
         for (int i = 0; i < flyingStageTriggers.Count; i++)
         {
             BonoboStageTrigger thisTrigger = flyingStageTriggers[i];
+            thisTrigger.transform.DOKill();
             thisTrigger.DoParticleExplosion(() =>
             {
                 thisTrigger.Hide(() =>
@@ -342,7 +346,9 @@ public class BonoboStageTriggerManager : MonoBehaviour
                         }
                         else if (val != 0 && val > loopNumber * stageTriggerInterval)
                         {
-                            loopNumber++;
+                            // Catches up at once to the next loop boundary, so a reset while the
+                            // tick is high does not launch on each of the following ticks.
+                            loopNumber = val / stageTriggerInterval + 1;
                         }
                     }
                     break;

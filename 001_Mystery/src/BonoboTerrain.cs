@@ -309,8 +309,7 @@ public class BonoboTerrain : MonoBehaviour, IGreebleSurface {
     {
         var cameraPos = Camera.main.transform.position;
         float depression;
-        // The camera's y is passed as the worldZ argument here.
-        EvaluateHeight(cameraPos.x, cameraPos.y, out depression);
+        EvaluateHeight(cameraPos.x, cameraPos.z, out depression);
         return depression;
     }
 

@@ -83,7 +83,7 @@ public class BonoboidsGroup : MonoBehaviour
         // update motionDirection
         motionDirection = (transform.position - lastPosition).normalized;
         // Moving 2 units or more in a frame gives full speed, which makes instability 0.
-        float speed = Mathf.SmoothStep(0f, 2f, Vector3.Distance(transform.position, lastPosition));
+        float speed = MathfUtils.Smoothstep(0f, 2f, Vector3.Distance(transform.position, lastPosition));
         float instability = Mathf.Clamp01((1f - speed));
         // Stability drops at once and recovers slowly, at 10% per frame.
         if (stability > instability)

@@ -68,6 +68,37 @@ public class OutlierTests {
     }
 
     [Fact]
+    public void AfterAStageChangeLateInTheTicksOnePortalLaunchesPerInterval() {
+        var s = new OutlierScene().Start();
+        s.EnterState(1);
+        for (int tick = 1; tick <= 100; tick++) s.Send("global_tick", tick);
+        s.EnterState(2);
+        Assert.True(s.portals.armed);
+
+        for (int tick = 101; tick <= 110; tick++) s.Send("global_tick", tick);
+        Assert.Single(s.portals.flyingStageTriggers);
+    }
+
+    [Fact]
+    public void APortalExplodingAtAStageChangeKeepsItsParticlesAndReturnsToThePoolOnce() {
+        var s = new OutlierScene().Start();
+        s.EnterState(1);
+        s.FlyTo(0, 40);
+        s.portals.LaunchStageTrigger();
+        BonoboStageTrigger portal = s.portals.flyingStageTriggers[0];
+        portal.particleTrail.Emit(new ParticleSystem.EmitParams(), 2);
+        Player.Run(0.5f);
+
+        s.EnterState(2);
+        Assert.Equal(2, portal.particleTrail.GetParticles(new ParticleSystem.Particle[100]));
+        Player.Run(2f);
+        Assert.DoesNotContain(portal, s.portals.availableStageTriggers);
+        Player.Run(2f);
+        Assert.Contains(portal, s.portals.availableStageTriggers);
+        Assert.Empty(s.portals.flyingStageTriggers);
+    }
+
+    [Fact]
     public void TheLastPortalEndsThePieceAndFadesToTheMenu() {
         var loaded = new List<string>();
         SceneManager.sceneLoaded += (scene, mode) => loaded.Add(scene.name);

@@ -186,6 +186,54 @@ public class OutlierWorldTests {
         Assert.True(s.Logged("Exited playground mode"));
         Assert.Equal(1f, s.main.speedMultiplier);
         Assert.Equal(0.005f, s.jellyfish.speedScale);
+        Player.Run(3.5f);
+        Assert.Equal(0f, s.Received(Param.BonoboWorld_OutroOberheimEnableEffectR1Set_Bool));
+    }
+
+    [Fact]
+    public void LettingGoBeforePlaygroundModeRestoresTheWorldsSpeed() {
+        var s = new OutlierScene().Start();
+        s.EnterState(5);
+        GvrController.ClickButton = true;
+        Player.Run(2.5f);
+        GvrController.ClickButton = false;
+        Player.Step();
+        Assert.Equal(1f, s.main.speedMultiplier);
+        Assert.Equal(0.005f, s.jellyfish.speedScale);
+        Player.Run(5f);
+        Assert.False(s.Logged("Entered playground mode"));
+    }
+
+    [Fact]
+    public void SandRocksComeBackWhenTheSandsAreArmedAgain() {
+        var s = new OutlierScene().Start();
+        s.EnterState(0);
+        Player.Run(2f);
+        s.EnterState(2);
+        s.main.speedMultiplier = 10f;
+        Player.Run(3f);
+        MeshRenderer rocks = s.main.sandGreebles.GetComponent<MeshRenderer>();
+        Assert.DoesNotContain(rocks.material.GetMatrixArray("_GreebleTransforms"), m => m.m00 != 0f);
+
+        s.main.speedMultiplier = 1f;
+        s.EnterState(0);
+        Player.Run(2f);
+        Assert.Contains(rocks.material.GetMatrixArray("_GreebleTransforms"), m => m.m00 != 0f);
+        Assert.True(rocks.enabled && rocks.gameObject.activeInHierarchy);
+    }
+
+    [Fact]
+    public void TheTerrainDepressionIsTheOneUnderTheCamera() {
+        var s = new OutlierScene().Start();
+        s.EnterState(2);
+        s.terrain.noiseBase = 20f;
+        s.main.speedMultiplier = 75f;
+        Player.Run(0.5f);
+        s.FlyTo(10, 10);
+        Vector3 camera = Camera.main.transform.position;
+        s.terrain.EvaluateHeight(camera.x, camera.z, out float depression);
+        Assert.True(depression > 0f);
+        Assert.Equal(depression, s.terrain.GetDepression());
     }
 
     [Fact]
