@@ -193,9 +193,10 @@ public class AnimatedGPUBoids : GPUBoidsSource
 		updateNormalsMaterial.SetFloat ("_NormalisedDeltaTime", boidParams.GetNormalisedDeltaTime ());
 		updateNormalsMaterial.SetFloat ("_SteerSmoothing", steeringSmoothing);
 		updateNormalsMaterial.SetTexture ("_Normals", normalsTexture);
-		// After the swap, _LastPositions already refers to the freshly written positions.
-		updateNormalsMaterial.SetTexture ("_LastPositions", positionTexture);
-		updateNormalsMaterial.SetTexture ("_NextPositions", positionTextureTemp);
+		// After the swap, the temp holds the positions before this step and positionTexture the
+		// freshly written ones.
+		updateNormalsMaterial.SetTexture ("_LastPositions", positionTextureTemp);
+		updateNormalsMaterial.SetTexture ("_NextPositions", positionTexture);
 		Graphics.Blit (sourceTexture, normalsTextureTemp, updateNormalsMaterial);
 
 		temp = normalsTexture;

@@ -43,6 +43,7 @@ public class BonoboidsFormationGenerator : GPUBoidsSource
         orignalPositions.LoadRawTextureData(bytes);
         orignalPositions.Apply();
         Graphics.Blit(orignalPositions, texture);
+        Destroy(orignalPositions);
     }
 
     static Texture2D createFloatingPointTextureFromData(int width, int height, float[] data)

@@ -115,6 +115,8 @@ public class BonoboidsGPU : MonoBehaviour
 
         // make mesh
         Mesh mesh = new Mesh();
+        // 16-bit indices reach only 65535 vertices, 4681 boids of 14 vertices each.
+        if (outVertices.Count > 65535) mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
         mesh.vertices = outVertices.ToArray();
         mesh.SetUVs(0, outUvs);
         mesh.triangles = outIndices.ToArray();

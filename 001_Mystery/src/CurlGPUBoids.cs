@@ -71,9 +71,9 @@ public class CurlGPUBoids : GPUBoidsSource
 		positionsDirty = false;
 		velocitiesDirty = false;
 		normalsDirty = false;
-		// Only the main position buffer is seeded; positionTextureTemp gets data from the first
-		// position pass.
+		// Both position buffers start identical so the first normals pass reads valid data.
 		GPUtils.GPUtils.setFloatingPointRenderTexture (positionTexture, positionData);
+		GPUtils.GPUtils.setFloatingPointRenderTexture (positionTextureTemp, positionData);
 		GPUtils.GPUtils.setFloatingPointRenderTexture (veloctityTexture, velocityData);
 		GPUtils.GPUtils.setFloatingPointRenderTexture (normalsTexture, normalsData);
 		randomsTexture = GPUtils.GPUtils.createFloatingPointTextureFromData (boidTexSize, boidTexSize, randomData.ToArray ());
@@ -122,8 +122,8 @@ public class CurlGPUBoids : GPUBoidsSource
 		Graphics.Blit (sourceTexture, velocityTextureTemp, updateVelocitiesMaterial);
 		updateNormalsMaterial.SetFloat ("_SteeringSmoothing", steeringSmoothing);
 		updateNormalsMaterial.SetTexture ("_Normals", normalsTexture);
-		updateNormalsMaterial.SetTexture ("_LastPositions", positionTexture);
-		updateNormalsMaterial.SetTexture ("_NextPositions", positionTextureTemp);
+		updateNormalsMaterial.SetTexture ("_LastPositions", positionTextureTemp);
+		updateNormalsMaterial.SetTexture ("_NextPositions", positionTexture);
 		Graphics.Blit (sourceTexture, normalsTextureTemp, updateNormalsMaterial);
 		RenderTexture temp = veloctityTexture;
 		veloctityTexture = velocityTextureTemp;

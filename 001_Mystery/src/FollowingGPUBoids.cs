@@ -96,6 +96,7 @@ public class FollowingGPUBoids : GPUBoidsSource
         normalsDirty = false;
 
         GPUtils.GPUtils.setFloatingPointRenderTexture(positionTexture, positionData);
+        GPUtils.GPUtils.setFloatingPointRenderTexture(positionTextureTemp, positionData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(veloctityTexture, velocityData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(normalsTexture, normalsData);
 
@@ -157,8 +158,8 @@ public class FollowingGPUBoids : GPUBoidsSource
         updateNormalsMaterial.SetTexture("_Normals", normalsTexture);
         // At this point positionTextureTemp still holds the previous frame's positions after the
         // last swap, so the normals use that pair, not this frame's new ones.
-        updateNormalsMaterial.SetTexture("_LastPositions", positionTexture);
-        updateNormalsMaterial.SetTexture("_NextPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_LastPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_NextPositions", positionTexture);
         Graphics.Blit(sourceTexture, normalsTextureTemp, updateNormalsMaterial);
 
 

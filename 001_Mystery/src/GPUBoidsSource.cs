@@ -326,7 +326,7 @@ public class GPUBoidsSource : MonoBehaviour
         }
 
         numLostBoids = 0;
-        for (int i = 0; i < boidParams.NUM_BOIDS; i++)
+        for (int i = 0; i < boidTexSize * boidTexSize; i++)
         {
             // Four floats per boid in the flat arrays, so j steps by 4 while i counts boids.
             Vector3 pos = new Vector3(positionData[j + 0], positionData[j + 1], positionData[j + 2]);

@@ -126,7 +126,7 @@ public class GridGPUBoids : GPUBoidsSource
         {
             gridTextureData.Add(-gridSize.x);
             gridTextureData.Add(-gridSize.y + offsetY);
-            gridTextureData.Add(0f);
+            gridTextureData.Add(offsetZ);
             gridTextureData.Add(0f);
         }
 
@@ -167,8 +167,8 @@ public class GridGPUBoids : GPUBoidsSource
         //update normals
         updateNormalsMaterial.SetFloat("_SteerSmoothing", steeringSmoothing);
         updateNormalsMaterial.SetTexture("_Normals", normalsTexture);
-        updateNormalsMaterial.SetTexture("_LastPositions", positionTexture);
-        updateNormalsMaterial.SetTexture("_NextPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_LastPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_NextPositions", positionTexture);
         Graphics.Blit(sourceTexture, normalsTextureTemp, updateNormalsMaterial);
         
         //swap textures

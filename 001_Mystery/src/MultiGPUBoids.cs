@@ -170,6 +170,7 @@ public class MultiGPUBoids : GPUBoidsSource
         normalsDirty = false;
 
         GPUtils.GPUtils.setFloatingPointRenderTexture(positionTexture, positionData);
+        GPUtils.GPUtils.setFloatingPointRenderTexture(positionTextureTemp, positionData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(veloctityTexture, velocityData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(normalsTexture, normalsData);
 
@@ -334,10 +335,10 @@ public class MultiGPUBoids : GPUBoidsSource
         #region update normals
         updateNormalsMaterial.SetFloat("_SteeringSmoothing", steeringSmoothing);
         updateNormalsMaterial.SetTexture("_Normals", normalsTexture);
-        updateNormalsMaterial.SetTexture("_LastPositions", positionTexture);
-        // positionTextureTemp still holds the previous frame's positions after the last swap, so
-        // this pass reads two frames of history, not a projection of this frame.
-        updateNormalsMaterial.SetTexture("_NextPositions", positionTextureTemp); //projected positions
+        updateNormalsMaterial.SetTexture("_LastPositions", positionTextureTemp);
+        // positionTexture holds the previous frame's positions and positionTextureTemp the frame
+        // before, so this pass reads two frames of history, not a projection of this frame.
+        updateNormalsMaterial.SetTexture("_NextPositions", positionTexture); //projected positions
         Graphics.Blit(sourceTexture, normalsTextureTemp, updateNormalsMaterial);
         RenderTexture normalsSwap = normalsTexture;
         normalsTexture = normalsTextureTemp;

@@ -86,9 +86,8 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
         foreach (KeyValuePair<int, Vector3> floatPair in activePositions)
         {
             int index = 0;
-            // Distances are squared, but this cap is not, so a boid farther than sqrt(4 *
-            // WORLD_SIZE.x) from every slot keeps index 0.
-            float minDist = boidParams.WORLD_SIZE.x * 4;
+            // Distances are squared, and so is this cap: 4 * WORLD_SIZE.x.
+            float minDist = Mathf.Pow(boidParams.WORLD_SIZE.x * 4, 2);
             for (int i = 0; i < availablePositions.Count; ++i)
             {
                 Vector4 slotPosition4 = availablePositions[i];

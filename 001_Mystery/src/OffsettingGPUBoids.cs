@@ -93,6 +93,7 @@ public class OffsettingGPUBoids : GPUBoidsSource
         normalsDirty = false;
 
         GPUtils.GPUtils.setFloatingPointRenderTexture(positionTexture, positionData);
+        GPUtils.GPUtils.setFloatingPointRenderTexture(positionTextureTemp, positionData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(veloctityTexture, velocityData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(normalsTexture, normalsData);
         // pack into texture
@@ -165,8 +166,8 @@ public class OffsettingGPUBoids : GPUBoidsSource
         #region update normals
         updateNormalsMaterial.SetFloat("_SteeringSmoothing", steeringSmoothing);
         updateNormalsMaterial.SetTexture("_Normals", normalsTexture);
-        updateNormalsMaterial.SetTexture("_LastPositions", positionTexture);
-        updateNormalsMaterial.SetTexture("_NextPositions", positionTextureTemp); //projected positions
+        updateNormalsMaterial.SetTexture("_LastPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_NextPositions", positionTexture); //projected positions
         Graphics.Blit(sourceTexture, normalsTextureTemp, updateNormalsMaterial);
         RenderTexture normalsSwap = normalsTexture;
         normalsTexture = normalsTextureTemp;
@@ -222,9 +223,9 @@ public class OffsettingGPUBoids : GPUBoidsSource
         }
         // find the distance between each petal
         var count = offsetTransforms.Count;
-        // count / 2 is integer division; with a single transform it is 0 and distance becomes
-        // infinite. With SPAWN_SIZE.x 10 and 4 transforms, spacing is 5, starting at x = -7.5.
-        var distance = boidParams.SPAWN_SIZE.x / (count / 2);
+        // With SPAWN_SIZE.x 10 and 4 transforms, spacing is 5, starting at x = -7.5; with 3 it is
+        // 20/3, starting at x = -20/3.
+        var distance = boidParams.SPAWN_SIZE.x / (count / 2f);
         Vector3 start = new Vector3(-boidParams.SPAWN_SIZE.x + distance / 2, 0, 0);
         Vector3 disp = new Vector3(distance, 0, 0);
         for(int i = 0; i < count; ++i) {

@@ -266,7 +266,8 @@ public class PathGPUFlockingBoids : GPUBoidsSource
 
     /// <summary>
     /// Takes over the active flock's state. Remap needs the copied positions, so the copy must come
-    /// first. The path texture is then rebuilt from the transforms' current placement.
+    /// first. The path texture is then rebuilt from the transforms' current placement and given to
+    /// the materials.
     /// </summary>
     public override void SetFromActive(Texture activePositions, Texture activeVelocities)
     {
@@ -275,6 +276,9 @@ public class PathGPUFlockingBoids : GPUBoidsSource
 
         Remap();
         CreatePathTexture();
+        updateVelocitiesMaterial.SetTexture("_PathPositions", pathPositionTexture);
+        updateNormalsMaterial.SetTexture("_PathNormals", pathNormalsTexture);
+        updatePositionsMaterial.SetTexture("_PathPositions", pathPositionTexture);
     }
 
     /// <summary>

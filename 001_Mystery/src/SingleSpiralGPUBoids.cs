@@ -90,6 +90,7 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         velocitiesDirty = false;
         normalsDirty = false;
         GPUtils.GPUtils.setFloatingPointRenderTexture(positionTexture, positionData);
+        GPUtils.GPUtils.setFloatingPointRenderTexture(positionTextureTemp, positionData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(veloctityTexture, velocityData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(normalsTexture, normalsData);
         randomsTexture = GPUtils.GPUtils.createFloatingPointTextureFromData(boidTexSize, boidTexSize, randList.ToArray());
@@ -120,8 +121,8 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         // positionTextureTemp, which after the last swap hold the last two steps' positions.
         updateNormalsMaterial.SetFloat("_SteeringSmoothing", steeringSmoothing);
         updateNormalsMaterial.SetTexture("_Normals", normalsTexture);
-        updateNormalsMaterial.SetTexture("_LastPositions", positionTexture);
-        updateNormalsMaterial.SetTexture("_NextPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_LastPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_NextPositions", positionTexture);
         Graphics.Blit(sourceTexture, normalsTextureTemp, updateNormalsMaterial);
         var _ = normalsTexture; normalsTexture = normalsTextureTemp; normalsTextureTemp = _;
 

@@ -135,6 +135,7 @@ public class SphericalGPUBoids : GPUBoidsSource
 		normalsDirty = false;
 
 		GPUtils.GPUtils.setFloatingPointRenderTexture(positionTexture, positionData);
+		GPUtils.GPUtils.setFloatingPointRenderTexture(positionTextureTemp, positionData);
 		GPUtils.GPUtils.setFloatingPointRenderTexture(veloctityTexture, velocityData);
 		GPUtils.GPUtils.setFloatingPointRenderTexture( normalsTexture, normalsData );
 
@@ -219,10 +220,10 @@ public class SphericalGPUBoids : GPUBoidsSource
 		
 		updateNormalsMaterial.SetFloat( "_SteerSmoothing", steeringSmoothing );
 		updateNormalsMaterial.SetTexture( "_Normals", normalsTexture );
-		updateNormalsMaterial.SetTexture( "_LastPositions", positionTexture );
-		// positionTextureTemp holds the positions from the previous step after the last swap, not
+		updateNormalsMaterial.SetTexture( "_LastPositions", positionTextureTemp );
+		// positionTexture holds the positions from the previous step after the last swap, not
 		// this step's output, because the positions pass has not run yet.
-		updateNormalsMaterial.SetTexture( "_NextPositions", positionTextureTemp );
+		updateNormalsMaterial.SetTexture( "_NextPositions", positionTexture );
 		Graphics.Blit( sourceTexture, normalsTextureTemp, updateNormalsMaterial );
 		
 		// swap them!

@@ -102,6 +102,53 @@ public class OutlierFlockTests {
         }
     }
 
+    [Theory]
+    [InlineData("Grid", true)]
+    [InlineData("Animated", true)]
+    [InlineData("Spherical", false)]
+    [InlineData("Curl", false)]
+    [InlineData("SingleSpiral", false)]
+    [InlineData("Following", false)]
+    [InlineData("Offsetting", false)]
+    public void HeadingsTurnFromTheLastPositionsTowardTheNext(string kind, bool movesFirst) {
+        GPUBoidsSource flock = Build(kind);
+        Wake(flock);
+        RenderTexture before = flock.positionTexture;
+        float[] start = Read(before);
+
+        flock.UpdateSim(1f);
+        Material normals = Pass(flock, "updateNormalsMaterial");
+        Assert.Same(movesFirst ? before : flock.positionTexture, normals.GetTexture("_LastPositions"));
+        Assert.Same(movesFirst ? flock.positionTexture : before, normals.GetTexture("_NextPositions"));
+        if (!movesFirst) Assert.Equal(start, Read((RenderTexture)normals.GetTexture("_LastPositions")));
+    }
+
+    [Fact]
+    public void DebugParticlesShowEachSimulatedBoidWhenTheCountIsNotSquare() {
+        boidParams.NUM_BOIDS = 20;
+        var formation = (BonoboidsFormationGenerator)Build("Formation");
+        formation.DEBUG_MODE = true;
+        Wake(formation);
+
+        formation.UpdateSim(1f);
+        var particles = new ParticleSystem.Particle[20];
+        debug.GetParticles(particles);
+        Assert.Equal(16, particles.Count(p => p.remainingLifetime > 0));
+    }
+
+    [Fact]
+    public void LargeFlocksAreDrawnWithThirtyTwoBitIndices() {
+        boidParams.NUM_BOIDS = 4900;
+        var boids = new GameObject("Boids").AddComponent<BonoboidsGPU>();
+        boids.boidParams = boidParams;
+        boids.shader = OutlierScene.Shader;
+        Player.Step();
+
+        Mesh mesh = boids.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(4900 * 14, mesh.vertexCount);
+        Assert.Equal(UnityEngine.Rendering.IndexFormat.UInt32, mesh.indexFormat);
+    }
+
     [Fact]
     public void PathFlocksStartAlongTheirPathFacingUp() {
         var path = (PathGPUFlockingBoids)Build("Path");
@@ -113,6 +160,19 @@ public class OutlierFlockTests {
             Assert.Equal(i / 16f, positions[i * 4 + 3]);
             Assert.Equal(new[] { 0f, 1f, 0f }, normals.Skip(i * 4).Take(3));
         }
+    }
+
+    [Fact]
+    public void PathFlocksFollowTheirPathWhereItNowIs() {
+        var path = (PathGPUFlockingBoids)Build("Path");
+        Wake(path);
+
+        path.path[2].position = new Vector3(20, 1, 2);
+        path.SetFromActive(leader.positionTexture, leader.veloctityTexture);
+        var positions = (Texture2D)Pass(path, "updatePositionsMaterial").GetTexture("_PathPositions");
+        Assert.Equal(20f, positions.GetPixel(2, 0).r);
+        Assert.Same(positions, Pass(path, "updateVelocitiesMaterial").GetTexture("_PathPositions"));
+        Assert.Same(path.pathNormalsTexture, Pass(path, "updateNormalsMaterial").GetTexture("_PathNormals"));
     }
 
     [Fact]
@@ -155,6 +215,34 @@ public class OutlierFlockTests {
     }
 
     [Fact]
+    public void AnOddNumberOfPetalsIsSpreadAcrossTheSpawnArea() {
+        var offsetting = (OffsettingGPUBoids)Build("Offsetting");
+        offsetting.offsetTransforms.Add(At(0));
+        Wake(offsetting);
+
+        offsetting.SetFromActive(leader.positionTexture, leader.veloctityTexture);
+        float[] x = offsetting.offsetTransforms.Select(t => t.position.x).ToArray();
+        Assert.Equal(-20.0 / 3, x[0], 4);
+        Assert.Equal(0.0, x[1], 4);
+        Assert.Equal(20.0 / 3, x[2], 4);
+    }
+
+    [Fact]
+    public void MultiSpiralBoidsTakeTheNearestFreeSlot() {
+        var spiral = (MultiSpiralGPUBoids)Build("MultiSpiral");
+        Wake(spiral);
+        spiral.UpdateSim(1f);
+
+        // Boid i flies above and beside slot 15 - i, out of the slots' line.
+        float[] boids = new float[64];
+        for (int i = 0; i < 16; i++) { boids[i * 4] = -10 + (15 - i) * 1.25f; boids[i * 4 + 1] = boids[i * 4 + 2] = 8; }
+        Texture2D active = GPUtils.GPUtils.createFloatingPointTextureFromData(4, 4, boids);
+        spiral.SetFromActive(active, active);
+        float[] mapping = GPUtils.GPUtils.bytesToFloats(spiral.mappingTexture.GetRawTextureData());
+        for (int i = 0; i < 16; i++) Assert.Equal(0.5 + boids[i * 4] / 20, mapping[i * 4], 4);
+    }
+
+    [Fact]
     public void TheDrawnFlockTakesOverANewSourceFromWhereTheBoidsAre() {
         var s = new OutlierScene().Start();
         Player.Step();
@@ -168,5 +256,16 @@ public class OutlierFlockTests {
         RenderTexture rave = s.rave.positionTexture;
         Player.Step();
         Assert.NotSame(rave, s.rave.positionTexture);
+    }
+
+    [Fact]
+    public void TheDrawnFlockTurnsItsBoidsTowardWhereTheyNowAre() {
+        var s = new OutlierScene().Start();
+        RenderTexture now = s.boids.positionTexture;
+
+        Player.Step();
+        Material normals = Pass(s.boids, "updateNormalsMaterial");
+        Assert.Same(now, normals.GetTexture("_NextPositions"));
+        Assert.Same(s.boids.positionTexture, normals.GetTexture("_LastPositions"));
     }
 }

@@ -123,6 +123,7 @@ namespace GPUtils
             
             //set starting data from floating point texture
             Graphics.Blit(tempTexture, texture);
+            Object.Destroy(tempTexture);
         }
         
     }

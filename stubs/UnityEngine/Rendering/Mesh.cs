@@ -20,6 +20,7 @@ namespace UnityEngine {
         List<int[]> subMeshes = new List<int[]> { new int[0] };
 
         public Bounds bounds { get; set; }
+        public Rendering.IndexFormat indexFormat { get; set; }
         public int vertexCount => verts.Length;
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])value.Clone(); }
@@ -124,4 +125,9 @@ namespace UnityEngine {
             return copy;
         }
     }
+}
+
+namespace UnityEngine.Rendering {
+
+    public enum IndexFormat { UInt16, UInt32 }
 }
