@@ -55,7 +55,7 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
         int numBoidsToSkip = Mathf.FloorToInt((float)(boidParams.NUM_BOIDS / (int)spiralDecimation));
 
         int j = 0;
-        for (int i = 0; i < boidParams.NUM_BOIDS; ++i)
+        for (int i = 0; i < boidTexSize * boidTexSize; ++i)
         {
             activePositions.Add(i, new Vector3(positionData[j],
                                                 positionData[j + 1],

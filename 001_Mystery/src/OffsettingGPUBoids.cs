@@ -251,7 +251,7 @@ public class OffsettingGPUBoids : GPUBoidsSource
             var numBoidsInRange = Mathf.CeilToInt((float)(boidParams.NUM_BOIDS / offsetTransforms.Count));
             var numBoidsAdded = new int[offsetTransforms.Count];
 
-            for (int i = 0; i < boidParams.NUM_BOIDS; ++i)
+            for (int i = 0; i < boidTexSize * boidTexSize; ++i)
             {
                 float xPos = positionData[j];
                 var x01 = Mathf.InverseLerp(-boidParams.WORLD_SIZE.x, boidParams.WORLD_SIZE.x, xPos);
@@ -285,8 +285,7 @@ public class OffsettingGPUBoids : GPUBoidsSource
 		{
             for (int k = 0; k < boidTexSize; ++k)
 			{
-                // data has NUM_BOIDS entries, so this assumes NUM_BOIDS equals boidTexSize
-                // squared.
+                // data has an entry for each texel.
                 mappingData.Add(data[offsetIndex]);
                 mappingData.Add(0);
                 mappingData.Add(0);

@@ -295,7 +295,7 @@ public class PathGPUFlockingBoids : GPUBoidsSource
         var normalisedPositions = new List<float>();
         var idx = 0;
         // Position data is four floats per particle, and only x (every fourth value) is used.
-        for(int i = 0;i < boidParams.NUM_BOIDS;i++)
+        for(int i = 0;i < boidTexSize * boidTexSize;i++)
         {
             var x = positionData[idx];
             normalisedPositions.Add(Mathf.InverseLerp(-boidParams.WORLD_SIZE.x, boidParams.WORLD_SIZE.x, x));
@@ -303,8 +303,7 @@ public class PathGPUFlockingBoids : GPUBoidsSource
         }
         var mappingData = new List<float>();
         var _idx = 0;
-        // Assumes NUM_BOIDS equals boidTexSize squared, so that each texel has one normalised
-        // position.
+        // Each texel has one normalised position.
         for(int i = 0;i < boidTexSize;i++)
         {
             for(int j = 0;j < boidTexSize;j++)

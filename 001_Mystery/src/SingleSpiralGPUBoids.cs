@@ -187,7 +187,7 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         var mappingData = new float[boidParams.NUM_BOIDS * 4];
         var decimatedSpiralBoids = Mathf.FloorToInt(boidParams.NUM_BOIDS / (int)spiralDecimation);
         var _idx = 0;
-        for(int i = 0;i < boidParams.NUM_BOIDS;i++)
+        for(int i = 0;i < boidTexSize * boidTexSize;i++)
         {
             positionMapping.Add(i, positionData[_idx]);
             // Provisional value: x mapped to [0, 1] across the world width. Every particle is

@@ -314,9 +314,8 @@ public class SphericalGPUBoids : GPUBoidsSource
 		
 		List<float> sphereMappingData = new List<float>();
 		int c = 0;
-		// Assumes positionData holds four floats per boid and NUM_BOIDS does not exceed
-		// boidTexSize squared, else the indexing below runs out of range.
-		for ( int i=0; i<boidParams.NUM_BOIDS; i++ )
+		// positionData holds four floats per texel.
+		for ( int i=0; i<boidTexSize * boidTexSize; i++ )
 		{
 			var sy = positionData[ c + 0 ];
 			

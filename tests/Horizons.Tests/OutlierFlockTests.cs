@@ -123,6 +123,21 @@ public class OutlierFlockTests {
         if (!movesFirst) Assert.Equal(start, Read((RenderTexture)normals.GetTexture("_LastPositions")));
     }
 
+    [Theory]
+    [InlineData("Spherical")]
+    [InlineData("SingleSpiral")]
+    [InlineData("MultiSpiral")]
+    [InlineData("Path")]
+    [InlineData("Offsetting")]
+    public void FlocksRemapTheirSimulatedBoidsWhenTheCountIsNotSquare(string kind) {
+        boidParams.NUM_BOIDS = 20;
+        GPUBoidsSource flock = Build(kind);
+        Wake(flock);
+
+        flock.SetFromActive(leader.positionTexture, leader.veloctityTexture);
+        Assert.True(flock.initialised);
+    }
+
     [Fact]
     public void DebugParticlesShowEachSimulatedBoidWhenTheCountIsNotSquare() {
         boidParams.NUM_BOIDS = 20;
