@@ -219,6 +219,8 @@ public class AnimatedGPUBoids : GPUBoidsSource
 		
 		Graphics.Blit (activePositions, positionTexture);
 		Graphics.Blit (activeVelocities, veloctityTexture);
+		Graphics.Blit (activePositions, positionTextureTemp);
+		positionsDirty = true;
 		// Run as a coroutine so the grid build and nearest search spread across frames.
 		StartCoroutine(UpdateHomePositions ());
 	}

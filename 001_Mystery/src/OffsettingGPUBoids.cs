@@ -211,6 +211,7 @@ public class OffsettingGPUBoids : GPUBoidsSource
         Graphics.Blit(activePositions, positionTexture);
         Graphics.Blit(activeVelocities, veloctityTexture);
         Graphics.Blit(activePositions, positionTextureTemp);
+        positionsDirty = true;
 		CalculatePetalTransformPositions();
 		RemapOffset();
     }

@@ -273,6 +273,8 @@ public class PathGPUFlockingBoids : GPUBoidsSource
     {
         Graphics.Blit(activePositions, positionTexture);
         Graphics.Blit(activeVelocities, veloctityTexture);
+        Graphics.Blit(activePositions, positionTextureTemp);
+        positionsDirty = true;
 
         Remap();
         CreatePathTexture();

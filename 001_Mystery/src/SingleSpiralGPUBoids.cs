@@ -262,7 +262,7 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         Graphics.Blit(activePositions, positionTexture);
         Graphics.Blit(activePositions, positionTextureTemp);
         Graphics.Blit(activeVelocities, veloctityTexture);
-        
+        positionsDirty = true;
         spiralOffset = 0f;
         UpdateMappingTexture();
 

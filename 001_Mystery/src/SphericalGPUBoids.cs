@@ -355,6 +355,8 @@ public class SphericalGPUBoids : GPUBoidsSource
 	public override void SetFromActive( Texture activePositions, Texture activeVelocities )
 	{
 		Graphics.Blit( activePositions, positionTexture );
+		Graphics.Blit( activePositions, positionTextureTemp );
+		positionsDirty = true;
 		RemapSpheres();
 	}
 

@@ -257,6 +257,22 @@ public class OutlierFlockTests {
         for (int i = 0; i < 16; i++) Assert.Equal(0.5 + boids[i * 4] / 20, mapping[i * 4], 4);
     }
 
+    [Theory]
+    [InlineData("Spherical")]
+    [InlineData("SingleSpiral")]
+    [InlineData("Path")]
+    [InlineData("Offsetting")]
+    [InlineData("Animated")]
+    public void FlocksRemapFromThePositionsTheyTakeOver(string kind) {
+        GPUBoidsSource flock = Build(kind);
+        Wake(flock);
+
+        float[] active = Enumerable.Range(0, 64).Select(i => (float)i).ToArray();
+        Texture2D positions = GPUtils.GPUtils.createFloatingPointTextureFromData(4, 4, active);
+        flock.SetFromActive(positions, positions);
+        Assert.Equal(active, flock.getPositionData());
+    }
+
     [Fact]
     public void TheDrawnFlockTakesOverANewSourceFromWhereTheBoidsAre() {
         var s = new OutlierScene().Start();
