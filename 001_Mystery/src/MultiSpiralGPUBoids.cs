@@ -55,7 +55,7 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
         int numBoidsToSkip = Mathf.FloorToInt((float)(boidParams.NUM_BOIDS / (int)spiralDecimation));
 
         int j = 0;
-        for (int i = 0; i < boidParams.NUM_BOIDS; ++i)
+        for (int i = 0; i < boidTexSize * boidTexSize; ++i)
         {
             activePositions.Add(i, new Vector3(positionData[j],
                                                 positionData[j + 1],
@@ -86,9 +86,8 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
         foreach (KeyValuePair<int, Vector3> floatPair in activePositions)
         {
             int index = 0;
-            // Distances are squared, but this cap is not, so a boid farther than sqrt(4 *
-            // WORLD_SIZE.x) from every slot keeps index 0.
-            float minDist = boidParams.WORLD_SIZE.x * 4;
+            // Distances are squared, and so is this cap: 4 * WORLD_SIZE.x.
+            float minDist = Mathf.Pow(boidParams.WORLD_SIZE.x * 4, 2);
             for (int i = 0; i < availablePositions.Count; ++i)
             {
                 Vector4 slotPosition4 = availablePositions[i];

@@ -266,15 +266,21 @@ public class PathGPUFlockingBoids : GPUBoidsSource
 
     /// <summary>
     /// Takes over the active flock's state. Remap needs the copied positions, so the copy must come
-    /// first. The path texture is then rebuilt from the transforms' current placement.
+    /// first. The path texture is then rebuilt from the transforms' current placement and given to
+    /// the materials.
     /// </summary>
     public override void SetFromActive(Texture activePositions, Texture activeVelocities)
     {
         Graphics.Blit(activePositions, positionTexture);
         Graphics.Blit(activeVelocities, veloctityTexture);
+        Graphics.Blit(activePositions, positionTextureTemp);
+        positionsDirty = true;
 
         Remap();
         CreatePathTexture();
+        updateVelocitiesMaterial.SetTexture("_PathPositions", pathPositionTexture);
+        updateNormalsMaterial.SetTexture("_PathNormals", pathNormalsTexture);
+        updatePositionsMaterial.SetTexture("_PathPositions", pathPositionTexture);
     }
 
     /// <summary>
@@ -291,7 +297,7 @@ public class PathGPUFlockingBoids : GPUBoidsSource
         var normalisedPositions = new List<float>();
         var idx = 0;
         // Position data is four floats per particle, and only x (every fourth value) is used.
-        for(int i = 0;i < boidParams.NUM_BOIDS;i++)
+        for(int i = 0;i < boidTexSize * boidTexSize;i++)
         {
             var x = positionData[idx];
             normalisedPositions.Add(Mathf.InverseLerp(-boidParams.WORLD_SIZE.x, boidParams.WORLD_SIZE.x, x));
@@ -299,8 +305,7 @@ public class PathGPUFlockingBoids : GPUBoidsSource
         }
         var mappingData = new List<float>();
         var _idx = 0;
-        // Assumes NUM_BOIDS equals boidTexSize squared, so that each texel has one normalised
-        // position.
+        // Each texel has one normalised position.
         for(int i = 0;i < boidTexSize;i++)
         {
             for(int j = 0;j < boidTexSize;j++)

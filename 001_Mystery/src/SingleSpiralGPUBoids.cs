@@ -90,6 +90,7 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         velocitiesDirty = false;
         normalsDirty = false;
         GPUtils.GPUtils.setFloatingPointRenderTexture(positionTexture, positionData);
+        GPUtils.GPUtils.setFloatingPointRenderTexture(positionTextureTemp, positionData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(veloctityTexture, velocityData);
         GPUtils.GPUtils.setFloatingPointRenderTexture(normalsTexture, normalsData);
         randomsTexture = GPUtils.GPUtils.createFloatingPointTextureFromData(boidTexSize, boidTexSize, randList.ToArray());
@@ -120,8 +121,8 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         // positionTextureTemp, which after the last swap hold the last two steps' positions.
         updateNormalsMaterial.SetFloat("_SteeringSmoothing", steeringSmoothing);
         updateNormalsMaterial.SetTexture("_Normals", normalsTexture);
-        updateNormalsMaterial.SetTexture("_LastPositions", positionTexture);
-        updateNormalsMaterial.SetTexture("_NextPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_LastPositions", positionTextureTemp);
+        updateNormalsMaterial.SetTexture("_NextPositions", positionTexture);
         Graphics.Blit(sourceTexture, normalsTextureTemp, updateNormalsMaterial);
         var _ = normalsTexture; normalsTexture = normalsTextureTemp; normalsTextureTemp = _;
 
@@ -186,7 +187,7 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         var mappingData = new float[boidParams.NUM_BOIDS * 4];
         var decimatedSpiralBoids = Mathf.FloorToInt(boidParams.NUM_BOIDS / (int)spiralDecimation);
         var _idx = 0;
-        for(int i = 0;i < boidParams.NUM_BOIDS;i++)
+        for(int i = 0;i < boidTexSize * boidTexSize;i++)
         {
             positionMapping.Add(i, positionData[_idx]);
             // Provisional value: x mapped to [0, 1] across the world width. Every particle is
@@ -261,7 +262,7 @@ public class SingleSpiralGPUBoids : GPUBoidsSource
         Graphics.Blit(activePositions, positionTexture);
         Graphics.Blit(activePositions, positionTextureTemp);
         Graphics.Blit(activeVelocities, veloctityTexture);
-        
+        positionsDirty = true;
         spiralOffset = 0f;
         UpdateMappingTexture();
 

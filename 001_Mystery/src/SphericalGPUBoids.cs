@@ -135,6 +135,7 @@ public class SphericalGPUBoids : GPUBoidsSource
 		normalsDirty = false;
 
 		GPUtils.GPUtils.setFloatingPointRenderTexture(positionTexture, positionData);
+		GPUtils.GPUtils.setFloatingPointRenderTexture(positionTextureTemp, positionData);
 		GPUtils.GPUtils.setFloatingPointRenderTexture(veloctityTexture, velocityData);
 		GPUtils.GPUtils.setFloatingPointRenderTexture( normalsTexture, normalsData );
 
@@ -219,10 +220,10 @@ public class SphericalGPUBoids : GPUBoidsSource
 		
 		updateNormalsMaterial.SetFloat( "_SteerSmoothing", steeringSmoothing );
 		updateNormalsMaterial.SetTexture( "_Normals", normalsTexture );
-		updateNormalsMaterial.SetTexture( "_LastPositions", positionTexture );
-		// positionTextureTemp holds the positions from the previous step after the last swap, not
+		updateNormalsMaterial.SetTexture( "_LastPositions", positionTextureTemp );
+		// positionTexture holds the positions from the previous step after the last swap, not
 		// this step's output, because the positions pass has not run yet.
-		updateNormalsMaterial.SetTexture( "_NextPositions", positionTextureTemp );
+		updateNormalsMaterial.SetTexture( "_NextPositions", positionTexture );
 		Graphics.Blit( sourceTexture, normalsTextureTemp, updateNormalsMaterial );
 		
 		// swap them!
@@ -313,9 +314,8 @@ public class SphericalGPUBoids : GPUBoidsSource
 		
 		List<float> sphereMappingData = new List<float>();
 		int c = 0;
-		// Assumes positionData holds four floats per boid and NUM_BOIDS does not exceed
-		// boidTexSize squared, else the indexing below runs out of range.
-		for ( int i=0; i<boidParams.NUM_BOIDS; i++ )
+		// positionData holds four floats per texel.
+		for ( int i=0; i<boidTexSize * boidTexSize; i++ )
 		{
 			var sy = positionData[ c + 0 ];
 			
@@ -355,6 +355,8 @@ public class SphericalGPUBoids : GPUBoidsSource
 	public override void SetFromActive( Texture activePositions, Texture activeVelocities )
 	{
 		Graphics.Blit( activePositions, positionTexture );
+		Graphics.Blit( activePositions, positionTextureTemp );
+		positionsDirty = true;
 		RemapSpheres();
 	}
 
