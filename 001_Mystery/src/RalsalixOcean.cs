@@ -181,9 +181,9 @@ public class RalsalixOcean : MonoBehaviour {
 
         if (dropping)
         {
-            // This compounds every frame while dropping, so after n frames the scale is 3^n times
-            // its start value.
+            // The drop triples the scale once.
             speedScale *= 3;
+            dropping = false;
         }
 
         for (int i = 0; i < WAVE_COUNT; i++)

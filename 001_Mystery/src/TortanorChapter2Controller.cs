@@ -51,8 +51,8 @@ public class TortanorChapter2Controller : MonoBehaviour
     
     private void Active_ProgressChanged(float progress)
     {
-        // Exact float equality, so control D appears only when progress is exactly 0.6.
-        if (progress == 0.6f)
+        // Control D appears once, when progress reaches 0.6.
+        if (progress >= 0.6f && !model.controlDVisible.Value)
         {
             model.controlDVisible.Value = true;
         }

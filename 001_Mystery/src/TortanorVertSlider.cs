@@ -32,10 +32,12 @@ public class TortanorVertSlider : MonoBehaviour, IRayListener {
     this.plane = new Plane(normal, origin);
     this.transform.forward = normal*-1;
     trigger.state.Bind((state) => {
-      // The slider is enabled only while its trigger is Selected, which also adds or removes the
-      // ray listener through OnEnable and OnDisable.
-      enabled = state == TortanorTrigger.States.Selected;
+      // Selecting the trigger enables the slider, which also adds the ray listener through
+      // OnEnable. Update disables it, and OnDisable removes the listener, once the trigger is no
+      // longer Selected and the follower has come to rest.
+      if (state == TortanorTrigger.States.Selected) enabled = true;
     });
+    enabled = trigger.state.Value == TortanorTrigger.States.Selected;
   }
 
   void OnEnable() {
@@ -48,7 +50,7 @@ public class TortanorVertSlider : MonoBehaviour, IRayListener {
 
   public void OnRayUpdated(Ray ray) {
     float distance;
-    if (plane.Raycast(ray, out distance)) {
+    if (trigger.state.Value == TortanorTrigger.States.Selected && plane.Raycast(ray, out distance)) {
       Vector3 point = ray.GetPoint(distance);
       Vector3 target = this.transform.position;
       target.y = Mathf.Clamp(point.y, startPos.y+minY, startPos.y+maxY);
@@ -58,11 +60,13 @@ public class TortanorVertSlider : MonoBehaviour, IRayListener {
 
   public void Update() {
     // Reports 0..1 from where the smoothed follower actually is, so Changed keeps firing while it
-    // eases to its target.
+    // eases to its target, after a release too.
     float value = Mathf.InverseLerp(startPos.y+minY, startPos.y+maxY, follower.transform.position.y);
     if (value != t) {
       t = value;
       this.Changed.Dispatch(t);
+    } else if (trigger.state.Value != TortanorTrigger.States.Selected) {
+      enabled = false;
     }
   }
 

@@ -82,6 +82,18 @@ public class FlyTests {
     }
 
     [Fact]
+    public void ADropSpeedsTheOceanUpOnce() {
+        var ocean = Build<RalsalixOcean>("Ocean", o => { o.xSteps = 4; o.zSteps = 4; o.material = new Material((Shader)null); o.speedScale = 1; });
+        Player.Step();
+        ocean.OnDrop();
+        Player.Run(3f);
+        Assert.Equal(3f, ocean.speedScale);
+        var waves = new MaterialPropertyBlock();
+        ocean.GetComponent<Renderer>().GetPropertyBlock(waves);
+        Assert.True(float.IsFinite(waves.GetFloatArray("phase")[0]));
+    }
+
+    [Fact]
     public void ChordsOneToThreeTurnTheBackgroundBackAndEveryChordAddsToTheMorph() {
         BuildFlyScene();
         Send("chord_play", 0f);

@@ -34,6 +34,44 @@ public class TortanorRuleTests {
     }
 
     [Fact]
+    public void ChapterTwoShowsControlDWhenItStartsPastThreeFifths() {
+        var model = new GameObject("Model").AddComponent<TortanorModel>();
+        var chapter2 = new GameObject("Chapter2").AddComponent<TortanorChapter2Controller>();
+        chapter2.model = model;
+        model.SetChapter(TortanorModel.Chapters.Chapter2);
+        for (int channel = 5; channel < 9; channel++) model.SetChannel(channel, 0.5f);
+        chapter2.Play();
+        Assert.True(model.controlDVisible.Value);
+    }
+
+    [Fact]
+    public void AReleasedVerticalSliderReportsWhereItsHandleComesToRest() {
+        new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        new GameObject("Controller").AddComponent<Controller>();
+        var go = new GameObject("Slider");
+        go.SetActive(false);
+        go.transform.position = new Vector3(0f, 0f, 2f);
+        var slider = go.AddComponent<TortanorVertSlider>();
+        slider.maxY = 1f;
+        var handle = new GameObject("Handle");
+        handle.transform.SetParent(go.transform, false);
+        var trigger = handle.AddComponent<TortanorTrigger>();
+        trigger.enabled = false;
+        handle.AddComponent<SmoothFollow>();
+        float reported = 0f;
+        slider.Changed += value => reported = value;
+        go.SetActive(true);
+
+        trigger.state.Value = TortanorTrigger.States.Selected;
+        TortanorScene.Point(new Vector3(0f, 0.5f, 2f));
+        Player.Step();
+        trigger.state.Value = TortanorTrigger.States.Over;
+        Player.Run(2f);
+        Assert.Equal(0.5f, handle.transform.position.y, 2);
+        Assert.Equal(handle.transform.position.y, reported);
+    }
+
+    [Fact]
     public void MovingOrLookingAwayUndoesStillnessAndTheGateStaysShut() {
         var scene = new TortanorScene();
         GvrController.Gyro = new Vector3(0f, 0.3f, 0f);
