@@ -78,8 +78,9 @@ public class RalsalixCarCrushers : MonoBehaviour {
         GameObject g2 = GameObject.Instantiate(sourceRef, container.transform);
 
         //set locations
-        g1.transform.localPosition = location + new Vector3(0, crusherPullback,0);
-        g2.transform.localPosition = location - new Vector3(0, crusherPullback, 0);
+        // The container already sits at location, so the pistons are placed relative to it.
+        g1.transform.localPosition = new Vector3(0, crusherPullback,0);
+        g2.transform.localPosition = -new Vector3(0, crusherPullback, 0);
         // pistonSource may be an inactive template, so each copy is activated explicitly.
         g1.SetActive(true);
         g2.SetActive(true);

@@ -106,8 +106,8 @@ public class RalsalixLandscape : MonoBehaviour {
                 }
               
 
-                Vector3 c = (p1 + p2 + p3)/3;
-                Vector3 c2 = (p4 + p2 + p3) /3;
+                Vector3 c = pairRow ? (p1 + p2 + p3)/3 : (p1 + p3 + p4)/3;
+                Vector3 c2 = pairRow ? (p4 + p2 + p3) /3 : (p2 + p1 + p4)/3;
 
                 // All three vertices of a triangle get the same UV, so the shader sees one value
                 // per face.

@@ -132,8 +132,8 @@ public class RalsalixOcean : MonoBehaviour {
                 }
               
 
-                Vector3 c = (p1 + p2 + p3)/3;
-                Vector3 c2 = (p4 + p2 + p3) /3;
+                Vector3 c = pairRow ? (p1 + p2 + p3)/3 : (p1 + p3 + p4)/3;
+                Vector3 c2 = pairRow ? (p4 + p2 + p3) /3 : (p2 + p1 + p4)/3;
 
                 for(int t=0; t<3; t++) {
                 uvs.Add(new Vector3(c.x, c.z));

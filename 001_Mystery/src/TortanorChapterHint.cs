@@ -57,6 +57,8 @@ public class TortanorChapterHint : MonoBehaviour {
   }
 
   void OnDisable() {
+    // Hiding the tutorial stops its coroutine, so the drag step's handler is removed here too.
+    model.ChannelValueChanged -= OnChannelValueChanged;
   }
 
   IEnumerator TutorialAnimation() {

@@ -118,8 +118,7 @@ public class TortanorEnvViewModel : MonoBehaviour
         // Channel 6 only sets a reference here; the visible hang cluster value is scaled by the
         // audio mid band each frame.
         model.channel6.Bind(OnHangClustersChanged);
-        // This handler is never removed in Chapter2_Exit, so it keeps running in later chapters
-        // and adds again on each re-entry.
+        // Removed again in Chapter2_Exit.
         hvInterface.OnMessageReceived += Chapter2_OnHeavyMsg;
     }
 
@@ -151,6 +150,7 @@ public class TortanorEnvViewModel : MonoBehaviour
         model.channel3.Unbind(hangVine);
         model.channel4.Unbind(fungus);
         model.channel6.Unbind(OnHangClustersChanged);
+        hvInterface.OnMessageReceived -= Chapter2_OnHeavyMsg;
     }
 
     void Chapter3_Enter() {

@@ -83,7 +83,7 @@ public class TortanorFlameHint : MonoBehaviour {
   }
 
   public void DebugHint() {
-    RectTransform rt = new RectTransform();
+    RectTransform rt = new GameObject("DebugHintStart").AddComponent<RectTransform>();
     rt.position = debugStartLocation;
     Hint(rt, debugEndLocation);
   }

@@ -45,9 +45,9 @@ public class TortanorSpotAudio : MonoBehaviour {
         }
         var clip = clips[randomIndex];
 
-        // If the same clip or a null entry is picked, nothing plays and isPlaying stays false.
-        // Update then schedules nothing further until a spot is started again.
-        if (currentClip == clip || clip == null) return;
+        // A null entry plays nothing and isPlaying stays false. Update then schedules nothing
+        // further until a spot is started again. A single clip plays again each time.
+        if ((currentClip == clip && clips.Count > 1) || clip == null) return;
         currentClip = clip;
 
         var pos = origin + (Random.onUnitSphere * radius);

@@ -191,10 +191,7 @@ public class TortanorStillnessController : MonoBehaviour, IRayListener {
         // Do Raycast
         RaycastHit hit;
         if (Physics.Raycast(ray, out hit)) {
-            if (hit.collider.tag != "TortanorTarget") {
-                return;
-            }
-            hittingTarget = true;
+            hittingTarget = (hit.collider.tag == "TortanorTarget")? true:false;
         }
 
         view.glow.Value = hittingTarget;
