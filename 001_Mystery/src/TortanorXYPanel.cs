@@ -10,7 +10,8 @@ using MonsterLove.StateMachine;
 /// <summary>
 /// Drag surface for one trigger. While the trigger is Selected, the controller ray is projected
 /// onto a plane facing the camera, clamped, and passed to the trigger's SmoothFollow. Every frame,
-/// the trigger's actual position is reported through Changed as 0..1 per axis.
+/// until the follower has come to rest after a release, the trigger's actual position is reported
+/// through Changed as 0..1 per axis.
 /// </summary>
 public class TortanorXYPanel : MonoBehaviour, IRayListener
 {
@@ -28,6 +29,7 @@ public class TortanorXYPanel : MonoBehaviour, IRayListener
     Plane plane;
 
     Vector3 origin;
+    Vector3 restPosition;
 
     List<Tween> tweens = new List<Tween>();
 
@@ -59,11 +61,16 @@ public class TortanorXYPanel : MonoBehaviour, IRayListener
         SetValueImmediate(initValue);
 
         trigger.state.Bind(OnStateChanged);
+        this.enabled = trigger.state.Value == TortanorTrigger.States.Selected;
     }
 
+    /// <summary>
+    /// Selecting enables the panel, which also adds the ray listener through OnEnable. Update
+    /// disables it once the trigger is no longer Selected and the follower has come to rest.
+    /// </summary>
     void OnStateChanged(TortanorTrigger.States state)
     {
-        this.enabled = state == TortanorTrigger.States.Selected;
+        if (state == TortanorTrigger.States.Selected) this.enabled = true;
     }
 
     void OnEnable()
@@ -79,7 +86,7 @@ public class TortanorXYPanel : MonoBehaviour, IRayListener
     public void OnRayUpdated(Ray ray)
     {
         float rayDist;
-        if (plane.Raycast(ray, out rayDist))
+        if (trigger.state.Value == TortanorTrigger.States.Selected && plane.Raycast(ray, out rayDist))
         {
             var hitPoint = ray.GetPoint(rayDist);
 
@@ -111,6 +118,8 @@ public class TortanorXYPanel : MonoBehaviour, IRayListener
     void Update()
     {
         BroadcastChange();
+        if (trigger.state.Value != TortanorTrigger.States.Selected && follower.transform.position == restPosition) this.enabled = false;
+        restPosition = follower.transform.position;
     }
 
     /// <summary>

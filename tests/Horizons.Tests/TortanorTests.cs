@@ -194,6 +194,19 @@ public class TortanorTests {
     }
 
     [Fact]
+    public void APanelLetGoWhileItsHandleEasesSetsTheChannelWhereTheHandleStops() {
+        TortanorScene scene = TortanorScene.AtChapterOne();
+        scene.Ignite(1, 1);
+        Transform panel = scene.panels[0, 0].transform;
+        TortanorScene.Hold(scene.Trigger(1, 1).transform.position);
+        TortanorScene.Point(panel.position - panel.up);
+        Player.Step();
+        GvrController.ClickButton = false;
+        Player.Run(2f);
+        Assert.Equal(0f, scene.model.channel0.Value, 2);
+    }
+
+    [Fact]
     public void AfterAChapterThePromptAsksForNextAndAClickOnTheTargetGoesOn() {
         TortanorScene scene = TortanorScene.AtChapterOne();
         scene.chapter1.DebugProgressAll();
