@@ -86,7 +86,7 @@ public class TortanorStillnessController : MonoBehaviour, IRayListener {
         bool hittingTarget = false;
         RaycastHit hit;
         if (Physics.Raycast(ray, out hit)) {
-            hittingTarget = (hit.collider.tag == "TortanorTarget")? true:false;
+            hittingTarget = hit.collider.tag == "TortanorTarget";
         }
 
         view.glow.Value = false;
@@ -191,7 +191,7 @@ public class TortanorStillnessController : MonoBehaviour, IRayListener {
         // Do Raycast
         RaycastHit hit;
         if (Physics.Raycast(ray, out hit)) {
-            hittingTarget = (hit.collider.tag == "TortanorTarget")? true:false;
+            hittingTarget = hit.collider.tag == "TortanorTarget";
         }
 
         view.glow.Value = hittingTarget;
