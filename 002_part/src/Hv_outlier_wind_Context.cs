@@ -11,160 +11,160 @@ internal class Hv_outlier_wind_Context
 {
     private const string _dllName = "Hv_outlier_wind_AudioLib";
 
-    private readonly System.Runtime.InteropServices.GCHandle gch;
-    private readonly System.IntPtr _context;
-    private Hv_outlier_wind_Context.SendHook _sendHook;
-    private Hv_outlier_wind_Context.PrintHook _printHook;
+    private readonly GCHandle gch;
+    private readonly IntPtr _context;
+    private SendHook _sendHook;
+    private PrintHook _printHook;
 
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_outlier_wind_new_with_options")]
-    private static extern System.IntPtr hv_outlier_wind_new_with_options(double sampleRate, int poolKb, int inQueueKb, int outQueueKb);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_processInlineInterleaved")]
-    private static extern int hv_processInlineInterleaved(System.IntPtr ctx, [System.Runtime.InteropServices.In] float[] inBuffer, [System.Runtime.InteropServices.Out] float[] outBuffer, int numSamples);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_delete")]
-    private static extern void hv_delete(System.IntPtr ctx);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_getSampleRate")]
-    private static extern double hv_getSampleRate(System.IntPtr ctx);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_getNumInputChannels")]
-    private static extern int hv_getNumInputChannels(System.IntPtr ctx);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_getNumOutputChannels")]
-    private static extern int hv_getNumOutputChannels(System.IntPtr ctx);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_setSendHook")]
-    private static extern void hv_setSendHook(System.IntPtr ctx, Hv_outlier_wind_Context.SendHook sendHook);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_setPrintHook")]
-    private static extern void hv_setPrintHook(System.IntPtr ctx, Hv_outlier_wind_Context.PrintHook printHook);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_setUserData")]
-    private static extern int hv_setUserData(System.IntPtr ctx, System.IntPtr userData);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_getUserData")]
-    private static extern System.IntPtr hv_getUserData(System.IntPtr ctx);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_sendBangToReceiver")]
-    private static extern void hv_sendBangToReceiver(System.IntPtr ctx, uint receiverHash);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_sendFloatToReceiver")]
-    private static extern void hv_sendFloatToReceiver(System.IntPtr ctx, uint receiverHash, float x);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_msg_getTimestamp")]
-    private static extern uint hv_msg_getTimestamp(System.IntPtr message);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_msg_hasFormat")]
-    private static extern bool hv_msg_hasFormat(System.IntPtr message, string format);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_msg_getFloat")]
-    private static extern float hv_msg_getFloat(System.IntPtr message, int index);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_table_setLength")]
-    private static extern bool hv_table_setLength(System.IntPtr ctx, uint tableHash, uint newSampleLength);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_table_getBuffer")]
-    private static extern System.IntPtr hv_table_getBuffer(System.IntPtr ctx, uint tableHash);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_samplesToMilliseconds")]
-    private static extern float hv_samplesToMilliseconds(System.IntPtr ctx, uint numSamples);
-    [System.Runtime.InteropServices.DllImport("Hv_outlier_wind_AudioLib", EntryPoint = "hv_stringToHash")]
+    [DllImport(_dllName)]
+    private static extern IntPtr hv_outlier_wind_new_with_options(double sampleRate, int poolKb, int inQueueKb, int outQueueKb);
+    [DllImport(_dllName)]
+    private static extern int hv_processInlineInterleaved(IntPtr ctx, [In] float[] inBuffer, [Out] float[] outBuffer, int numSamples);
+    [DllImport(_dllName)]
+    private static extern void hv_delete(IntPtr ctx);
+    [DllImport(_dllName)]
+    private static extern double hv_getSampleRate(IntPtr ctx);
+    [DllImport(_dllName)]
+    private static extern int hv_getNumInputChannels(IntPtr ctx);
+    [DllImport(_dllName)]
+    private static extern int hv_getNumOutputChannels(IntPtr ctx);
+    [DllImport(_dllName)]
+    private static extern void hv_setSendHook(IntPtr ctx, SendHook sendHook);
+    [DllImport(_dllName)]
+    private static extern void hv_setPrintHook(IntPtr ctx, PrintHook printHook);
+    [DllImport(_dllName)]
+    private static extern int hv_setUserData(IntPtr ctx, IntPtr userData);
+    [DllImport(_dllName)]
+    private static extern IntPtr hv_getUserData(IntPtr ctx);
+    [DllImport(_dllName)]
+    private static extern void hv_sendBangToReceiver(IntPtr ctx, uint receiverHash);
+    [DllImport(_dllName)]
+    private static extern void hv_sendFloatToReceiver(IntPtr ctx, uint receiverHash, float x);
+    [DllImport(_dllName)]
+    private static extern uint hv_msg_getTimestamp(IntPtr message);
+    [DllImport(_dllName)]
+    private static extern bool hv_msg_hasFormat(IntPtr message, string format);
+    [DllImport(_dllName)]
+    private static extern float hv_msg_getFloat(IntPtr message, int index);
+    [DllImport(_dllName)]
+    private static extern bool hv_table_setLength(IntPtr ctx, uint tableHash, uint newSampleLength);
+    [DllImport(_dllName)]
+    private static extern IntPtr hv_table_getBuffer(IntPtr ctx, uint tableHash);
+    [DllImport(_dllName)]
+    private static extern float hv_samplesToMilliseconds(IntPtr ctx, uint numSamples);
+    [DllImport(_dllName)]
     private static extern uint hv_stringToHash(string s);
 
-    public readonly Hv_outlier_wind_Context.SendMessageQueue msgQueue = new Hv_outlier_wind_Context.SendMessageQueue();
+    public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
     public Hv_outlier_wind_Context(double sampleRate, int poolKb = 10, int queueKb = 2)
     {
       // The handle keeps the queue alive and gives a stable pointer for user data, so
       // OnMessageSent can recover it with FromIntPtr. The finalizer frees it.
-      this.gch = System.Runtime.InteropServices.GCHandle.Alloc((object) this.msgQueue);
+      gch = GCHandle.Alloc(msgQueue);
       // queueKb sizes both the inbound and the outbound message queue.
-      this._context = Hv_outlier_wind_Context.hv_outlier_wind_new_with_options(sampleRate, poolKb, queueKb, queueKb);
-      Hv_outlier_wind_Context.hv_setPrintHook(this._context, this._printHook = new Hv_outlier_wind_Context.PrintHook(Hv_outlier_wind_Context.OnPrint));
-      Hv_outlier_wind_Context.hv_setUserData(this._context, System.Runtime.InteropServices.GCHandle.ToIntPtr(this.gch));
+      _context = hv_outlier_wind_new_with_options(sampleRate, poolKb, queueKb, queueKb);
+      hv_setPrintHook(_context, _printHook = new PrintHook(OnPrint));
+      hv_setUserData(_context, GCHandle.ToIntPtr(gch));
     }
 
     ~Hv_outlier_wind_Context()
     {
       // The native context is deleted before the handle is freed, so no callback can look up user
       // data after the queue is released.
-      Hv_outlier_wind_Context.hv_delete(this._context);
-      System.GC.KeepAlive((object) this._context);
-      System.GC.KeepAlive((object) this._sendHook);
-      this.gch.Free();
+      hv_delete(_context);
+      GC.KeepAlive(_context);
+      GC.KeepAlive(_sendHook);
+      gch.Free();
     }
 
     public void RegisterSendHook()
     {
       // Registering twice is a no-op.
-      if (this._sendHook != null)
+      if (_sendHook != null)
         return;
       // The delegate is kept in a field so it stays reachable while native code holds its function
       // pointer.
-      this._sendHook = new Hv_outlier_wind_Context.SendHook(Hv_outlier_wind_Context.OnMessageSent);
-      Hv_outlier_wind_Context.hv_setSendHook(this._context, this._sendHook);
+      _sendHook = new SendHook(OnMessageSent);
+      hv_setSendHook(_context, _sendHook);
     }
 
     public bool IsSendHookRegistered()
     {
-      return this._sendHook != null;
+      return _sendHook != null;
     }
 
     public double GetSampleRate()
     {
-      return Hv_outlier_wind_Context.hv_getSampleRate(this._context);
+      return hv_getSampleRate(_context);
     }
 
     public int GetNumInputChannels()
     {
-      return Hv_outlier_wind_Context.hv_getNumInputChannels(this._context);
+      return hv_getNumInputChannels(_context);
     }
 
     public int GetNumOutputChannels()
     {
-      return Hv_outlier_wind_Context.hv_getNumOutputChannels(this._context);
+      return hv_getNumOutputChannels(_context);
     }
 
     public void SendBangToReceiver(uint receiverHash)
     {
-      Hv_outlier_wind_Context.hv_sendBangToReceiver(this._context, receiverHash);
+      hv_sendBangToReceiver(_context, receiverHash);
     }
 
     public void SendFloatToReceiver(uint receiverHash, float x)
     {
-      Hv_outlier_wind_Context.hv_sendFloatToReceiver(this._context, receiverHash, x);
+      hv_sendFloatToReceiver(_context, receiverHash, x);
     }
 
     public void FillTableWithFloatBuffer(string tableName, float[] buffer)
     {
-      uint tableHash = Hv_outlier_wind_Context.hv_stringToHash(tableName);
-      IntPtr source = Hv_outlier_wind_Context.hv_table_getBuffer(this._context, tableHash);
+      uint tableHash = hv_stringToHash(tableName);
+      IntPtr source = hv_table_getBuffer(_context, tableHash);
       // A missing table is only logged; the buffer is not copied.
-      if (!(source != IntPtr.Zero))
-        Debug.Log((object) string.Format("Table '{0}' doesn't exist in the patch context.", (object) tableName));
+      if (source == IntPtr.Zero)
+        Debug.Log(string.Format("Table '{0}' doesn't exist in the patch context.", tableName));
       else {
         // The length becomes buffer.Length, and the pointer is fetched again afterwards, so the
         // copy targets the buffer after the length change.
-        Hv_outlier_wind_Context.hv_table_setLength(this._context, tableHash, (uint) buffer.Length);
-        System.Runtime.InteropServices.Marshal.Copy(buffer, 0, Hv_outlier_wind_Context.hv_table_getBuffer(this._context, tableHash), buffer.Length);
+        hv_table_setLength(_context, tableHash, (uint) buffer.Length);
+        Marshal.Copy(buffer, 0, hv_table_getBuffer(_context, tableHash), buffer.Length);
       }
     }
 
     public uint StringToHash(string s)
     {
-      return Hv_outlier_wind_Context.hv_stringToHash(s);
+      return hv_stringToHash(s);
     }
 
     public int Process(float[] buffer, int numFrames)
     {
       // The same array is both input and output, so processing happens in place. numFrames counts
       // frames of interleaved data: with 2 channels, 256 frames need 512 floats.
-      return Hv_outlier_wind_Context.hv_processInlineInterleaved(this._context, buffer, buffer, numFrames);
+      return hv_processInlineInterleaved(_context, buffer, buffer, numFrames);
     }
 
     /// <summary>
     /// Static and attributed so AOT builds can marshal it as a native callback.
     /// </summary>
-    [AOT.MonoPInvokeCallback(typeof (Hv_outlier_wind_Context.PrintHook))]
+    [AOT.MonoPInvokeCallback(typeof(PrintHook))]
     private static void OnPrint(IntPtr context, string printName, string str, IntPtr message)
     {
       // The timestamp is in samples. It is converted to milliseconds and then to seconds: 48000
       // samples at 48 kHz is 1000 ms, printed as 1.000.
-      float num = Hv_outlier_wind_Context.hv_samplesToMilliseconds(context, Hv_outlier_wind_Context.hv_msg_getTimestamp(message)) / 1000f;
-      Debug.Log((object) string.Format("{0} [{1:0.000}]: {2}", (object) printName, (object) num, (object) str));
+      float timestamp = hv_samplesToMilliseconds(context, hv_msg_getTimestamp(message)) / 1000f;
+      Debug.Log(string.Format("{0} [{1:0.000}]: {2}", printName, timestamp, str));
     }
 
-    [AOT.MonoPInvokeCallback(typeof (Hv_outlier_wind_Context.SendHook))]
+    [AOT.MonoPInvokeCallback(typeof(SendHook))]
     private static void OnMessageSent(IntPtr context, string sendName, uint sendHash, IntPtr message)
     {
       // Only messages with a single float format are queued. Anything else is dropped.
-      if (!Hv_outlier_wind_Context.hv_msg_hasFormat(message, "f"))
+      if (!hv_msg_hasFormat(message, "f"))
         return;
-      ((Hv_outlier_wind_Context.SendMessageQueue) System.Runtime.InteropServices.GCHandle.FromIntPtr(Hv_outlier_wind_Context.hv_getUserData(context)).Target).AddMessage(sendName, Hv_outlier_wind_Context.hv_msg_getFloat(message, 0));
+      ((SendMessageQueue) GCHandle.FromIntPtr(hv_getUserData(context)).Target).AddMessage(sendName, hv_msg_getFloat(message, 0));
     }
 
     private delegate void PrintHook(IntPtr context, string printName, string str, IntPtr message);
@@ -179,23 +179,19 @@ internal class Hv_outlier_wind_Context
       private readonly object _msgQueueSync = new object();
       private readonly Queue<Hv_outlier_wind_AudioLib.FloatMessage> _msgQueue = new Queue<Hv_outlier_wind_AudioLib.FloatMessage>();
 
-      public SendMessageQueue()
-      {
-      }
-
       public Hv_outlier_wind_AudioLib.FloatMessage GetNextMessage()
       {
         // Returns null when empty instead of waiting.
-        lock (this._msgQueueSync)
-          return this._msgQueue.Count == 0 ? (Hv_outlier_wind_AudioLib.FloatMessage) null : this._msgQueue.Dequeue();
+        lock (_msgQueueSync)
+          return _msgQueue.Count == 0 ? null : _msgQueue.Dequeue();
       }
 
       public void AddMessage(string receiverName, float value)
       {
         // The message is built outside the lock to keep the locked section short.
         Hv_outlier_wind_AudioLib.FloatMessage floatMessage = new Hv_outlier_wind_AudioLib.FloatMessage(receiverName, value);
-        lock (this._msgQueueSync)
-          this._msgQueue.Enqueue(floatMessage);
+        lock (_msgQueueSync)
+          _msgQueue.Enqueue(floatMessage);
       }
     }
 }
