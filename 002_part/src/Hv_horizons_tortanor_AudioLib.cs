@@ -30,9 +30,8 @@ public class Hv_horizons_tortanor_AudioLib : MonoBehaviour
     public enum Parameter : uint
     {
         /// <summary>
-        /// Each value is passed unchanged as the receiver hash in SetFloatParameter, and Start
-        /// repeats the same numbers as literals. Changing a value here means changing the matching
-        /// literal in Start too. The quoted text is the receiver name in the patch.
+        /// Each value is passed unchanged as the receiver hash in SetFloatParameter and Start.
+        /// The quoted text is the receiver name in the patch.
         /// </summary>
         Chap_3_bass_vol = 0x9C2D4466, // "chap_3_bass_vol"
         Control_0 = 0x24BD3865, // "control_0"
@@ -488,33 +487,32 @@ public class Hv_horizons_tortanor_AudioLib : MonoBehaviour
      */
     void Start()
     {
-        // These literals must equal the Parameter enum values. The fields are sent without
-        // clamping, so an out-of-range inspector value reaches the engine unchanged.
-        _context.SendFloatToReceiver(0x9C2D4466, chap_3_bass_vol);
-        _context.SendFloatToReceiver(0x24BD3865, control_0);
-        _context.SendFloatToReceiver(0xC2A41750, control_1);
-        _context.SendFloatToReceiver(0x0A89358E, control_10);
-        _context.SendFloatToReceiver(0x4211761B, control_11);
-        _context.SendFloatToReceiver(0x8E0EBAF8, control_12);
-        _context.SendFloatToReceiver(0xF44EF19D, control_13);
-        _context.SendFloatToReceiver(0xBEAD5E52, control_14);
-        _context.SendFloatToReceiver(0xACEBFA77, control_2);
-        _context.SendFloatToReceiver(0x949E2B0D, control_3);
-        _context.SendFloatToReceiver(0x0F7B192E, control_4);
-        _context.SendFloatToReceiver(0x3D2CD078, control_5);
-        _context.SendFloatToReceiver(0x5BED771F, control_6);
-        _context.SendFloatToReceiver(0x5FD3F0A8, control_7);
-        _context.SendFloatToReceiver(0x40D72EF6, control_8);
-        _context.SendFloatToReceiver(0xEAD7C811, control_9);
-        _context.SendFloatToReceiver(0x5E46CC5F, diamond_pad_vol);
-        _context.SendFloatToReceiver(0x7556538F, filter_lights_slide);
-        _context.SendFloatToReceiver(0x04177C35, go_to_chapter);
-        _context.SendFloatToReceiver(0xC23CD932, light_delay_comp);
-        _context.SendFloatToReceiver(0xA1B15760, test_noise);
-        _context.SendFloatToReceiver(0x7352D14A, to_chapter_1);
-        _context.SendFloatToReceiver(0x8C14C233, to_chapter_2);
-        _context.SendFloatToReceiver(0x423D244E, to_chapter_3);
-        _context.SendFloatToReceiver(0x64922F5B, to_end);
+        // The fields are sent without clamping, so an out-of-range inspector value reaches the engine unchanged.
+        _context.SendFloatToReceiver((uint)Parameter.Chap_3_bass_vol, chap_3_bass_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Control_0, control_0);
+        _context.SendFloatToReceiver((uint)Parameter.Control_1, control_1);
+        _context.SendFloatToReceiver((uint)Parameter.Control_10, control_10);
+        _context.SendFloatToReceiver((uint)Parameter.Control_11, control_11);
+        _context.SendFloatToReceiver((uint)Parameter.Control_12, control_12);
+        _context.SendFloatToReceiver((uint)Parameter.Control_13, control_13);
+        _context.SendFloatToReceiver((uint)Parameter.Control_14, control_14);
+        _context.SendFloatToReceiver((uint)Parameter.Control_2, control_2);
+        _context.SendFloatToReceiver((uint)Parameter.Control_3, control_3);
+        _context.SendFloatToReceiver((uint)Parameter.Control_4, control_4);
+        _context.SendFloatToReceiver((uint)Parameter.Control_5, control_5);
+        _context.SendFloatToReceiver((uint)Parameter.Control_6, control_6);
+        _context.SendFloatToReceiver((uint)Parameter.Control_7, control_7);
+        _context.SendFloatToReceiver((uint)Parameter.Control_8, control_8);
+        _context.SendFloatToReceiver((uint)Parameter.Control_9, control_9);
+        _context.SendFloatToReceiver((uint)Parameter.Diamond_pad_vol, diamond_pad_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Filter_lights_slide, filter_lights_slide);
+        _context.SendFloatToReceiver((uint)Parameter.Go_to_chapter, go_to_chapter);
+        _context.SendFloatToReceiver((uint)Parameter.Light_delay_comp, light_delay_comp);
+        _context.SendFloatToReceiver((uint)Parameter.Test_noise, test_noise);
+        _context.SendFloatToReceiver((uint)Parameter.To_chapter_1, to_chapter_1);
+        _context.SendFloatToReceiver((uint)Parameter.To_chapter_2, to_chapter_2);
+        _context.SendFloatToReceiver((uint)Parameter.To_chapter_3, to_chapter_3);
+        _context.SendFloatToReceiver((uint)Parameter.To_end, to_end);
     }
 
     /**

@@ -34,8 +34,7 @@ public class Hv_horizons_tortanor_noise_AudioLib : MonoBehaviour
     public enum Parameter : uint
     {
         /// <summary>
-        /// Each value is passed unchanged as the receiver hash in SetFloatParameter, and Start
-        /// repeats the same numbers as literals. Keep the two in step.
+        /// Each value is passed unchanged as the receiver hash in SetFloatParameter and Start.
         /// </summary>
         Flame_pitch = 0x899264DA, // "flame_pitch"
         Flame_pitch_mod_amount = 0x1CF251D5, // "flame_pitch_mod_amount"
@@ -48,31 +47,31 @@ public class Hv_horizons_tortanor_noise_AudioLib : MonoBehaviour
         Osc_vol = 0x4B5FA135, // "osc_vol"
         FlameDistance = 0x461EFCFB, // "flameDistance"
         NumActivatedControls = 0x6BD5CB00, // "numActivatedControls"
-        Crossfader = (uint)0xA841DB22,
-        Event_1_Param_1 = (uint)0xF29A701F,
-        Event_1_Param_2 = (uint)0xB17256DD,
-        Event_2_Param_1 = (uint)0x1D1279D4,
-        Event_2_Param_2 = (uint)0x164BDBA8,
-        Event_3_Param_1 = (uint)0x34ED97E7,
-        Event_3_Param_2 = (uint)0xE1280713,
-        Event_4_Param_1 = (uint)0x292563FD,
-        Event_4_Param_2 = (uint)0xA52E7BE1,
-        Event_5_Param_1 = (uint)0xA90DD4E3,
-        Event_5_Param_2 = (uint)0x7FCE90B5,
-        Event_6_Param_1 = (uint)0x150F4308,
-        Event_6_Param_2 = (uint)0x5835899C,
-        Event_7_Param_1 = (uint)0x0B99DBC0,
-        Event_7_Param_2 = (uint)0x3F371F64,
-        Event_8_Param_1 = (uint)0xC70F3D79,
-        Event_8_Param_2 = (uint)0xBCB31731,
-        Gain_1 = (uint)0x4413CA26,
-        Gain_2 = (uint)0x91731C16,
-        Gain_3 = (uint)0xE012D021,
-        Gain_4 = (uint)0xD2886411,
-        Gain_5 = (uint)0xBC4DB1E6,
-        Gain_6 = (uint)0x75C35F96,
-        Gain_7 = (uint)0xCB96F9E7,
-        Gain_8 = (uint)0x8265E797,
+        Crossfader = 0xA841DB22,
+        Event_1_Param_1 = 0xF29A701F,
+        Event_1_Param_2 = 0xB17256DD,
+        Event_2_Param_1 = 0x1D1279D4,
+        Event_2_Param_2 = 0x164BDBA8,
+        Event_3_Param_1 = 0x34ED97E7,
+        Event_3_Param_2 = 0xE1280713,
+        Event_4_Param_1 = 0x292563FD,
+        Event_4_Param_2 = 0xA52E7BE1,
+        Event_5_Param_1 = 0xA90DD4E3,
+        Event_5_Param_2 = 0x7FCE90B5,
+        Event_6_Param_1 = 0x150F4308,
+        Event_6_Param_2 = 0x5835899C,
+        Event_7_Param_1 = 0x0B99DBC0,
+        Event_7_Param_2 = 0x3F371F64,
+        Event_8_Param_1 = 0xC70F3D79,
+        Event_8_Param_2 = 0xBCB31731,
+        Gain_1 = 0x4413CA26,
+        Gain_2 = 0x91731C16,
+        Gain_3 = 0xE012D021,
+        Gain_4 = 0xD2886411,
+        Gain_5 = 0xBC4DB1E6,
+        Gain_6 = 0x75C35F96,
+        Gain_7 = 0xCB96F9E7,
+        Gain_8 = 0x8265E797,
     }
 
     /**
@@ -500,19 +499,18 @@ public class Hv_horizons_tortanor_noise_AudioLib : MonoBehaviour
      */
     void Start()
     {
-        // These literals must equal the Parameter enum values. The fields are sent without
-        // clamping, so inspector values outside the ranges reach the engine unchanged.
-        _context.SendFloatToReceiver(0x899264DA, flame_pitch);
-        _context.SendFloatToReceiver(0x1CF251D5, flame_pitch_mod_amount);
-        _context.SendFloatToReceiver(0xB316F336, flame_pitch_mod_speed);
-        _context.SendFloatToReceiver(0xCE1912D9, flame_velocity);
-        _context.SendFloatToReceiver(0xEE3607A9, master_vol);
-        _context.SendFloatToReceiver(0xA19E0714, noise_smooth);
-        _context.SendFloatToReceiver(0x3166BB31, noise_vol);
-        _context.SendFloatToReceiver(0x92E6EFB8, osc_smooth);
-        _context.SendFloatToReceiver(0x4B5FA135, osc_vol);
-        _context.SendFloatToReceiver(0x461EFCFB, flameDistance);
-        _context.SendFloatToReceiver(0x6BD5CB00, numActivatedControls);
+        // The fields are sent without clamping, so inspector values outside the ranges reach the engine unchanged.
+        _context.SendFloatToReceiver((uint)Parameter.Flame_pitch, flame_pitch);
+        _context.SendFloatToReceiver((uint)Parameter.Flame_pitch_mod_amount, flame_pitch_mod_amount);
+        _context.SendFloatToReceiver((uint)Parameter.Flame_pitch_mod_speed, flame_pitch_mod_speed);
+        _context.SendFloatToReceiver((uint)Parameter.Flame_velocity, flame_velocity);
+        _context.SendFloatToReceiver((uint)Parameter.Master_vol, master_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Noise_smooth, noise_smooth);
+        _context.SendFloatToReceiver((uint)Parameter.Noise_vol, noise_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Osc_smooth, osc_smooth);
+        _context.SendFloatToReceiver((uint)Parameter.Osc_vol, osc_vol);
+        _context.SendFloatToReceiver((uint)Parameter.FlameDistance, flameDistance);
+        _context.SendFloatToReceiver((uint)Parameter.NumActivatedControls, numActivatedControls);
         _context.SendFloatToReceiver((uint)Parameter.Crossfader, Crossfader);
         _context.SendFloatToReceiver((uint)Parameter.Event_1_Param_1, Event_1_Param_1);
         _context.SendFloatToReceiver((uint)Parameter.Event_1_Param_2, Event_1_Param_2);

@@ -74,21 +74,21 @@ public class Hv_outlier_flock_AudioLib : MonoBehaviour
         /// Start and SetFloatParameter send these values directly as receiver hashes. Renaming a
         /// member is harmless, but changing a value redirects the parameter.
         /// </summary>
-        Del_time_l = (uint)0x66947A55,
-        Del_time_r = (uint)0xFF82C12E,
-        Delay_amt = (uint)0x899A73C1,
-        Flock_azimuth = (uint)0xF7911963,
-        Flock_distance = (uint)0x92707A09,
-        Flock_vol = (uint)0xB51B6F57,
-        Num_birds = (uint)0xB98394A0,
-        Pulse_width = (uint)0x6150D345,
-        Set_speed = (uint)0xC223DB4E,
-        Speed = (uint)0x29E4A0EF,
-        Boid_0_speed = (uint)0x4A2FC1F4,
-        Boid_0_pan = (uint)0x9E4F4700,
-        Boid_speed_scale = (uint)0xA9EF1AC2,
-        Pan2 = (uint)0xC247077A,
-        Stage_Bonobo_5_Outro_ReverbR1Set_LowPass = (uint)0xF7C36559,
+        Del_time_l = 0x66947A55,
+        Del_time_r = 0xFF82C12E,
+        Delay_amt = 0x899A73C1,
+        Flock_azimuth = 0xF7911963,
+        Flock_distance = 0x92707A09,
+        Flock_vol = 0xB51B6F57,
+        Num_birds = 0xB98394A0,
+        Pulse_width = 0x6150D345,
+        Set_speed = 0xC223DB4E,
+        Speed = 0x29E4A0EF,
+        Boid_0_speed = 0x4A2FC1F4,
+        Boid_0_pan = 0x9E4F4700,
+        Boid_speed_scale = 0xA9EF1AC2,
+        Pan2 = 0xC247077A,
+        Stage_Bonobo_5_Outro_ReverbR1Set_LowPass = 0xF7C36559,
     }
 
     /**

@@ -23,8 +23,7 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
     }
 
     /// <summary>
-    /// Each value is the receiver hash the engine uses. Start repeats these numbers as literals, so
-    /// any change here must be mirrored there.
+    /// Each value is the receiver hash the engine uses.
     /// </summary>
     public enum Parameter : uint
     {
@@ -821,83 +820,82 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
     /// </summary>
     void Start()
     {
-        // These ids must match the hashes in the Parameter enum; each line duplicates one enum
-        // value as a literal. Renaming or adding a parameter means updating the enum, the field,
-        // both switches and this list together.
-        _context.SendFloatToReceiver(1266108055, all_routing);
-        _context.SendFloatToReceiver(4057269015, bass_intro_threshold);
-        _context.SendFloatToReceiver(4181999632, bass_outro_routing);
-        _context.SendFloatToReceiver(539732749, bass_routing);
-        _context.SendFloatToReceiver(1300970396, bells_routing);
-        _context.SendFloatToReceiver(1469172217, buffer_shuffle_randomize_in);
-        _context.SendFloatToReceiver(4180323368, build_2);
-        _context.SendFloatToReceiver(4079670480, build_3);
-        _context.SendFloatToReceiver(1423252069, build_4);
-        _context.SendFloatToReceiver(36537229, build_5);
-        _context.SendFloatToReceiver(2014377730, build_5_lop_ramp);
-        _context.SendFloatToReceiver(4120783092, build_outro);
-        _context.SendFloatToReceiver(2470773567, drum_delay_azimuth);
-        _context.SendFloatToReceiver(3556532017, drum_delay_distance);
-        _context.SendFloatToReceiver(445087272, drum_delay_on);
-        _context.SendFloatToReceiver(3759589481, drum_delay_vol);
-        _context.SendFloatToReceiver(3293885753, drum_loops_routing);
-        _context.SendFloatToReceiver(1517573371, drums_routing);
-        _context.SendFloatToReceiver(3996102270, end_harps_routing);
-        _context.SendFloatToReceiver(4253254891, extra_drums_mod);
-        _context.SendFloatToReceiver(3882186360, extra_drums_wait);
-        _context.SendFloatToReceiver(3797923273, fade_to_grey_azimuth);
-        _context.SendFloatToReceiver(3236698399, fade_to_grey_distance);
-        _context.SendFloatToReceiver(3689723494, fade_to_grey_on);
-        _context.SendFloatToReceiver(284764692, fade_to_grey_vol);
-        _context.SendFloatToReceiver(158368320, grey_br_mix_in);
-        _context.SendFloatToReceiver(3284076467, jupiter_routing);
-        _context.SendFloatToReceiver(1247007701, midi_metro_nudge);
-        _context.SendFloatToReceiver(3812909337, oberheim_effects_azimuth);
-        _context.SendFloatToReceiver(1603248229, oberheim_effects_distance);
-        _context.SendFloatToReceiver(2590787152, oberheim_effects_gain);
-        _context.SendFloatToReceiver(1952887335, oberheim_effects_on);
-        _context.SendFloatToReceiver(3907976080, oberheim_effects_routing);
-        _context.SendFloatToReceiver(44810771, oberheim_effects_vol);
-        _context.SendFloatToReceiver(2757878932, oberheim_effects_x);
-        _context.SendFloatToReceiver(2046191924, oberheim_effects_y);
-        _context.SendFloatToReceiver(2356564400, oberheim_playable);
-        _context.SendFloatToReceiver(2799350058, oberheim_release);
-        _context.SendFloatToReceiver(3602835491, oberheim_routing);
-        _context.SendFloatToReceiver(838553125, oberheim_width);
-        _context.SendFloatToReceiver(3529867899, portal_azimuth);
-        _context.SendFloatToReceiver(1495781097, portal_distance);
-        _context.SendFloatToReceiver(637465482, portal_fiter_freq);
-        _context.SendFloatToReceiver(2798734403, portal_vol);
-        _context.SendFloatToReceiver(2714438333, quaver_repeat);
-        _context.SendFloatToReceiver(2640857633, sea_filter_multi);
-        _context.SendFloatToReceiver(299628548, sea_position);
-        _context.SendFloatToReceiver(2395837133, set_state);
-        _context.SendFloatToReceiver(546967747, swell_drum_fade_del);
-        _context.SendFloatToReceiver(3054879212, swell_drum_fade_time);
-        _context.SendFloatToReceiver(1454910880, swell_on);
-        _context.SendFloatToReceiver(2712754016, test_noise);
-        _context.SendFloatToReceiver(1966166184, thumb_piano_routing);
-        _context.SendFloatToReceiver(376728226, amplitude);
-        _context.SendFloatToReceiver(2954959937, twist_amount);
-        _context.SendFloatToReceiver(526812193, pan_2);
-        _context.SendFloatToReceiver(798301107, bang);
-        _context.SendFloatToReceiver(3701615683, boid);
-        _context.SendFloatToReceiver(3223408473, synth);
-        _context.SendFloatToReceiver(72300783, bang_1);
-        _context.SendFloatToReceiver(2315935741, reso_master);
-        _context.SendFloatToReceiver(3315637965, stage2);
-        _context.SendFloatToReceiver(230743347, groove_Boid_Morph);
-        _context.SendFloatToReceiver(958726815, resonance);
-        _context.SendFloatToReceiver(3174189745, pitch);
-        _context.SendFloatToReceiver(3311817294, WF__RRP);
-        _context.SendFloatToReceiver(2127197912, bonoboStage5_OutroOberheimIsAttractorR1Set_Bool);
-        _context.SendFloatToReceiver(899957411, bonoboWorld_OutroOberheimEnableEffectR1Set_Bool);
-        _context.SendFloatToReceiver(4057998741, bonoboWorld_OutroOberheimDistanceR1Set_Pan);
-        _context.SendFloatToReceiver(3993303750, bonoboStage5_OutroOberheimAngleR1Set_Pan);
-        _context.SendFloatToReceiver(1400732946, bonoboStage5_OutroOberheimInfluenceR1Set_Pan);
-        _context.SendFloatToReceiver(3861026995, bonoboStage5_OutroOberheimInfluenceR1Set_Decay);
-        _context.SendFloatToReceiver(2884876665, vl8_scene_swells_theta_relative_to_look);
-        _context.SendFloatToReceiver(2879011708, pap_distanceToTrigger_0);
+        // Renaming or adding a parameter means updating the enum, the field, both switches and
+        // this list together.
+        _context.SendFloatToReceiver((uint)Parameter.All_routing, all_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Bass_intro_threshold, bass_intro_threshold);
+        _context.SendFloatToReceiver((uint)Parameter.Bass_outro_routing, bass_outro_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Bass_routing, bass_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Bells_routing, bells_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Buffer_shuffle_randomize_in, buffer_shuffle_randomize_in);
+        _context.SendFloatToReceiver((uint)Parameter.Build_2, build_2);
+        _context.SendFloatToReceiver((uint)Parameter.Build_3, build_3);
+        _context.SendFloatToReceiver((uint)Parameter.Build_4, build_4);
+        _context.SendFloatToReceiver((uint)Parameter.Build_5, build_5);
+        _context.SendFloatToReceiver((uint)Parameter.Build_5_lop_ramp, build_5_lop_ramp);
+        _context.SendFloatToReceiver((uint)Parameter.Build_outro, build_outro);
+        _context.SendFloatToReceiver((uint)Parameter.Drum_delay_azimuth, drum_delay_azimuth);
+        _context.SendFloatToReceiver((uint)Parameter.Drum_delay_distance, drum_delay_distance);
+        _context.SendFloatToReceiver((uint)Parameter.Drum_delay_on, drum_delay_on);
+        _context.SendFloatToReceiver((uint)Parameter.Drum_delay_vol, drum_delay_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Drum_loops_routing, drum_loops_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Drums_routing, drums_routing);
+        _context.SendFloatToReceiver((uint)Parameter.End_harps_routing, end_harps_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Extra_drums_mod, extra_drums_mod);
+        _context.SendFloatToReceiver((uint)Parameter.Extra_drums_wait, extra_drums_wait);
+        _context.SendFloatToReceiver((uint)Parameter.Fade_to_grey_azimuth, fade_to_grey_azimuth);
+        _context.SendFloatToReceiver((uint)Parameter.Fade_to_grey_distance, fade_to_grey_distance);
+        _context.SendFloatToReceiver((uint)Parameter.Fade_to_grey_on, fade_to_grey_on);
+        _context.SendFloatToReceiver((uint)Parameter.Fade_to_grey_vol, fade_to_grey_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Grey_br_mix_in, grey_br_mix_in);
+        _context.SendFloatToReceiver((uint)Parameter.Jupiter_routing, jupiter_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Midi_metro_nudge, midi_metro_nudge);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_azimuth, oberheim_effects_azimuth);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_distance, oberheim_effects_distance);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_gain, oberheim_effects_gain);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_on, oberheim_effects_on);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_routing, oberheim_effects_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_vol, oberheim_effects_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_x, oberheim_effects_x);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_effects_y, oberheim_effects_y);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_playable, oberheim_playable);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_release, oberheim_release);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_routing, oberheim_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Oberheim_width, oberheim_width);
+        _context.SendFloatToReceiver((uint)Parameter.Portal_azimuth, portal_azimuth);
+        _context.SendFloatToReceiver((uint)Parameter.Portal_distance, portal_distance);
+        _context.SendFloatToReceiver((uint)Parameter.Portal_fiter_freq, portal_fiter_freq);
+        _context.SendFloatToReceiver((uint)Parameter.Portal_vol, portal_vol);
+        _context.SendFloatToReceiver((uint)Parameter.Quaver_repeat, quaver_repeat);
+        _context.SendFloatToReceiver((uint)Parameter.Sea_filter_multi, sea_filter_multi);
+        _context.SendFloatToReceiver((uint)Parameter.Sea_position, sea_position);
+        _context.SendFloatToReceiver((uint)Parameter.Set_state, set_state);
+        _context.SendFloatToReceiver((uint)Parameter.Swell_drum_fade_del, swell_drum_fade_del);
+        _context.SendFloatToReceiver((uint)Parameter.Swell_drum_fade_time, swell_drum_fade_time);
+        _context.SendFloatToReceiver((uint)Parameter.Swell_on, swell_on);
+        _context.SendFloatToReceiver((uint)Parameter.Test_noise, test_noise);
+        _context.SendFloatToReceiver((uint)Parameter.Thumb_piano_routing, thumb_piano_routing);
+        _context.SendFloatToReceiver((uint)Parameter.Amplitude, amplitude);
+        _context.SendFloatToReceiver((uint)Parameter.Twist_amount, twist_amount);
+        _context.SendFloatToReceiver((uint)Parameter.Pan_2, pan_2);
+        _context.SendFloatToReceiver((uint)Parameter.Bang, bang);
+        _context.SendFloatToReceiver((uint)Parameter.Boid, boid);
+        _context.SendFloatToReceiver((uint)Parameter.Synth, synth);
+        _context.SendFloatToReceiver((uint)Parameter.Bang_1, bang_1);
+        _context.SendFloatToReceiver((uint)Parameter.Reso_master, reso_master);
+        _context.SendFloatToReceiver((uint)Parameter.Stage2, stage2);
+        _context.SendFloatToReceiver((uint)Parameter.Groove_Boid_Morph, groove_Boid_Morph);
+        _context.SendFloatToReceiver((uint)Parameter.Resonance, resonance);
+        _context.SendFloatToReceiver((uint)Parameter.Pitch, pitch);
+        _context.SendFloatToReceiver((uint)Parameter.WF__RRP, WF__RRP);
+        _context.SendFloatToReceiver((uint)Parameter.BonoboStage5_OutroOberheimIsAttractorR1Set_Bool, bonoboStage5_OutroOberheimIsAttractorR1Set_Bool);
+        _context.SendFloatToReceiver((uint)Parameter.BonoboWorld_OutroOberheimEnableEffectR1Set_Bool, bonoboWorld_OutroOberheimEnableEffectR1Set_Bool);
+        _context.SendFloatToReceiver((uint)Parameter.BonoboWorld_OutroOberheimDistanceR1Set_Pan, bonoboWorld_OutroOberheimDistanceR1Set_Pan);
+        _context.SendFloatToReceiver((uint)Parameter.BonoboStage5_OutroOberheimAngleR1Set_Pan, bonoboStage5_OutroOberheimAngleR1Set_Pan);
+        _context.SendFloatToReceiver((uint)Parameter.BonoboStage5_OutroOberheimInfluenceR1Set_Pan, bonoboStage5_OutroOberheimInfluenceR1Set_Pan);
+        _context.SendFloatToReceiver((uint)Parameter.BonoboStage5_OutroOberheimInfluenceR1Set_Decay, bonoboStage5_OutroOberheimInfluenceR1Set_Decay);
+        _context.SendFloatToReceiver((uint)Parameter.Vl8_scene_swells_theta_relative_to_look, vl8_scene_swells_theta_relative_to_look);
+        _context.SendFloatToReceiver((uint)Parameter.Pap_distanceToTrigger_0, pap_distanceToTrigger_0);
     }
 
     void Update()

@@ -66,13 +66,13 @@ public class Hv_outlier_swells_AudioLib : MonoBehaviour
         /// Start and SetFloatParameter send these values directly as receiver hashes. Renaming a
         /// member is harmless, but changing a value redirects the parameter.
         /// </summary>
-        Fxwash1_amount = (uint)0x3142A034,
-        Bang = (uint)0x2F951BB3,
-        Switch = (uint)0x93E05F71,
-        AttractorMode = (uint)0x723DFACC,
-        WRP = (uint)0x65EFBE94,
-        RVol = (uint)0x6AC0C52A,
-        Delay__PitchGlideTime = (uint)0xDFEA623C,
+        Fxwash1_amount = 0x3142A034,
+        Bang = 0x2F951BB3,
+        Switch = 0x93E05F71,
+        AttractorMode = 0x723DFACC,
+        WRP = 0x65EFBE94,
+        RVol = 0x6AC0C52A,
+        Delay__PitchGlideTime = 0xDFEA623C,
     }
 
     /**

@@ -42,10 +42,10 @@ public class Hv_s_operator_LibWrapper : MonoBehaviour
     public enum Parameter : uint
     {
             /// <summary>
-            /// Each value is the same receiver hash that Start and OnValidate pass as a literal.
+            /// Each value is the receiver hash that Start and OnValidate send to.
             /// For example, (uint)Parameter.Op_a_amp is 4144827651, the hash used for op_a_amp, so
             /// SendFloatToReceiver((uint)p, x) reaches the same receiver. If a hash changes, change
-            /// it in this enum, in the field comment, and in both send lists.
+            /// it in this enum and in the field comment.
             /// </summary>
             Op_a_amp = 4144827651,
             Op_a_attack = 2711201969,
@@ -379,166 +379,165 @@ public class Hv_s_operator_LibWrapper : MonoBehaviour
     /// until then.
     /// </summary>
     private void Start() {
-        // Each pair sends a receiver hash followed by the clamped value. The hashes must match the
-        // Parameter enum.
-        _context.SendFloatToReceiver(4144827651,     // op_a_amp
+        // Each pair sends a receiver hash followed by the clamped value.
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_amp,
             Mathf.Clamp(op_a_amp, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(2711201969,     // op_a_attack
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_attack,
             Mathf.Clamp(op_a_attack, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(3449783527,     // op_a_attack_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_attack_exp,
             Mathf.Clamp(op_a_attack_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(2786363775,     // op_a_attack_peak
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_attack_peak,
             Mathf.Clamp(op_a_attack_peak, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3939430704,     // op_a_decay
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_decay,
             Mathf.Clamp(op_a_decay, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(1930776502,     // op_a_fm_amt
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_fm_amt,
             Mathf.Clamp(op_a_fm_amt, 0, 20000));     // range [0, 20000]
-        _context.SendFloatToReceiver(2158376266,     // op_a_phase
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_phase,
             Mathf.Clamp(op_a_phase, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3698804099,     // op_a_release
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_release,
             Mathf.Clamp(op_a_release, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(1113702074,     // op_a_release_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_release_exp,
             Mathf.Clamp(op_a_release_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(3497279496,     // op_a_routing
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_routing,
             Mathf.Clamp(op_a_routing, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1072197760,     // op_a_sustain
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_sustain,
             Mathf.Clamp(op_a_sustain, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1519960062,     // op_a_trislope
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_trislope,
             Mathf.Clamp(op_a_trislope, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1387401601,     // op_a_tune_coarse
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_tune_coarse,
             Mathf.Clamp(op_a_tune_coarse, 0.5f, 8));     // range [0.5, 8]
-        _context.SendFloatToReceiver(2457068416,     // op_a_tune_fine
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_tune_fine,
             Mathf.Clamp(op_a_tune_fine, 0.9f, 1.1f));     // range [0.9, 1.1]
-        _context.SendFloatToReceiver(3809668593,     // op_a_waveform
+        _context.SendFloatToReceiver((uint)Parameter.Op_a_waveform,
             Mathf.Clamp(op_a_waveform, 0, 3));     // range [0, 3]
-        _context.SendFloatToReceiver(1534659244,     // op_b_amp
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_amp,
             Mathf.Clamp(op_b_amp, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(4222864333,     // op_b_attack
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_attack,
             Mathf.Clamp(op_b_attack, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(2375572242,     // op_b_attack_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_attack_exp,
             Mathf.Clamp(op_b_attack_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(3853864598,     // op_b_attack_peak
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_attack_peak,
             Mathf.Clamp(op_b_attack_peak, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(4084363688,     // op_b_decay
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_decay,
             Mathf.Clamp(op_b_decay, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(3781920927,     // op_b_fm_amt
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_fm_amt,
             Mathf.Clamp(op_b_fm_amt, 0, 20000));     // range [0, 20000]
-        _context.SendFloatToReceiver(2333763594,     // op_b_phase
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_phase,
             Mathf.Clamp(op_b_phase, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3619292352,     // op_b_release
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_release,
             Mathf.Clamp(op_b_release, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(52539209,     // op_b_release_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_release_exp,
             Mathf.Clamp(op_b_release_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(3254001855,     // op_b_routing
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_routing,
             Mathf.Clamp(op_b_routing, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1250168756,     // op_b_sustain
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_sustain,
             Mathf.Clamp(op_b_sustain, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3938419330,     // op_b_trislope
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_trislope,
             Mathf.Clamp(op_b_trislope, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3102283692,     // op_b_tune_coarse
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_tune_coarse,
             Mathf.Clamp(op_b_tune_coarse, 0.5f, 8));     // range [0.5, 8]
-        _context.SendFloatToReceiver(4000099543,     // op_b_tune_fine
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_tune_fine,
             Mathf.Clamp(op_b_tune_fine, 0.9f, 1.1f));     // range [0.9, 1.1]
-        _context.SendFloatToReceiver(2978252513,     // op_b_waveform
+        _context.SendFloatToReceiver((uint)Parameter.Op_b_waveform,
             Mathf.Clamp(op_b_waveform, 0, 3));     // range [0, 3]
-        _context.SendFloatToReceiver(2353264637,     // op_c_amp
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_amp,
             Mathf.Clamp(op_c_amp, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3959139244,     // op_c_attack
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_attack,
             Mathf.Clamp(op_c_attack, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(3837807693,     // op_c_attack_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_attack_exp,
             Mathf.Clamp(op_c_attack_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(808735244,     // op_c_attack_peak
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_attack_peak,
             Mathf.Clamp(op_c_attack_peak, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1036790405,     // op_c_decay
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_decay,
             Mathf.Clamp(op_c_decay, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(1619417848,     // op_c_fm_amt
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_fm_amt,
             Mathf.Clamp(op_c_fm_amt, 0, 20000));     // range [0, 20000]
-        _context.SendFloatToReceiver(1476451853,     // op_c_phase
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_phase,
             Mathf.Clamp(op_c_phase, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3753427543,     // op_c_release
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_release,
             Mathf.Clamp(op_c_release, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(1401509831,     // op_c_release_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_release_exp,
             Mathf.Clamp(op_c_release_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(1792106717,     // op_c_routing
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_routing,
             Mathf.Clamp(op_c_routing, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3172116778,     // op_c_sustain
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_sustain,
             Mathf.Clamp(op_c_sustain, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3189547977,     // op_c_trislope
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_trislope,
             Mathf.Clamp(op_c_trislope, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(2245864540,     // op_c_tune_coarse
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_tune_coarse,
             Mathf.Clamp(op_c_tune_coarse, 0.5f, 8));     // range [0.5, 8]
-        _context.SendFloatToReceiver(3437354983,     // op_c_tune_fine
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_tune_fine,
             Mathf.Clamp(op_c_tune_fine, 0.9f, 1.1f));     // range [0.9, 1.1]
-        _context.SendFloatToReceiver(3280984671,     // op_c_waveform
+        _context.SendFloatToReceiver((uint)Parameter.Op_c_waveform,
             Mathf.Clamp(op_c_waveform, 0, 3));     // range [0, 3]
-        _context.SendFloatToReceiver(3345421645,     // op_d_amp
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_amp,
             Mathf.Clamp(op_d_amp, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(601568384,     // op_d_attack
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_attack,
             Mathf.Clamp(op_d_attack, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(3734812403,     // op_d_attack_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_attack_exp,
             Mathf.Clamp(op_d_attack_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(757605973,     // op_d_attack_peak
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_attack_peak,
             Mathf.Clamp(op_d_attack_peak, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1007002987,     // op_d_decay
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_decay,
             Mathf.Clamp(op_d_decay, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(402794083,     // op_d_fm_amt
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_fm_amt,
             Mathf.Clamp(op_d_fm_amt, 0, 20000));     // range [0, 20000]
-        _context.SendFloatToReceiver(769477565,     // op_d_phase
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_phase,
             Mathf.Clamp(op_d_phase, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1167148259,     // op_d_release
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_release,
             Mathf.Clamp(op_d_release, 0, 30000));     // range [0, 30000]
-        _context.SendFloatToReceiver(3017079963,     // op_d_release_exp
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_release_exp,
             Mathf.Clamp(op_d_release_exp, 1, 10));     // range [1, 10]
-        _context.SendFloatToReceiver(373424166,     // op_d_routing
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_routing,
             Mathf.Clamp(op_d_routing, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(212082840,     // op_d_sustain
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_sustain,
             Mathf.Clamp(op_d_sustain, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(683626797,     // op_d_trislope
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_trislope,
             Mathf.Clamp(op_d_trislope, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(2930592880,     // op_d_tune_coarse
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_tune_coarse,
             Mathf.Clamp(op_d_tune_coarse, 0.5f, 8));     // range [0.5, 8]
-        _context.SendFloatToReceiver(1324864475,     // op_d_tune_fine
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_tune_fine,
             Mathf.Clamp(op_d_tune_fine, 0.9f, 1.1f));     // range [0.9, 1.1]
-        _context.SendFloatToReceiver(3297616018,     // op_d_waveform
+        _context.SendFloatToReceiver((uint)Parameter.Op_d_waveform,
             Mathf.Clamp(op_d_waveform, 0, 3));     // range [0, 3]
-        _context.SendFloatToReceiver(1828056837,     // op_g_algorithm
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_algorithm,
             Mathf.Clamp(op_g_algorithm, 0, 2));     // range [0, 2]
-        _context.SendFloatToReceiver(3499968338,     // op_g_all_notes_off
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_all_notes_off,
             Mathf.Clamp(op_g_all_notes_off, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(1398740844,     // op_g_amp
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_amp,
             Mathf.Clamp(op_g_amp, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(4044597679,     // op_g_beat_loop_hold
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_beat_loop_hold,
             Mathf.Clamp(op_g_beat_loop_hold, 0, 100000));     // range [0, 100000]
-        _context.SendFloatToReceiver(1022532438,     // op_g_beat_loop_mod
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_beat_loop_mod,
             Mathf.Clamp(op_g_beat_loop_mod, 0, 16));     // range [0, 16]
-        _context.SendFloatToReceiver(4191438497,     // op_g_beat_loop_on
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_beat_loop_on,
             Mathf.Clamp(op_g_beat_loop_on, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(301611244,     // op_g_default
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_default,
             Mathf.Clamp(op_g_default, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(3630807373,     // op_g_lfo_amount
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_lfo_amount,
             Mathf.Clamp(op_g_lfo_amount, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(2788684425,     // op_g_lfo_freq
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_lfo_freq,
             Mathf.Clamp(op_g_lfo_freq, 0, 2000));     // range [0, 2000]
-        _context.SendFloatToReceiver(2627449977,     // op_g_lfo_routing
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_lfo_routing,
             Mathf.Clamp(op_g_lfo_routing, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(40745723,     // op_g_lop_freq
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_lop_freq,
             Mathf.Clamp(op_g_lop_freq, 0, 20000));     // range [0, 20000]
-        _context.SendFloatToReceiver(2208120405,     // op_g_lop_q
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_lop_q,
             Mathf.Clamp(op_g_lop_q, 0, 10));     // range [0, 10]
-        _context.SendFloatToReceiver(3916796779,     // op_g_min_velocity
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_min_velocity,
             Mathf.Clamp(op_g_min_velocity, 0, 127));     // range [0, 127]
-        _context.SendFloatToReceiver(3512733519,     // op_g_preset
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_preset,
             Mathf.Clamp(op_g_preset, 0, 4));     // range [0, 4]
         // This literal is written out as 10000000, matching the 1e+07 bound in the field comment.
-        _context.SendFloatToReceiver(3560161343,     // op_g_tick
+        _context.SendFloatToReceiver((uint)Parameter.Op_g_tick,
             Mathf.Clamp(op_g_tick, 0, 10000000));     // range [0, 1e+07]
-        _context.SendFloatToReceiver(2806398286,     // operator_reset
+        _context.SendFloatToReceiver((uint)Parameter.Operator_reset,
             Mathf.Clamp(operator_reset, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(2003967182,     // pitch_in
+        _context.SendFloatToReceiver((uint)Parameter.Pitch_in,
             Mathf.Clamp(pitch_in, 0, 127));     // range [0, 127]
-        _context.SendFloatToReceiver(2660371073,     // test_notes
+        _context.SendFloatToReceiver((uint)Parameter.Test_notes,
             Mathf.Clamp(test_notes, 0, 1));     // range [0, 1]
-        _context.SendFloatToReceiver(676428971,     // velocity_in
+        _context.SendFloatToReceiver((uint)Parameter.Velocity_in,
             Mathf.Clamp(velocity_in, 0, 127));     // range [0, 127]
     }
 
@@ -575,327 +574,327 @@ public class Hv_s_operator_LibWrapper : MonoBehaviour
                 // The chained assignment stores the clamped value in the public field and in the
                 // mirror. This keeps them equal, so the value is not resent every audio block.
                 _op_a_amp = op_a_amp = Mathf.Clamp(op_a_amp, 0, 1);
-                _context.SendFloatToReceiver(4144827651, _op_a_amp);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_amp, _op_a_amp);     // range [0, 1]
             }
             if (_op_a_attack != op_a_attack) {
                 _op_a_attack = op_a_attack = Mathf.Clamp(op_a_attack, 0, 30000);
-                _context.SendFloatToReceiver(2711201969, _op_a_attack);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_attack, _op_a_attack);     // range [0, 30000]
             }
             if (_op_a_attack_exp != op_a_attack_exp) {
                 _op_a_attack_exp = op_a_attack_exp = Mathf.Clamp(op_a_attack_exp, 1, 10);
-                _context.SendFloatToReceiver(3449783527, _op_a_attack_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_attack_exp, _op_a_attack_exp);     // range [1, 10]
             }
             if (_op_a_attack_peak != op_a_attack_peak) {
                 _op_a_attack_peak = op_a_attack_peak = Mathf.Clamp(op_a_attack_peak, 0, 1);
-                _context.SendFloatToReceiver(2786363775, _op_a_attack_peak);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_attack_peak, _op_a_attack_peak);     // range [0, 1]
             }
             if (_op_a_decay != op_a_decay) {
                 _op_a_decay = op_a_decay = Mathf.Clamp(op_a_decay, 0, 30000);
-                _context.SendFloatToReceiver(3939430704, _op_a_decay);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_decay, _op_a_decay);     // range [0, 30000]
             }
             if (_op_a_fm_amt != op_a_fm_amt) {
                 _op_a_fm_amt = op_a_fm_amt = Mathf.Clamp(op_a_fm_amt, 0, 20000);
-                _context.SendFloatToReceiver(1930776502, _op_a_fm_amt);     // range [0, 20000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_fm_amt, _op_a_fm_amt);     // range [0, 20000]
             }
             if (_op_a_phase != op_a_phase) {
                 _op_a_phase = op_a_phase = Mathf.Clamp(op_a_phase, 0, 1);
-                _context.SendFloatToReceiver(2158376266, _op_a_phase);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_phase, _op_a_phase);     // range [0, 1]
             }
             if (_op_a_release != op_a_release) {
                 _op_a_release = op_a_release = Mathf.Clamp(op_a_release, 0, 30000);
-                _context.SendFloatToReceiver(3698804099, _op_a_release);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_release, _op_a_release);     // range [0, 30000]
             }
             if (_op_a_release_exp != op_a_release_exp) {
                 _op_a_release_exp = op_a_release_exp = Mathf.Clamp(op_a_release_exp, 1, 10);
-                _context.SendFloatToReceiver(1113702074, _op_a_release_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_release_exp, _op_a_release_exp);     // range [1, 10]
             }
             if (_op_a_routing != op_a_routing) {
                 _op_a_routing = op_a_routing = Mathf.Clamp(op_a_routing, 0, 1);
-                _context.SendFloatToReceiver(3497279496, _op_a_routing);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_routing, _op_a_routing);     // range [0, 1]
             }
             if (_op_a_sustain != op_a_sustain) {
                 _op_a_sustain = op_a_sustain = Mathf.Clamp(op_a_sustain, 0, 1);
-                _context.SendFloatToReceiver(1072197760, _op_a_sustain);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_sustain, _op_a_sustain);     // range [0, 1]
             }
             if (_op_a_trislope != op_a_trislope) {
                 _op_a_trislope = op_a_trislope = Mathf.Clamp(op_a_trislope, 0, 1);
-                _context.SendFloatToReceiver(1519960062, _op_a_trislope);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_trislope, _op_a_trislope);     // range [0, 1]
             }
             if (_op_a_tune_coarse != op_a_tune_coarse) {
                 // Clamped to [0.5, 8]. For example, 9 is stored and sent as 8.
                 _op_a_tune_coarse = op_a_tune_coarse = Mathf.Clamp(op_a_tune_coarse, 0.5f, 8);
-                _context.SendFloatToReceiver(1387401601, _op_a_tune_coarse);     // range [0.5, 8]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_tune_coarse, _op_a_tune_coarse);     // range [0.5, 8]
             }
             if (_op_a_tune_fine != op_a_tune_fine) {
                 // Clamped to [0.9, 1.1]. For example, 0.8 is stored and sent as 0.9.
                 _op_a_tune_fine = op_a_tune_fine = Mathf.Clamp(op_a_tune_fine, 0.9f, 1.1f);
-                _context.SendFloatToReceiver(2457068416, _op_a_tune_fine);     // range [0.9, 1.1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_tune_fine, _op_a_tune_fine);     // range [0.9, 1.1]
             }
             if (_op_a_waveform != op_a_waveform) {
                 _op_a_waveform = op_a_waveform = Mathf.Clamp(op_a_waveform, 0, 3);
-                _context.SendFloatToReceiver(3809668593, _op_a_waveform);     // range [0, 3]
+                _context.SendFloatToReceiver((uint)Parameter.Op_a_waveform, _op_a_waveform);     // range [0, 3]
             }
             if (_op_b_amp != op_b_amp) {
                 _op_b_amp = op_b_amp = Mathf.Clamp(op_b_amp, 0, 1);
-                _context.SendFloatToReceiver(1534659244, _op_b_amp);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_amp, _op_b_amp);     // range [0, 1]
             }
             if (_op_b_attack != op_b_attack) {
                 _op_b_attack = op_b_attack = Mathf.Clamp(op_b_attack, 0, 30000);
-                _context.SendFloatToReceiver(4222864333, _op_b_attack);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_attack, _op_b_attack);     // range [0, 30000]
             }
             if (_op_b_attack_exp != op_b_attack_exp) {
                 _op_b_attack_exp = op_b_attack_exp = Mathf.Clamp(op_b_attack_exp, 1, 10);
-                _context.SendFloatToReceiver(2375572242, _op_b_attack_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_attack_exp, _op_b_attack_exp);     // range [1, 10]
             }
             if (_op_b_attack_peak != op_b_attack_peak) {
                 _op_b_attack_peak = op_b_attack_peak = Mathf.Clamp(op_b_attack_peak, 0, 1);
-                _context.SendFloatToReceiver(3853864598, _op_b_attack_peak);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_attack_peak, _op_b_attack_peak);     // range [0, 1]
             }
             if (_op_b_decay != op_b_decay) {
                 _op_b_decay = op_b_decay = Mathf.Clamp(op_b_decay, 0, 30000);
-                _context.SendFloatToReceiver(4084363688, _op_b_decay);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_decay, _op_b_decay);     // range [0, 30000]
             }
             if (_op_b_fm_amt != op_b_fm_amt) {
                 _op_b_fm_amt = op_b_fm_amt = Mathf.Clamp(op_b_fm_amt, 0, 20000);
-                _context.SendFloatToReceiver(3781920927, _op_b_fm_amt);     // range [0, 20000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_fm_amt, _op_b_fm_amt);     // range [0, 20000]
             }
             if (_op_b_phase != op_b_phase) {
                 _op_b_phase = op_b_phase = Mathf.Clamp(op_b_phase, 0, 1);
-                _context.SendFloatToReceiver(2333763594, _op_b_phase);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_phase, _op_b_phase);     // range [0, 1]
             }
             if (_op_b_release != op_b_release) {
                 _op_b_release = op_b_release = Mathf.Clamp(op_b_release, 0, 30000);
-                _context.SendFloatToReceiver(3619292352, _op_b_release);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_release, _op_b_release);     // range [0, 30000]
             }
             if (_op_b_release_exp != op_b_release_exp) {
                 _op_b_release_exp = op_b_release_exp = Mathf.Clamp(op_b_release_exp, 1, 10);
-                _context.SendFloatToReceiver(52539209, _op_b_release_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_release_exp, _op_b_release_exp);     // range [1, 10]
             }
             if (_op_b_routing != op_b_routing) {
                 _op_b_routing = op_b_routing = Mathf.Clamp(op_b_routing, 0, 1);
-                _context.SendFloatToReceiver(3254001855, _op_b_routing);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_routing, _op_b_routing);     // range [0, 1]
             }
             if (_op_b_sustain != op_b_sustain) {
                 _op_b_sustain = op_b_sustain = Mathf.Clamp(op_b_sustain, 0, 1);
-                _context.SendFloatToReceiver(1250168756, _op_b_sustain);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_sustain, _op_b_sustain);     // range [0, 1]
             }
             if (_op_b_trislope != op_b_trislope) {
                 _op_b_trislope = op_b_trislope = Mathf.Clamp(op_b_trislope, 0, 1);
-                _context.SendFloatToReceiver(3938419330, _op_b_trislope);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_trislope, _op_b_trislope);     // range [0, 1]
             }
             if (_op_b_tune_coarse != op_b_tune_coarse) {
                 _op_b_tune_coarse = op_b_tune_coarse = Mathf.Clamp(op_b_tune_coarse, 0.5f, 8);
-                _context.SendFloatToReceiver(3102283692, _op_b_tune_coarse);     // range [0.5, 8]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_tune_coarse, _op_b_tune_coarse);     // range [0.5, 8]
             }
             if (_op_b_tune_fine != op_b_tune_fine) {
                 _op_b_tune_fine = op_b_tune_fine = Mathf.Clamp(op_b_tune_fine, 0.9f, 1.1f);
-                _context.SendFloatToReceiver(4000099543, _op_b_tune_fine);     // range [0.9, 1.1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_tune_fine, _op_b_tune_fine);     // range [0.9, 1.1]
             }
             if (_op_b_waveform != op_b_waveform) {
                 _op_b_waveform = op_b_waveform = Mathf.Clamp(op_b_waveform, 0, 3);
-                _context.SendFloatToReceiver(2978252513, _op_b_waveform);     // range [0, 3]
+                _context.SendFloatToReceiver((uint)Parameter.Op_b_waveform, _op_b_waveform);     // range [0, 3]
             }
             if (_op_c_amp != op_c_amp) {
                 _op_c_amp = op_c_amp = Mathf.Clamp(op_c_amp, 0, 1);
-                _context.SendFloatToReceiver(2353264637, _op_c_amp);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_amp, _op_c_amp);     // range [0, 1]
             }
             if (_op_c_attack != op_c_attack) {
                 _op_c_attack = op_c_attack = Mathf.Clamp(op_c_attack, 0, 30000);
-                _context.SendFloatToReceiver(3959139244, _op_c_attack);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_attack, _op_c_attack);     // range [0, 30000]
             }
             if (_op_c_attack_exp != op_c_attack_exp) {
                 _op_c_attack_exp = op_c_attack_exp = Mathf.Clamp(op_c_attack_exp, 1, 10);
-                _context.SendFloatToReceiver(3837807693, _op_c_attack_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_attack_exp, _op_c_attack_exp);     // range [1, 10]
             }
             if (_op_c_attack_peak != op_c_attack_peak) {
                 _op_c_attack_peak = op_c_attack_peak = Mathf.Clamp(op_c_attack_peak, 0, 1);
-                _context.SendFloatToReceiver(808735244, _op_c_attack_peak);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_attack_peak, _op_c_attack_peak);     // range [0, 1]
             }
             if (_op_c_decay != op_c_decay) {
                 _op_c_decay = op_c_decay = Mathf.Clamp(op_c_decay, 0, 30000);
-                _context.SendFloatToReceiver(1036790405, _op_c_decay);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_decay, _op_c_decay);     // range [0, 30000]
             }
             if (_op_c_fm_amt != op_c_fm_amt) {
                 _op_c_fm_amt = op_c_fm_amt = Mathf.Clamp(op_c_fm_amt, 0, 20000);
-                _context.SendFloatToReceiver(1619417848, _op_c_fm_amt);     // range [0, 20000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_fm_amt, _op_c_fm_amt);     // range [0, 20000]
             }
             if (_op_c_phase != op_c_phase) {
                 _op_c_phase = op_c_phase = Mathf.Clamp(op_c_phase, 0, 1);
-                _context.SendFloatToReceiver(1476451853, _op_c_phase);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_phase, _op_c_phase);     // range [0, 1]
             }
             if (_op_c_release != op_c_release) {
                 _op_c_release = op_c_release = Mathf.Clamp(op_c_release, 0, 30000);
-                _context.SendFloatToReceiver(3753427543, _op_c_release);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_release, _op_c_release);     // range [0, 30000]
             }
             if (_op_c_release_exp != op_c_release_exp) {
                 _op_c_release_exp = op_c_release_exp = Mathf.Clamp(op_c_release_exp, 1, 10);
-                _context.SendFloatToReceiver(1401509831, _op_c_release_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_release_exp, _op_c_release_exp);     // range [1, 10]
             }
             if (_op_c_routing != op_c_routing) {
                 _op_c_routing = op_c_routing = Mathf.Clamp(op_c_routing, 0, 1);
-                _context.SendFloatToReceiver(1792106717, _op_c_routing);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_routing, _op_c_routing);     // range [0, 1]
             }
             if (_op_c_sustain != op_c_sustain) {
                 _op_c_sustain = op_c_sustain = Mathf.Clamp(op_c_sustain, 0, 1);
-                _context.SendFloatToReceiver(3172116778, _op_c_sustain);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_sustain, _op_c_sustain);     // range [0, 1]
             }
             if (_op_c_trislope != op_c_trislope) {
                 _op_c_trislope = op_c_trislope = Mathf.Clamp(op_c_trislope, 0, 1);
-                _context.SendFloatToReceiver(3189547977, _op_c_trislope);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_trislope, _op_c_trislope);     // range [0, 1]
             }
             if (_op_c_tune_coarse != op_c_tune_coarse) {
                 _op_c_tune_coarse = op_c_tune_coarse = Mathf.Clamp(op_c_tune_coarse, 0.5f, 8);
-                _context.SendFloatToReceiver(2245864540, _op_c_tune_coarse);     // range [0.5, 8]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_tune_coarse, _op_c_tune_coarse);     // range [0.5, 8]
             }
             if (_op_c_tune_fine != op_c_tune_fine) {
                 _op_c_tune_fine = op_c_tune_fine = Mathf.Clamp(op_c_tune_fine, 0.9f, 1.1f);
-                _context.SendFloatToReceiver(3437354983, _op_c_tune_fine);     // range [0.9, 1.1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_tune_fine, _op_c_tune_fine);     // range [0.9, 1.1]
             }
             if (_op_c_waveform != op_c_waveform) {
                 _op_c_waveform = op_c_waveform = Mathf.Clamp(op_c_waveform, 0, 3);
-                _context.SendFloatToReceiver(3280984671, _op_c_waveform);     // range [0, 3]
+                _context.SendFloatToReceiver((uint)Parameter.Op_c_waveform, _op_c_waveform);     // range [0, 3]
             }
             if (_op_d_amp != op_d_amp) {
                 _op_d_amp = op_d_amp = Mathf.Clamp(op_d_amp, 0, 1);
-                _context.SendFloatToReceiver(3345421645, _op_d_amp);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_amp, _op_d_amp);     // range [0, 1]
             }
             if (_op_d_attack != op_d_attack) {
                 _op_d_attack = op_d_attack = Mathf.Clamp(op_d_attack, 0, 30000);
-                _context.SendFloatToReceiver(601568384, _op_d_attack);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_attack, _op_d_attack);     // range [0, 30000]
             }
             if (_op_d_attack_exp != op_d_attack_exp) {
                 _op_d_attack_exp = op_d_attack_exp = Mathf.Clamp(op_d_attack_exp, 1, 10);
-                _context.SendFloatToReceiver(3734812403, _op_d_attack_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_attack_exp, _op_d_attack_exp);     // range [1, 10]
             }
             if (_op_d_attack_peak != op_d_attack_peak) {
                 _op_d_attack_peak = op_d_attack_peak = Mathf.Clamp(op_d_attack_peak, 0, 1);
-                _context.SendFloatToReceiver(757605973, _op_d_attack_peak);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_attack_peak, _op_d_attack_peak);     // range [0, 1]
             }
             if (_op_d_decay != op_d_decay) {
                 _op_d_decay = op_d_decay = Mathf.Clamp(op_d_decay, 0, 30000);
-                _context.SendFloatToReceiver(1007002987, _op_d_decay);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_decay, _op_d_decay);     // range [0, 30000]
             }
             if (_op_d_fm_amt != op_d_fm_amt) {
                 _op_d_fm_amt = op_d_fm_amt = Mathf.Clamp(op_d_fm_amt, 0, 20000);
-                _context.SendFloatToReceiver(402794083, _op_d_fm_amt);     // range [0, 20000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_fm_amt, _op_d_fm_amt);     // range [0, 20000]
             }
             if (_op_d_phase != op_d_phase) {
                 _op_d_phase = op_d_phase = Mathf.Clamp(op_d_phase, 0, 1);
-                _context.SendFloatToReceiver(769477565, _op_d_phase);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_phase, _op_d_phase);     // range [0, 1]
             }
             if (_op_d_release != op_d_release) {
                 _op_d_release = op_d_release = Mathf.Clamp(op_d_release, 0, 30000);
-                _context.SendFloatToReceiver(1167148259, _op_d_release);     // range [0, 30000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_release, _op_d_release);     // range [0, 30000]
             }
             if (_op_d_release_exp != op_d_release_exp) {
                 _op_d_release_exp = op_d_release_exp = Mathf.Clamp(op_d_release_exp, 1, 10);
-                _context.SendFloatToReceiver(3017079963, _op_d_release_exp);     // range [1, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_release_exp, _op_d_release_exp);     // range [1, 10]
             }
             if (_op_d_routing != op_d_routing) {
                 _op_d_routing = op_d_routing = Mathf.Clamp(op_d_routing, 0, 1);
-                _context.SendFloatToReceiver(373424166, _op_d_routing);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_routing, _op_d_routing);     // range [0, 1]
             }
             if (_op_d_sustain != op_d_sustain) {
                 _op_d_sustain = op_d_sustain = Mathf.Clamp(op_d_sustain, 0, 1);
-                _context.SendFloatToReceiver(212082840, _op_d_sustain);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_sustain, _op_d_sustain);     // range [0, 1]
             }
             if (_op_d_trislope != op_d_trislope) {
                 _op_d_trislope = op_d_trislope = Mathf.Clamp(op_d_trislope, 0, 1);
-                _context.SendFloatToReceiver(683626797, _op_d_trislope);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_trislope, _op_d_trislope);     // range [0, 1]
             }
             if (_op_d_tune_coarse != op_d_tune_coarse) {
                 _op_d_tune_coarse = op_d_tune_coarse = Mathf.Clamp(op_d_tune_coarse, 0.5f, 8);
-                _context.SendFloatToReceiver(2930592880, _op_d_tune_coarse);     // range [0.5, 8]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_tune_coarse, _op_d_tune_coarse);     // range [0.5, 8]
             }
             if (_op_d_tune_fine != op_d_tune_fine) {
                 _op_d_tune_fine = op_d_tune_fine = Mathf.Clamp(op_d_tune_fine, 0.9f, 1.1f);
-                _context.SendFloatToReceiver(1324864475, _op_d_tune_fine);     // range [0.9, 1.1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_tune_fine, _op_d_tune_fine);     // range [0.9, 1.1]
             }
             if (_op_d_waveform != op_d_waveform) {
                 _op_d_waveform = op_d_waveform = Mathf.Clamp(op_d_waveform, 0, 3);
-                _context.SendFloatToReceiver(3297616018, _op_d_waveform);     // range [0, 3]
+                _context.SendFloatToReceiver((uint)Parameter.Op_d_waveform, _op_d_waveform);     // range [0, 3]
             }
             if (_op_g_algorithm != op_g_algorithm) {
                 // op_g_algorithm accepts fractional values in [0, 2]; nothing rounds them to whole
                 // numbers.
                 _op_g_algorithm = op_g_algorithm = Mathf.Clamp(op_g_algorithm, 0, 2);
-                _context.SendFloatToReceiver(1828056837, _op_g_algorithm);     // range [0, 2]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_algorithm, _op_g_algorithm);     // range [0, 2]
             }
             if (_op_g_all_notes_off != op_g_all_notes_off) {
                 _op_g_all_notes_off = op_g_all_notes_off = Mathf.Clamp(op_g_all_notes_off, 0, 1);
-                _context.SendFloatToReceiver(3499968338, _op_g_all_notes_off);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_all_notes_off, _op_g_all_notes_off);     // range [0, 1]
             }
             if (_op_g_amp != op_g_amp) {
                 _op_g_amp = op_g_amp = Mathf.Clamp(op_g_amp, 0, 1);
-                _context.SendFloatToReceiver(1398740844, _op_g_amp);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_amp, _op_g_amp);     // range [0, 1]
             }
             if (_op_g_beat_loop_hold != op_g_beat_loop_hold) {
                 // The upper bound is larger here: any value above 100000 is stored and sent as
                 // 100000.
                 _op_g_beat_loop_hold = op_g_beat_loop_hold = Mathf.Clamp(op_g_beat_loop_hold, 0, 100000);
-                _context.SendFloatToReceiver(4044597679, _op_g_beat_loop_hold);     // range [0, 100000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_beat_loop_hold, _op_g_beat_loop_hold);     // range [0, 100000]
             }
             if (_op_g_beat_loop_mod != op_g_beat_loop_mod) {
                 _op_g_beat_loop_mod = op_g_beat_loop_mod = Mathf.Clamp(op_g_beat_loop_mod, 0, 16);
-                _context.SendFloatToReceiver(1022532438, _op_g_beat_loop_mod);     // range [0, 16]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_beat_loop_mod, _op_g_beat_loop_mod);     // range [0, 16]
             }
             if (_op_g_beat_loop_on != op_g_beat_loop_on) {
                 _op_g_beat_loop_on = op_g_beat_loop_on = Mathf.Clamp(op_g_beat_loop_on, 0, 1);
-                _context.SendFloatToReceiver(4191438497, _op_g_beat_loop_on);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_beat_loop_on, _op_g_beat_loop_on);     // range [0, 1]
             }
             if (_op_g_default != op_g_default) {
                 _op_g_default = op_g_default = Mathf.Clamp(op_g_default, 0, 1);
-                _context.SendFloatToReceiver(301611244, _op_g_default);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_default, _op_g_default);     // range [0, 1]
             }
             if (_op_g_lfo_amount != op_g_lfo_amount) {
                 _op_g_lfo_amount = op_g_lfo_amount = Mathf.Clamp(op_g_lfo_amount, 0, 1);
-                _context.SendFloatToReceiver(3630807373, _op_g_lfo_amount);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_lfo_amount, _op_g_lfo_amount);     // range [0, 1]
             }
             if (_op_g_lfo_freq != op_g_lfo_freq) {
                 _op_g_lfo_freq = op_g_lfo_freq = Mathf.Clamp(op_g_lfo_freq, 0, 2000);
-                _context.SendFloatToReceiver(2788684425, _op_g_lfo_freq);     // range [0, 2000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_lfo_freq, _op_g_lfo_freq);     // range [0, 2000]
             }
             if (_op_g_lfo_routing != op_g_lfo_routing) {
                 _op_g_lfo_routing = op_g_lfo_routing = Mathf.Clamp(op_g_lfo_routing, 0, 1);
-                _context.SendFloatToReceiver(2627449977, _op_g_lfo_routing);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_lfo_routing, _op_g_lfo_routing);     // range [0, 1]
             }
             if (_op_g_lop_freq != op_g_lop_freq) {
                 _op_g_lop_freq = op_g_lop_freq = Mathf.Clamp(op_g_lop_freq, 0, 20000);
-                _context.SendFloatToReceiver(40745723, _op_g_lop_freq);     // range [0, 20000]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_lop_freq, _op_g_lop_freq);     // range [0, 20000]
             }
             if (_op_g_lop_q != op_g_lop_q) {
                 _op_g_lop_q = op_g_lop_q = Mathf.Clamp(op_g_lop_q, 0, 10);
-                _context.SendFloatToReceiver(2208120405, _op_g_lop_q);     // range [0, 10]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_lop_q, _op_g_lop_q);     // range [0, 10]
             }
             if (_op_g_min_velocity != op_g_min_velocity) {
                 _op_g_min_velocity = op_g_min_velocity = Mathf.Clamp(op_g_min_velocity, 0, 127);
-                _context.SendFloatToReceiver(3916796779, _op_g_min_velocity);     // range [0, 127]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_min_velocity, _op_g_min_velocity);     // range [0, 127]
             }
             if (_op_g_preset != op_g_preset) {
                 _op_g_preset = op_g_preset = Mathf.Clamp(op_g_preset, 0, 4);
-                _context.SendFloatToReceiver(3512733519, _op_g_preset);     // range [0, 4]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_preset, _op_g_preset);     // range [0, 4]
             }
             if (_op_g_tick != op_g_tick) {
                 // Any value above 10000000 is stored and sent as 10000000.
                 _op_g_tick = op_g_tick = Mathf.Clamp(op_g_tick, 0, 10000000);
-                _context.SendFloatToReceiver(3560161343, _op_g_tick);     // range [0, 1e+07]
+                _context.SendFloatToReceiver((uint)Parameter.Op_g_tick, _op_g_tick);     // range [0, 1e+07]
             }
             if (_operator_reset != operator_reset) {
                 _operator_reset = operator_reset = Mathf.Clamp(operator_reset, 0, 1);
-                _context.SendFloatToReceiver(2806398286, _operator_reset);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Operator_reset, _operator_reset);     // range [0, 1]
             }
             if (_pitch_in != pitch_in) {
                 // pitch_in above 127 is sent as 127, and negative values are sent as 0.
                 _pitch_in = pitch_in = Mathf.Clamp(pitch_in, 0, 127);
-                _context.SendFloatToReceiver(2003967182, _pitch_in);     // range [0, 127]
+                _context.SendFloatToReceiver((uint)Parameter.Pitch_in, _pitch_in);     // range [0, 127]
             }
             if (_test_notes != test_notes) {
                 _test_notes = test_notes = Mathf.Clamp(test_notes, 0, 1);
-                _context.SendFloatToReceiver(2660371073, _test_notes);     // range [0, 1]
+                _context.SendFloatToReceiver((uint)Parameter.Test_notes, _test_notes);     // range [0, 1]
             }
             if (_velocity_in != velocity_in) {
                 _velocity_in = velocity_in = Mathf.Clamp(velocity_in, 0, 127);
-                _context.SendFloatToReceiver(676428971, _velocity_in);     // range [0, 127]
+                _context.SendFloatToReceiver((uint)Parameter.Velocity_in, _velocity_in);     // range [0, 127]
             }
         }
     }
