@@ -40,16 +40,16 @@ public class Hv_e_repeater_AudioLib : MonoBehaviour {
   }
 
   void Start() {
-    _context.SendFloatToReceiver(1330233311u, decay);
-    _context.SendFloatToReceiver(2413831557u, filter_bw);
-    _context.SendFloatToReceiver(141138104u, filter_freq);
-    _context.SendFloatToReceiver(1191980288u, filter_on);
-    _context.SendFloatToReceiver(2279514204u, grid);
-    _context.SendFloatToReceiver(3917794130u, mix_insert);
-    _context.SendFloatToReceiver(3596497670u, no_triplets);
-    _context.SendFloatToReceiver(2127234203u, repeat);
-    _context.SendFloatToReceiver(1819080696u, tick_val);
-    _context.SendFloatToReceiver(2473468148u, variation);
+    _context.SendFloatToReceiver((uint)Parameter.Decay, decay);
+    _context.SendFloatToReceiver((uint)Parameter.Filter_bw, filter_bw);
+    _context.SendFloatToReceiver((uint)Parameter.Filter_freq, filter_freq);
+    _context.SendFloatToReceiver((uint)Parameter.Filter_on, filter_on);
+    _context.SendFloatToReceiver((uint)Parameter.Grid, grid);
+    _context.SendFloatToReceiver((uint)Parameter.Mix_insert, mix_insert);
+    _context.SendFloatToReceiver((uint)Parameter.No_triplets, no_triplets);
+    _context.SendFloatToReceiver((uint)Parameter.Repeat, repeat);
+    _context.SendFloatToReceiver((uint)Parameter.Tick_val, tick_val);
+    _context.SendFloatToReceiver((uint)Parameter.Variation, variation);
   }
 
   void Update() {
@@ -253,7 +253,7 @@ internal class Hv_e_repeater_Context {
   [DllImport(_dllName, EntryPoint = "hv_stringToHash")]
   private static extern uint hv_stringToHash(string s);
 
-  private readonly System.Runtime.InteropServices.GCHandle gch;
+  private readonly GCHandle gch;
   private readonly System.IntPtr _context;
   private SendHook _sendHook;
   private PrintHook _printHook;
@@ -261,11 +261,11 @@ internal class Hv_e_repeater_Context {
   public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
   public Hv_e_repeater_Context(double sampleRate, int poolKb = 10, int queueKb = 2) {
-    gch = System.Runtime.InteropServices.GCHandle.Alloc(msgQueue);
+    gch = GCHandle.Alloc(msgQueue);
     _context = hv_e_repeater_new_with_options(sampleRate, poolKb, queueKb);
 
     hv_setPrintHook(_context, _printHook = new PrintHook(OnPrint));
-    hv_setUserData(_context, System.Runtime.InteropServices.GCHandle.ToIntPtr(gch));
+    hv_setUserData(_context, GCHandle.ToIntPtr(gch));
   }
 
   ~Hv_e_repeater_Context() {

@@ -56,24 +56,24 @@ public class Hv_horizons_car_AudioLib : MonoBehaviour {
   }
 
   void Start() {
-    _context.SendFloatToReceiver(3001828391u, bass_solo_synth_on);
-    _context.SendFloatToReceiver(1646406825u, build_on);
-    _context.SendFloatToReceiver(2965985760u, delay_on);
-    _context.SendFloatToReceiver(368318693u, drum_break_on);
-    _context.SendFloatToReceiver(367992821u, glitcher_on);
-    _context.SendFloatToReceiver(1408589885u, glitcher_roll_sensitivity);
-    _context.SendFloatToReceiver(473756432u, go_to_state);
-    _context.SendFloatToReceiver(4214594535u, organ_filter_on);
-    _context.SendFloatToReceiver(2334214365u, pitch);
-    _context.SendFloatToReceiver(2635376146u, reset);
-    _context.SendFloatToReceiver(3631780421u, roll);
-    _context.SendFloatToReceiver(2257133707u, solo_synth_on);
-    _context.SendFloatToReceiver(1878359220u, start);
-    _context.SendFloatToReceiver(2712754016u, test_noise);
-    _context.SendFloatToReceiver(2660371073u, test_notes);
-    _context.SendFloatToReceiver(1927490287u, isDrumSyncSource);
-    _context.SendFloatToReceiver(2212611556u, drumFreeWeightOffset);
-    _context.SendFloatToReceiver(1532375204u, tick);
+    _context.SendFloatToReceiver((uint)Parameter.Bass_solo_synth_on, bass_solo_synth_on);
+    _context.SendFloatToReceiver((uint)Parameter.Build_on, build_on);
+    _context.SendFloatToReceiver((uint)Parameter.Delay_on, delay_on);
+    _context.SendFloatToReceiver((uint)Parameter.Drum_break_on, drum_break_on);
+    _context.SendFloatToReceiver((uint)Parameter.Glitcher_on, glitcher_on);
+    _context.SendFloatToReceiver((uint)Parameter.Glitcher_roll_sensitivity, glitcher_roll_sensitivity);
+    _context.SendFloatToReceiver((uint)Parameter.Go_to_state, go_to_state);
+    _context.SendFloatToReceiver((uint)Parameter.Organ_filter_on, organ_filter_on);
+    _context.SendFloatToReceiver((uint)Parameter.Pitch, pitch);
+    _context.SendFloatToReceiver((uint)Parameter.Reset, reset);
+    _context.SendFloatToReceiver((uint)Parameter.Roll, roll);
+    _context.SendFloatToReceiver((uint)Parameter.Solo_synth_on, solo_synth_on);
+    _context.SendFloatToReceiver((uint)Parameter.Start, start);
+    _context.SendFloatToReceiver((uint)Parameter.Test_noise, test_noise);
+    _context.SendFloatToReceiver((uint)Parameter.Test_notes, test_notes);
+    _context.SendFloatToReceiver((uint)Parameter.IsDrumSyncSource, isDrumSyncSource);
+    _context.SendFloatToReceiver((uint)Parameter.DrumFreeWeightOffset, drumFreeWeightOffset);
+    _context.SendFloatToReceiver((uint)Parameter.Tick, tick);
   }
 
   void Update() {
@@ -325,7 +325,7 @@ internal class Hv_horizons_car_Context {
   [DllImport(_dllName, EntryPoint = "hv_stringToHash")]
   private static extern uint hv_stringToHash(string s);
 
-  private readonly System.Runtime.InteropServices.GCHandle gch;
+  private readonly GCHandle gch;
   private readonly System.IntPtr _context;
   private SendHook _sendHook;
   private PrintHook _printHook;
@@ -333,11 +333,11 @@ internal class Hv_horizons_car_Context {
   public readonly SendMessageQueue msgQueue = new SendMessageQueue();
 
   public Hv_horizons_car_Context(double sampleRate, int poolKb = 10, int queueKb = 2) {
-    gch = System.Runtime.InteropServices.GCHandle.Alloc(msgQueue);
+    gch = GCHandle.Alloc(msgQueue);
     _context = hv_horizons_car_new_with_options(sampleRate, poolKb, queueKb);
 
     hv_setPrintHook(_context, _printHook = new PrintHook(OnPrint));
-    hv_setUserData(_context, System.Runtime.InteropServices.GCHandle.ToIntPtr(gch));
+    hv_setUserData(_context, GCHandle.ToIntPtr(gch));
   }
 
   ~Hv_horizons_car_Context() {

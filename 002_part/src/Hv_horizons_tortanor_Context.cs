@@ -32,10 +32,6 @@ class Hv_horizons_tortanor_Context
      */
     public class SendMessageQueue
     {
-        public SendMessageQueue()
-        {
-        }
-
         /**
          * Responsible for locking the queue and dequeuing the
          * next message (if any).
@@ -276,8 +272,7 @@ class Hv_horizons_tortanor_Context
         // Samples are converted to milliseconds and then to seconds. Example: timestamp 48000 at
         // 48 kHz gives 1000 ms, printed as 1.000.
         var timestamp = hv_samplesToMilliseconds(context, hv_msg_getTimestamp(message)) / 1000f;
-        Debug.Log(string.
-            Format("{0} [{1:0.000}]: {2}", printName, timestamp, str));
+        Debug.Log(string.Format("{0} [{1:0.000}]: {2}", printName, timestamp, str));
     }
 
     /// <summary>
@@ -292,7 +287,7 @@ class Hv_horizons_tortanor_Context
         {
             // This runs on the thread that calls Process and recovers the queue stored by the
             // constructor.
-            var handle = (GCHandle)GCHandle.FromIntPtr(hv_getUserData(context));
+            var handle = GCHandle.FromIntPtr(hv_getUserData(context));
             var queue = (SendMessageQueue)handle.Target;
             queue.AddMessage(sendName, hv_msg_getFloat(message, 0));
         }

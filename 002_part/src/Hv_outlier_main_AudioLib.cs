@@ -809,7 +809,7 @@ public class Hv_outlier_main_AudioLib : MonoBehaviour
         // The context is built in Awake so it exists before Start pushes the initial values and
         // before any other component's Start can call into it. The engine runs at the project's
         // output sample rate; the two integer arguments are passed through unchanged.
-        _context = new Hv_outlier_main_Context(UnityEngine.AudioSettings.outputSampleRate, 10, 2);
+        _context = new Hv_outlier_main_Context(AudioSettings.outputSampleRate, 10, 2);
     }
 
     /// <summary>
