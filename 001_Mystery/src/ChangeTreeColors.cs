@@ -29,7 +29,7 @@ public class ChangeTreeColors : MonoBehaviour {
               // Setting morph to 1 before the tween makes every snare restart the flash from full
               // colorB.
               morph = 1.0f;
-              DOTween.To(()=> morph, Matrix4x4 => morph = Matrix4x4, 0, morphDuration);
+              DOTween.To(()=> morph, x => morph = x, 0, morphDuration);
           }
           break;        
         }
@@ -37,8 +37,7 @@ public class ChangeTreeColors : MonoBehaviour {
     #endregion
     // Use this for initialization
     void Start () {
-        var recv = heavyWrapper;
-        recv.FloatReceivedCallback += onHeavyFloatMessage;
+        heavyWrapper.FloatReceivedCallback += onHeavyFloatMessage;
     }
 	
 	// Update is called once per frame

@@ -22,9 +22,9 @@ public class RalsalixBinaryBackground : MonoBehaviour {
         // leaves the current tween running.
         case "chord_play":
           if(val == 0) {
-              DOTween.To(()=> morph, Matrix4x4 => morph = Matrix4x4, 1, morphDuration);
+              DOTween.To(()=> morph, x => morph = x, 1, morphDuration);
           }else if(val == 1 || val == 2 || val == 3) {
-              DOTween.To(()=> morph, Matrix4x4 => morph = Matrix4x4, 0, morphDuration);
+              DOTween.To(()=> morph, x => morph = x, 0, morphDuration);
           }
           break;        
         }
@@ -34,8 +34,7 @@ public class RalsalixBinaryBackground : MonoBehaviour {
     // Use this for initialization
     void Start () {
         heavyWrapper.RegisterSendHook();
-        var recv = heavyWrapper;
-        recv.FloatReceivedCallback += onHeavyFloatMessage;
+        heavyWrapper.FloatReceivedCallback += onHeavyFloatMessage;
     }
 
     /// <summary>

@@ -50,8 +50,7 @@ public class RalsalixCarCrushers : MonoBehaviour {
     // Use this for initialization
     void Start () {
         heavyWrapper.RegisterSendHook();
-        var recv = heavyWrapper;
-        recv.FloatReceivedCallback += onHeavyFloatMessage;
+        heavyWrapper.FloatReceivedCallback += onHeavyFloatMessage;
 
         // The grid runs from -size to size-1 on both axes. With size 3 that is 6×6 = 36 groups.
         var min = -size;

@@ -41,8 +41,7 @@ public class RalsalixLandscape : MonoBehaviour {
     // Use this for initialization
     void Start () {
         heavyWrapper.RegisterSendHook();
-        var recv = heavyWrapper;
-        recv.FloatReceivedCallback += onHeavyFloatMessage;
+        heavyWrapper.FloatReceivedCallback += onHeavyFloatMessage;
 
 
     MeshFilter terrainD = this.gameObject.AddComponent<MeshFilter>();
