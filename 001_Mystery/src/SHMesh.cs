@@ -58,10 +58,10 @@ public class SHMesh : MonoBehaviour
         List<MeshVertex> meshVertices = new List<MeshVertex>();
 
         int index = 0;
-        int num = BitConverter.ToInt32(bytes, index); index += sizeof(int);
+        int triangleCount = BitConverter.ToInt32(bytes, index); index += sizeof(int);
 
         // Vertices
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             // Scale applies to positions only. Normals keep their direction under a uniform scale.
             float x = BitConverter.ToSingle(bytes, index)*scale; index += sizeof(float);
             float y = BitConverter.ToSingle(bytes, index)*scale; index += sizeof(float);
@@ -72,7 +72,7 @@ public class SHMesh : MonoBehaviour
         }
 
         // Normals
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             float x = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float y = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float z = BitConverter.ToSingle(bytes, index); index += sizeof(float);
@@ -82,7 +82,7 @@ public class SHMesh : MonoBehaviour
         }
 
         // Coefficients
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             // Only 9 coefficients are read; slots 9 to 15 stay zero. loadMesh uses indices 0 to 8
             // only.
             float[] coefficients = new float[16];
@@ -94,7 +94,7 @@ public class SHMesh : MonoBehaviour
         }
 
         // Colors
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             float r = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float g = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float b = BitConverter.ToSingle(bytes, index); index += sizeof(float);
@@ -103,26 +103,26 @@ public class SHMesh : MonoBehaviour
         }
 
         // Types
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             int type = BitConverter.ToInt32(bytes, index); index += sizeof(int);
             meshVertices[faceID].type = type;
         }
         // Noise
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             float noise = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             meshVertices[faceID].noise = noise;
         }
 
     // Emission0, Emission1, Emission2
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             float emission0 = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             meshVertices[faceID].emission0 = emission0;
         }
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             float emission1 = BitConverter.ToInt32(bytes, index); index += sizeof(int);
             meshVertices[faceID].emission1 = emission1;
         }
-        for (int faceID=0; faceID<num*3; faceID++) {
+        for (int faceID=0; faceID<triangleCount*3; faceID++) {
             float emission2 = BitConverter.ToInt32(bytes, index); index += sizeof(int);
             meshVertices[faceID].emission2 = emission2;
         }
