@@ -82,7 +82,7 @@ public class SphericalGPUBoids : GPUBoidsSource
 
 		// Running boid index, written into the fourth position channel so the shaders can tell
 		// boids apart.
-		int ss = 0;
+		int boidIndex = 0;
 		
 		for ( int j = 0; j < boidTexSize; j++ )
 		{
@@ -95,7 +95,7 @@ public class SphericalGPUBoids : GPUBoidsSource
 				posData.Add(spawnPoint.x);
 				posData.Add(spawnPoint.y);
 				posData.Add( spawnPoint.z );
-				posData.Add(ss);
+				posData.Add(boidIndex);
 
                 Vector3 currentDirection = UnityEngine.Random.onUnitSphere * startingVelocity;
                 velData.Add(currentDirection.x);
@@ -120,7 +120,7 @@ public class SphericalGPUBoids : GPUBoidsSource
 				sphereMappingData.Add( 0 );
 				sphereMappingData.Add( 0 );
 
-                ss++;
+                boidIndex++;
             }
 		}
 		
@@ -317,10 +317,10 @@ public class SphericalGPUBoids : GPUBoidsSource
 		// positionData holds four floats per texel.
 		for ( int i=0; i<boidTexSize * boidTexSize; i++ )
 		{
-			var sy = positionData[ c + 0 ];
+			var xPos = positionData[ c + 0 ];
 			
 			// store mapping
-			sphereMappingData.Add( Mathf.InverseLerp( -boidParams.WORLD_SIZE.x, boidParams.WORLD_SIZE.x, sy ) );
+			sphereMappingData.Add( Mathf.InverseLerp( -boidParams.WORLD_SIZE.x, boidParams.WORLD_SIZE.x, xPos ) );
 			
 			// Step over one RGBA texel.
 			c += 4;
