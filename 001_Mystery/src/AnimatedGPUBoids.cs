@@ -260,7 +260,7 @@ public class AnimatedGPUBoids : GPUBoidsSource
 					float y = -gridSize.y + (gridSize.y * ((float)j / (float)numDown)) * 2f + layerOffset;
 					float z = -gridSize.z + (gridSize.z * ((float)k / (float)numDeep)) * 2f;
 						
-					Vector3 pos = new Vector3 ((float)x, (float)y, z);
+					Vector3 pos = new Vector3 (x, y, z);
 					pos += gridOffset;
 					pos += Random.insideUnitSphere * clusterFeather;
 					availablePositions.Add (pos);

@@ -27,7 +27,7 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
         }
         // Blit destination must be a ARGBHalf (16 bits per channel as float) render texture
         // https://forum.unity.com/threads/from-compute-buffer-to-render-texture.734459/
-        var numBoidsAcross = Mathf.Floor((float)(boidParams.NUM_BOIDS / (int)spiralDecimation));
+        var numBoidsAcross = Mathf.Floor(boidParams.NUM_BOIDS / (int)spiralDecimation);
         updatePositionsMaterial.SetFloat("_NumBoidsAcross", numBoidsAcross);
         updatePositionsMaterial.SetFloat("_RepeatOffsetX", repeatOffsetX);
         updatePositionsMaterial.SetFloat("_RepeatOffsetY", repeatOffsetY);
@@ -52,7 +52,7 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
         List<Vector4> availablePositions = new List<Vector4>();
         float[] data = new float[boidParams.NUM_BOIDS * 4];
 
-        int numBoidsToSkip = Mathf.FloorToInt((float)(boidParams.NUM_BOIDS / (int)spiralDecimation));
+        int numBoidsToSkip = Mathf.FloorToInt(boidParams.NUM_BOIDS / (int)spiralDecimation);
 
         int j = 0;
         for (int i = 0; i < boidTexSize * boidTexSize; ++i)
@@ -73,7 +73,7 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
         for (int i = 0; i < boidParams.NUM_BOIDS; ++i)
         {
             // add positions in along screen X, spread out along Z
-            float normalizedFloatSlot = (float)i / (float)boidParams.NUM_BOIDS % 1; ;
+            float normalizedFloatSlot = (float)i / (float)boidParams.NUM_BOIDS % 1;
             float index = (float)i % NUM_OFFSETS;
             // Slots span x from -WORLD_SIZE.x up to just under +WORLD_SIZE.x along y = z = 0, with
             // w holding the repeat copy i % NUM_OFFSETS.
@@ -101,7 +101,7 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
             }
             if (index > availablePositions.Count || availablePositions.Count == 0)
             {
-                UnityEngine.Debug.Log("Warning, no more available slots with index " + index);
+                Debug.Log("Warning, no more available slots with index " + index);
                 data[floatPair.Key * 4] = -1;
             }
             else
@@ -109,7 +109,7 @@ public class MultiSpiralGPUBoids : SingleSpiralGPUBoids
                 // Maps slot x from -WORLD_SIZE.x..WORLD_SIZE.x into 0..1; example with
                 // WORLD_SIZE.x 10: x = -10 gives 0 and x = 0 gives 0.5.
                 data[floatPair.Key * 4] = .5f + availablePositions[index].x / boidParams.WORLD_SIZE.x * .5f; // x
-                data[floatPair.Key * 4 + 1] = (float)availablePositions[index].w / NUM_OFFSETS;// y
+                data[floatPair.Key * 4 + 1] = availablePositions[index].w / NUM_OFFSETS;// y
                 data[floatPair.Key * 4 + 2] = 0; // z
             }
 

@@ -249,7 +249,7 @@ public class OffsettingGPUBoids : GPUBoidsSource
         if(mappingMode == MappingMode.WorldPosition)
         {
             // get the number of boids in each offset range
-            var numBoidsInRange = Mathf.CeilToInt((float)(boidParams.NUM_BOIDS / offsetTransforms.Count));
+            var numBoidsInRange = Mathf.CeilToInt(boidParams.NUM_BOIDS / offsetTransforms.Count);
             var numBoidsAdded = new int[offsetTransforms.Count];
 
             for (int i = 0; i < boidTexSize * boidTexSize; ++i)
