@@ -98,21 +98,21 @@ public class DaliEmitter : MonoBehaviour
         {
             // The offset is a random direction at a distance between emitterRadius and
             // emitterMaxRadius, applied to both ends so the path stays parallel to start to end.
-            emitterOffset = UnityEngine.Random.insideUnitCircle.normalized * Random.Range(emitterRadius, emitterMaxRadius);
+            emitterOffset = Random.insideUnitCircle.normalized * Random.Range(emitterRadius, emitterMaxRadius);
         }
         startPosition += new Vector3(emitterOffset.x, emitterOffset.y, 0);
         endPosition += new Vector3(emitterOffset.x, emitterOffset.y, 0);
 
         if (randomiseRotation)
         {
-            go.transform.localRotation = Quaternion.Euler(new Vector3(rotationRange.x * UnityEngine.Random.value, rotationRange.y * UnityEngine.Random.value, rotationRange.z * UnityEngine.Random.value));
+            go.transform.localRotation = Quaternion.Euler(new Vector3(rotationRange.x * Random.value, rotationRange.y * Random.value, rotationRange.z * Random.value));
         }
 
         Vector3 scaleFinal = Vector3.one;
         
         if (randomiseScale)
         {
-            float someOffset = UnityEngine.Random.Range(-1f, 1f);
+            float someOffset = Random.Range(-1f, 1f);
             scaleFinal = Vector3.one + new Vector3(scaleRange.x * someOffset, scaleRange.y * someOffset, scaleRange.z * someOffset);
         }
 
@@ -162,7 +162,7 @@ public class DaliEmitter : MonoBehaviour
         // the same object can be picked more than once.
         int rotateCount = Mathf.FloorToInt(flying.Count / 3f);
 
-        Vector3 additionalEuler = new Vector3(rotationRange.x * UnityEngine.Random.value * 1f, rotationRange.y * UnityEngine.Random.value * 1f, rotationRange.z * UnityEngine.Random.value * 1f);
+        Vector3 additionalEuler = new Vector3(rotationRange.x * Random.value * 1f, rotationRange.y * Random.value * 1f, rotationRange.z * Random.value * 1f);
 
 
         for (int i = 0; i < rotateCount; i++)
@@ -249,7 +249,7 @@ public class DaliEmitter : MonoBehaviour
             return 0;
         }
 
-        int r = UnityEngine.Random.Range(0, upperLimit);
+        int r = Random.Range(0, upperLimit);
 
         // This retries by recursion until the number differs from lastNumber, so an upperLimit of
         // 1 with lastNumber 0 would never return.

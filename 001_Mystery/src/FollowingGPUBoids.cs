@@ -31,7 +31,7 @@ public class FollowingGPUBoids : GPUBoidsSource
     //---------------------------------------------------------------------------------
     public override void Init(int randomSeed = 1337)
     {
-        UnityEngine.Random.InitState(randomSeed);
+        Random.InitState(randomSeed);
         // One texel per boid in a square texture, so only the largest square count below NUM_BOIDS
         // is simulated; 1000 boids gives a 31x31 texture, 961 boids.
         boidTexSize = Mathf.FloorToInt(Mathf.Sqrt(boidParams.NUM_BOIDS));
@@ -70,17 +70,17 @@ public class FollowingGPUBoids : GPUBoidsSource
                 velocitySourceList.Add(0);
                 
                 //normals
-                normalsSourceList.Add(UnityEngine.Random.Range(-1f, 1f));
-                normalsSourceList.Add(UnityEngine.Random.Range(-1f, 1f));
-                normalsSourceList.Add(UnityEngine.Random.Range(-1f, 1f));
-                normalsSourceList.Add(UnityEngine.Random.Range(-1f, 1f));
+                normalsSourceList.Add(Random.Range(-1f, 1f));
+                normalsSourceList.Add(Random.Range(-1f, 1f));
+                normalsSourceList.Add(Random.Range(-1f, 1f));
+                normalsSourceList.Add(Random.Range(-1f, 1f));
 
                 //random
                 Vector3 randomNormalisedVector3 = Random.insideUnitSphere;
                 randomSourceList.Add(randomNormalisedVector3.x);
                 randomSourceList.Add(randomNormalisedVector3.y);
                 randomSourceList.Add(randomNormalisedVector3.z);
-                randomSourceList.Add(UnityEngine.Random.Range(-1f, 1f));
+                randomSourceList.Add(Random.Range(-1f, 1f));
             }
         }
 

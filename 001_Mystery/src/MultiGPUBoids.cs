@@ -488,21 +488,21 @@ public class MultiGPUBoids : GPUBoidsSource
 
     public void SetSourceFormationA()
     {
-        SetSourceA(MultiGPUBoids.SourceType.FormationOffscreen);
+        SetSourceA(SourceType.FormationOffscreen);
     }
 
     public void SetSourceFormationB()
     {
-        SetSourceA(MultiGPUBoids.SourceType.FormationWing);
+        SetSourceA(SourceType.FormationWing);
     }
 
     public void SetSourceSpherical()
     {
-        SetSourceA(MultiGPUBoids.SourceType.RaveSpherical);
+        SetSourceA(SourceType.RaveSpherical);
     }
 
     public void SetSourceNoisy()
     {
-        SetSourceA(MultiGPUBoids.SourceType.Noisy);
+        SetSourceA(SourceType.Noisy);
     }
 }
