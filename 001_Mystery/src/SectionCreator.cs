@@ -258,12 +258,12 @@ public class SectionCreator : MonoBehaviour
 
         if (type == WorldSectionType.Junction)
         {
-            var sectionIndex = UnityEngine.Random.Range(0, this.junctionMeshes.Count);
+            var sectionIndex = Random.Range(0, this.junctionMeshes.Count);
             meshes = this.junctionMeshes[sectionIndex];
         }
         else
         {
-            var sectionIndex = UnityEngine.Random.Range(0, this.straightMeshes.Count);
+            var sectionIndex = Random.Range(0, this.straightMeshes.Count);
             meshes = this.straightMeshes[sectionIndex];
         }
 
@@ -382,8 +382,8 @@ newSectionObject.transform.localPosition = new Vector3(location.x, 0, location.y
     {
         angle = angle + 270.0f;
 
-        var x = Mathf.Cos(0.01745329251f * angle) * -distance;
-        var y = Mathf.Sin(0.01745329251f * angle) * distance;
+        var x = Mathf.Cos(Mathf.Deg2Rad * angle) * -distance;
+        var y = Mathf.Sin(Mathf.Deg2Rad * angle) * distance;
 
         var v3 = new Vector3(x, 0, y);
 
