@@ -168,16 +168,16 @@ public class TunnelTexture : MonoBehaviour
 
     public void SetBlendOverTime(float val, float time)
     {
-        Hashtable args2 = new Hashtable();
-        args2.Add("from", splatBlend);
-        args2.Add("to", val);
-        args2.Add("time", time);
-        args2.Add("easetype", iTween.EaseType.linear);
+        Hashtable args = new Hashtable();
+        args.Add("from", splatBlend);
+        args.Add("to", val);
+        args.Add("time", time);
+        args.Add("easetype", iTween.EaseType.linear);
         // iTween calls onBlendUpdate by name, so renaming that method breaks the blend.
-        args2.Add("onupdate", "onBlendUpdate");
-        args2.Add("onupdatetarget", this.gameObject);
+        args.Add("onupdate", "onBlendUpdate");
+        args.Add("onupdatetarget", this.gameObject);
 
-        iTween.ValueTo(this.gameObject, args2);
+        iTween.ValueTo(this.gameObject, args);
     }
 
     void onBlendUpdate(float val)
