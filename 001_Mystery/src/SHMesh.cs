@@ -61,7 +61,7 @@ public class SHMesh : MonoBehaviour
         int triangleCount = BitConverter.ToInt32(bytes, index); index += sizeof(int);
 
         // Vertices
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             // Scale applies to positions only. Normals keep their direction under a uniform scale.
             float x = BitConverter.ToSingle(bytes, index)*scale; index += sizeof(float);
             float y = BitConverter.ToSingle(bytes, index)*scale; index += sizeof(float);
@@ -72,17 +72,17 @@ public class SHMesh : MonoBehaviour
         }
 
         // Normals
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             float x = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float y = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float z = BitConverter.ToSingle(bytes, index); index += sizeof(float);
 
             Vector3 normal = new Vector3(x, y, z);
-            meshVertices[faceID].normal = normal;
+            meshVertices[vertexID].normal = normal;
         }
 
         // Coefficients
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             // Only 9 coefficients are read; slots 9 to 15 stay zero. loadMesh uses indices 0 to 8
             // only.
             float[] coefficients = new float[16];
@@ -90,41 +90,41 @@ public class SHMesh : MonoBehaviour
                 float f = BitConverter.ToSingle(bytes, index); index += sizeof(float);
                 coefficients[i] = f;
             }
-            meshVertices[faceID].coefficients = coefficients;
+            meshVertices[vertexID].coefficients = coefficients;
         }
 
         // Colors
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             float r = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float g = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             float b = BitConverter.ToSingle(bytes, index); index += sizeof(float);
             Vector3 color = new Vector3(r, g, b);
-            meshVertices[faceID].color = color;
+            meshVertices[vertexID].color = color;
         }
 
         // Types
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             int type = BitConverter.ToInt32(bytes, index); index += sizeof(int);
-            meshVertices[faceID].type = type;
+            meshVertices[vertexID].type = type;
         }
         // Noise
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             float noise = BitConverter.ToSingle(bytes, index); index += sizeof(float);
-            meshVertices[faceID].noise = noise;
+            meshVertices[vertexID].noise = noise;
         }
 
     // Emission0, Emission1, Emission2
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             float emission0 = BitConverter.ToSingle(bytes, index); index += sizeof(float);
-            meshVertices[faceID].emission0 = emission0;
+            meshVertices[vertexID].emission0 = emission0;
         }
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             float emission1 = BitConverter.ToInt32(bytes, index); index += sizeof(int);
-            meshVertices[faceID].emission1 = emission1;
+            meshVertices[vertexID].emission1 = emission1;
         }
-        for (int faceID=0; faceID<triangleCount*3; faceID++) {
+        for (int vertexID=0; vertexID<triangleCount*3; vertexID++) {
             float emission2 = BitConverter.ToInt32(bytes, index); index += sizeof(int);
-            meshVertices[faceID].emission2 = emission2;
+            meshVertices[vertexID].emission2 = emission2;
         }
         return meshVertices;
     }
@@ -139,14 +139,14 @@ public class SHMesh : MonoBehaviour
         globalMin = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
         globalMax = new Vector3(float.MinValue, float.MinValue, float.MinValue);
 
-        for (int faceID = 0; faceID < meshVertices.Count; faceID++)
+        for (int vertexID = 0; vertexID < meshVertices.Count; vertexID++)
         {
-            int type = meshVertices[faceID].type;
+            int type = meshVertices[vertexID].type;
             // The type is used as an index, so every vertex type must be below
             // displacementEnabled.Length.
-            meshVertices[faceID].displacementEnabled = displacementEnabled[type];
+            meshVertices[vertexID].displacementEnabled = displacementEnabled[type];
 
-            Vector3 position = meshVertices[faceID].position;
+            Vector3 position = meshVertices[vertexID].position;
 
             globalMin = Vector3.Min(globalMin, position);
             globalMax = Vector3.Max(globalMax, position);
