@@ -210,7 +210,7 @@ public class SHColorManager : MonoBehaviour
         }
         if (sky == null)
         {
-            throw new System.Exception("Make sure this component has a valid Sky reference");
+            throw new Exception("Make sure this component has a valid Sky reference");
         }
 
         // The palette's progressCurve is applied here and again in LerpPaletteColors to the same
