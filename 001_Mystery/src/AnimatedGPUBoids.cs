@@ -38,7 +38,7 @@ public class AnimatedGPUBoids : GPUBoidsSource
 	{
 		Random.InitState (randomSeed);
 		// Side is floored, e.g. 1000 boids gives 31x31 = 961 simulated texels.
-		boidTexSize = Mathf.FloorToInt (Mathf.Sqrt ((float)boidParams.NUM_BOIDS));
+		boidTexSize = Mathf.FloorToInt (Mathf.Sqrt (boidParams.NUM_BOIDS));
 		CreatePosVelNormTextures ();
 		float spawnX = boidParams.SPAWN_SIZE.x;
 		float spawnY = boidParams.SPAWN_SIZE.y;
