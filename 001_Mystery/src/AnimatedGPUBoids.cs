@@ -38,7 +38,7 @@ public class AnimatedGPUBoids : GPUBoidsSource
 	{
 		Random.InitState (randomSeed);
 		// Side is floored, e.g. 1000 boids gives 31x31 = 961 simulated texels.
-		boidTexSize = Mathf.FloorToInt (Mathf.Sqrt ((float)boidParams.NUM_BOIDS));
+		boidTexSize = Mathf.FloorToInt (Mathf.Sqrt (boidParams.NUM_BOIDS));
 		CreatePosVelNormTextures ();
 		float spawnX = boidParams.SPAWN_SIZE.x;
 		float spawnY = boidParams.SPAWN_SIZE.y;
@@ -260,7 +260,7 @@ public class AnimatedGPUBoids : GPUBoidsSource
 					float y = -gridSize.y + (gridSize.y * ((float)j / (float)numDown)) * 2f + layerOffset;
 					float z = -gridSize.z + (gridSize.z * ((float)k / (float)numDeep)) * 2f;
 						
-					Vector3 pos = new Vector3 ((float)x, (float)y, z);
+					Vector3 pos = new Vector3 (x, y, z);
 					pos += gridOffset;
 					pos += Random.insideUnitSphere * clusterFeather;
 					availablePositions.Add (pos);
