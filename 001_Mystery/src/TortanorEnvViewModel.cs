@@ -83,11 +83,7 @@ public class TortanorEnvViewModel : MonoBehaviour
         model.channel6.Bind(hangClusters);
     }
 
-    /// <summary>
-    /// The state machine looks methods up by name, so this method is never called as Chapter1
-    /// update.
-    /// </summary>
-    void Chpater1_Update() {
+    void Chapter1_Update() {
 
 
     }

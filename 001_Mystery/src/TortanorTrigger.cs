@@ -131,7 +131,7 @@ public class TortanorTrigger : MonoBehaviour, ITortanorRingVisible
         fsm.ChangeState(States.Out);
     }
 
-    void Animation_Exit()
+    void Animating_Exit()
     {
     }
 
