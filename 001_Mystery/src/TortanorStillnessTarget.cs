@@ -39,13 +39,13 @@ public class TortanorStillnessTarget : MonoBehaviour
     private void Awake()
     {
         targetAnimator = GetComponentInChildren<TortanorTargetAnimator>();
-        model.visible.Bind(OnVisisbleChanged);
+        model.visible.Bind(OnVisibleChanged);
         model.showTarget.Bind(OnShowTargetChanged);
         // Starts hidden so the ring only appears once showTarget fades it in.
         ring.material.SetFloat("_Alpha", 0f);
     }
 
-    private void OnVisisbleChanged(bool isEnabled)
+    private void OnVisibleChanged(bool isEnabled)
     {
         if (isEnabled)
         {
