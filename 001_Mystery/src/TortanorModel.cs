@@ -120,7 +120,7 @@ public class TortanorModel : MonoBehaviour {
             return;
         }
 
-		ExtensionMethods.Dispatch (ChannelValueChanged, Mathf.Abs(channels[channel].Value - value));
+		ChannelValueChanged.Dispatch(Mathf.Abs(channels[channel].Value - value));
 
         channels[channel].Value = value;
 

@@ -129,7 +129,7 @@ public class TortanorStillnessController : MonoBehaviour, IRayListener {
         // completing. The 0.01 check runs before the 0 check, so it takes precedence, and the
         // return keeps Complete from being entered.
         if (movement <= .01f && model.chapter.Value == TortanorModel.Chapters.Chapter1 && model.chapterCycleComplete.Value) {
-            ExtensionMethods.Dispatch(ExitToMenu);
+            ExitToMenu.Dispatch();
             fsm.ChangeState(States.End);
             view.showTarget.Value = false;
             view.text.Value = " ";
