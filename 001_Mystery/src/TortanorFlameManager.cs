@@ -8,7 +8,7 @@ using UnityEngine;
 public class TortanorFlameManager : MonoBehaviour {
   private static TortanorFlameManager _instance;
   public static TortanorFlameManager Instance {
-    get { return TortanorFlameManager._instance; }
+    get { return _instance; }
   }
 
   public TortanorModel model;

@@ -97,10 +97,10 @@ public class TortanorIlluminator : MonoBehaviour
                 if (index > -1 && index < ILLUMINATION_GROUPS_BY_ID.Length) {
                     colorManager.SetIllumination((int)ILLUMINATION_GROUPS_BY_ID[index], value);
                 } else {
-                    UnityEngine.Debug.Log("Tried sending bad light index for illumination = " + index);
+                    Debug.Log("Tried sending bad light index for illumination = " + index);
                 }
             } catch (System.Exception) {
-                UnityEngine.Debug.LogWarning("Incorrect light message from Heavy : " + type);
+                Debug.LogWarning("Incorrect light message from Heavy : " + type);
             }
         }
     }

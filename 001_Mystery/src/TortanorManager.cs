@@ -37,9 +37,9 @@ public class TortanorManager : MonoBehaviour {
         get {
             if (fsm == null) return false;
 
-            if (fsm.State == TortanorManager.States.Chapter1 ||
-                fsm.State == TortanorManager.States.Chapter2 ||
-                fsm.State == TortanorManager.States.Chapter3  ) return true;
+            if (fsm.State == States.Chapter1 ||
+                fsm.State == States.Chapter2 ||
+                fsm.State == States.Chapter3  ) return true;
             return false;
         }
     }
@@ -67,22 +67,22 @@ public class TortanorManager : MonoBehaviour {
         // A chapter start state sets the model chapter and then switches state after a 1 s delay,
         // so chapter progress is reset before the chapter plays.
         switch (startState) {
-            case TortanorManager.States.Intro:
+            case States.Intro:
                 break;
-            case TortanorManager.States.Chapter1:
+            case States.Chapter1:
                 DOVirtual.DelayedCall(1.0f, () => {
                     model.SetChapter(TortanorModel.Chapters.Chapter1);
                     fsm.ChangeState(States.Chapter1);
                 });
                 break;
-            case TortanorManager.States.Chapter2:
+            case States.Chapter2:
                 DOVirtual.DelayedCall(1.0f, () => {
                     model.SetChapter(TortanorModel.Chapters.Chapter2);
                     fsm.ChangeState(States.Chapter2);
                 });
                 break;
 
-            case TortanorManager.States.Chapter3:
+            case States.Chapter3:
                 DOVirtual.DelayedCall(1.0f, () => {
                     model.SetChapter(TortanorModel.Chapters.Chapter3);
                     fsm.ChangeState(States.Chapter3);

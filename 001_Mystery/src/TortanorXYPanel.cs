@@ -180,7 +180,7 @@ public class TortanorXYPanel : MonoBehaviour, IRayListener
 
         for (int i = 0; i < tweens.Count; i++)
         {
-            DG.Tweening.Tween tween = tweens[i];
+            Tween tween = tweens[i];
             tween.Kill();
         }
         tweens.Clear();
@@ -191,7 +191,7 @@ public class TortanorXYPanel : MonoBehaviour, IRayListener
         GetComponentInChildren<TortanorTrigger>(true).Hide();
 
         // Deactivates 3 seconds later. Show kills pending calls, so a quick re-show stays active.
-        tweens.Add(DG.Tweening.DOVirtual.DelayedCall(3f, () =>
+        tweens.Add(DOVirtual.DelayedCall(3f, () =>
         {
             gameObject.SetActive(false);
         }));
