@@ -173,10 +173,10 @@ public class TortanorFlame : MonoBehaviour, ITortanorRingVisible {
       triggerCollider.enabled = false;
       rayCollider.enabled = false;
       RaycastHit hitInfo;
-      int layer1 = LayerMask.GetMask("TortanorCaveCollider");
+      int layerMask = LayerMask.GetMask("TortanorCaveCollider");
       // Inverted mask: the ray hits every layer except the cave collider.
-      layer1 = ~layer1;
-      if (Physics.Raycast(rayFollower.Ray, out hitInfo, 1000f, layer1)) {
+      layerMask = ~layerMask;
+      if (Physics.Raycast(rayFollower.Ray, out hitInfo, 1000f, layerMask)) {
         TortanorTrigger controller = null;
         if (hitInfo.collider.CompareTag("TortanorTrigger")) {
           controller = hitInfo.collider.attachedRigidbody.GetComponent<TortanorTrigger>();
@@ -197,9 +197,9 @@ public class TortanorFlame : MonoBehaviour, ITortanorRingVisible {
     }
     else if (GvrController.ClickButton){
       RaycastHit hitInfo;
-      int layer1 = LayerMask.GetMask("TortanorCaveCollider");
-      layer1 = ~layer1;
-      if (Physics.Raycast(rayFollower.Ray, out hitInfo, 1000f, layer1)) {
+      int layerMask = LayerMask.GetMask("TortanorCaveCollider");
+      layerMask = ~layerMask;
+      if (Physics.Raycast(rayFollower.Ray, out hitInfo, 1000f, layerMask)) {
         TortanorTrigger controller = null;
         if (hitInfo.collider.CompareTag("TortanorTrigger")) {
           controller = hitInfo.collider.attachedRigidbody.GetComponent<TortanorTrigger>();

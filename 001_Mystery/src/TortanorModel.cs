@@ -153,8 +153,8 @@ public class TortanorModel : MonoBehaviour {
     /// With 3 of 5 slots activated, progress is 0.6.
     /// </summary>
     public void UpdateProgress() {
-        float activatedChannels = ActivatedChannelCount();
-        progress.Value = Mathf.Clamp01(activatedChannels / (float)this.activatedChannels.Count);
+        float activatedCount = ActivatedChannelCount();
+        progress.Value = Mathf.Clamp01(activatedCount / activatedChannels.Count);
         DEBUG_CHAPTER_PROGRESS = progress.Value;
     }
 
