@@ -66,7 +66,7 @@ public class TortanorChapter3Controller : MonoBehaviour
 
     private void Complete_Enter()
     {
-        Complete.Dispatch();;
+        Complete.Dispatch();
     }
 
     public void PlayEnd()
