@@ -14,10 +14,10 @@ public class MenuView : MonoBehaviour {
     // Start is called before the first frame update
     void Start() {
         viewModel.title.Bind(OnTitleChanged);
-        viewModel.visible.Bind(OnVisibleChagned);
+        viewModel.visible.Bind(OnVisibleChanged);
     }
 
-    void OnVisibleChagned(bool isVisible) {
+    void OnVisibleChanged(bool isVisible) {
         gameObject.SetActive(isVisible);
     }
 
