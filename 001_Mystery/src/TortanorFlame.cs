@@ -75,7 +75,7 @@ public class TortanorFlame : MonoBehaviour, ITortanorRingVisible {
   /// </summary>
   void OnTriggerEnter(Collider collider) {
     if (fsm.State == States.Selected) {
-      Selected_OnTriggerEnter(collider);
+      Selected_OnTrigggerEnter(collider);
     }
   }
 
@@ -215,7 +215,7 @@ public class TortanorFlame : MonoBehaviour, ITortanorRingVisible {
   /// <summary>
   /// Unlike the raycast path, a failed Ignite here leaves the flame held.
   /// </summary>
-  void Selected_OnTriggerEnter(Collider collider) {
+  void Selected_OnTrigggerEnter(Collider collider) {
     if (!collider.CompareTag("TortanorTrigger")) {
       return;
     }
