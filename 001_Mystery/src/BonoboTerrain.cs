@@ -270,7 +270,7 @@ public class BonoboTerrain : MonoBehaviour, IGreebleSurface {
 
         // Each row keeps the noise settings in force when it was generated, so heights stay
         // consistent with the texture even after the inspector values change.
-        var currentParameters = rowParameters[(int)Mathf.FloorToInt(r)];
+        var currentParameters = rowParameters[Mathf.FloorToInt(r)];
         var baseHeight = EvaluateHeight(textureX, currentParameters.currentRow, new float2(horizontalDivisions, verticalDivisions), currentParameters.currentRow, currentParameters.noiseBase,
             currentParameters.frequency, currentParameters.lacunarity, currentParameters.H, currentParameters.offset, currentParameters.scale, currentParameters.carve,
             currentParameters.terraceSteepness, currentParameters.terraceStepMin, currentParameters.terraceStepMax, currentParameters.terraceFrequency, numOctaves);
