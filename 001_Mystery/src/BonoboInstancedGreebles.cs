@@ -22,7 +22,7 @@ public class BonoboInstancedGreebles : MonoBehaviour
     public void AddNewGreeble()
     {
         // Greebles are placed on a sphere of radius 5 around this object.
-        Vector3 newPos = UnityEngine.Random.onUnitSphere * 5f;
+        Vector3 newPos = Random.onUnitSphere * 5f;
 
         GameObject newGO = new GameObject();
         newGO.transform.localPosition = newPos;

@@ -312,7 +312,7 @@ public class BonoboParticleTunnel : MonoBehaviour {
 		// The camera is taken as the world origin, expressed in tunnel-local units by dividing by
 		// the scale.
 		Vector3 CameraPosition = Vector3.zero;
-		Vector3 difference = Vector3.Scale( CameraPosition - base.gameObject.transform.position, new Vector3(1f/base.gameObject.transform.localScale.x, 1f/base.gameObject.transform.localScale.y, 1f/base.gameObject.transform.localScale.z) );
+		Vector3 difference = Vector3.Scale( CameraPosition - gameObject.transform.position, new Vector3(1f/gameObject.transform.localScale.x, 1f/gameObject.transform.localScale.y, 1f/gameObject.transform.localScale.z) );
 		block.SetVector ("_CameraPosition", difference);
 		block.SetFloat("_ParticleScale", particleScale);
 		block.SetFloat ("_FogFraction", fogFraction);

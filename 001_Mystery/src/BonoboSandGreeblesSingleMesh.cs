@@ -58,7 +58,7 @@ public class BonoboSandGreeblesSingleMesh : MonoBehaviour {
 	private float levitation;
 	public bool levitationOn;
 
-	DG.Tweening.Tweener levitationTween;
+	Tweener levitationTween;
 
 	public Material material;
 
@@ -148,7 +148,7 @@ public class BonoboSandGreeblesSingleMesh : MonoBehaviour {
 			// This rotation and scale are baked into the combined mesh; per-frame placement comes
 			// from the matrix array.
 			combine[i].transform =
-				Matrix4x4.TRS( Vector3.zero, Quaternion.Euler( 0f, Random.Range( 0f, 360f ), 0f ), Vector3.one * (greebleScale + UnityEngine.Random.Range( -scaleVariance, scaleVariance ) ) );
+				Matrix4x4.TRS( Vector3.zero, Quaternion.Euler( 0f, Random.Range( 0f, 360f ), 0f ), Vector3.one * (greebleScale + Random.Range( -scaleVariance, scaleVariance ) ) );
 
 			availableGreebles.Add( greeble );
 			allGreebles.Add( greeble );

@@ -62,7 +62,7 @@ using UnityEngine;
 	    public Mesh CreateGreebleMesh()
 	    {
 	        Vector3 position = Random.onUnitSphere * 0.5f;
-	        Quaternion rotation = UnityEngine.Random.rotation;
+	        Quaternion rotation = Random.rotation;
 	        Matrix4x4 mtx = Matrix4x4.TRS(position, rotation, Vector3.one);
 
 	        Mesh greebleMesh = Instantiate(meshes[0], Vector3.zero, Quaternion.identity);

@@ -281,7 +281,7 @@ public class BonoboStageTriggerManager : MonoBehaviour
         float camY = Mathf.InverseLerp(yLimitLow, yLimitHigh, main.steering.target.y);
         float triggerY = Mathf.InverseLerp(yLimitLow, yLimitHigh, startY);
 
-        float diff = System.Math.Abs(camY - triggerY);
+        float diff = Math.Abs(camY - triggerY);
 
         cameraPortalAlignment = 1 - diff;
         cameraPortalAlignment -= .2f*(Mathf.Abs(main.steering.cameraGroup.transform.position.x) / main.steering.xLimit);

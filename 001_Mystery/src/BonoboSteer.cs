@@ -78,7 +78,7 @@ public class BonoboSteer : MonoBehaviour, IRayListener
         try {
             // Without a controller, steering falls back to mouse control.
             Controller.AddRayListener(this);
-        } catch (System.Exception) {
+        } catch (Exception) {
             Debug.LogWarning("Controller not found. This may make BonoboidsGroupManager unhappy.");
             this.mouseControl = true;
         }

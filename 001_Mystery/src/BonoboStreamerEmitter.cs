@@ -100,9 +100,9 @@ public class BonoboStreamerEmitter : MonoBehaviour
             return;
         }
 
-        float xValue = UnityEngine.Random.Range(-xVariance, xVariance);
+        float xValue = Random.Range(-xVariance, xVariance);
 
-        float colourIndex = UnityEngine.Random.value;
+        float colourIndex = Random.value;
 
         DoFireStreamer(colourIndex, xValue);
 

@@ -71,7 +71,7 @@ public class BonoboidsGroupManager : MonoBehaviour, IRayListener
             Controller.AddRayListener(this);
 
         }
-        catch (System.Exception)
+        catch (Exception)
         {
             Debug.LogWarning("Controller not found. This may make BonoboidsGroupManager unhappy.");
             MOUSE_CONTROL_MODE = true;
