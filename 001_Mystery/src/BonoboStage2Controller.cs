@@ -77,12 +77,12 @@ public class BonoboStage2Controller : StageController, IStageController {
 
 		// ATTRACTOR MODE
 
-		float tX = main.boidGroups.attractorPosition.z;
-		float tY = main.boidGroups.attractorPosition.x;
+		float tZ = main.boidGroups.attractorPosition.z;
+		float tX = main.boidGroups.attractorPosition.x;
 
 		// Atan2 is given z then x here, while the camera angle below uses z then x as well, so
 		// both angles share one axis convention.
-		float tArcTan = Mathf.Atan2(tX, tY);
+		float tArcTan = Mathf.Atan2(tZ, tX);
 		
 		Transform camTransform = Camera.main.transform;
 		float camAngle = Mathf.Atan2(camTransform.forward.z, camTransform.forward.x);

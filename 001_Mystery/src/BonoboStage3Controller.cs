@@ -111,10 +111,10 @@ public class BonoboStage3Controller : StageController, IStageController {
 
 		// ATTRACTOR MODE
 
-		float tX = main.boidGroups.attractorPosition.z;
-		float tY = main.boidGroups.attractorPosition.x;
+		float tZ = main.boidGroups.attractorPosition.z;
+		float tX = main.boidGroups.attractorPosition.x;
 		
-		float tArcTan = Mathf.Atan2(tX, tY);
+		float tArcTan = Mathf.Atan2(tZ, tX);
 		
 		Transform camTransform = Camera.main.transform;
 		float camAngle = Mathf.Atan2(camTransform.forward.z, camTransform.forward.x);
