@@ -91,7 +91,7 @@ public class BonoboIntroController : StageController, IStageController
     {
         if (name == "global_tick")
         {
-            var d = (int)value;
+            var tick = (int)value;
         }
     }
 }

@@ -176,10 +176,10 @@ public class BonoboStage1Controller : StageController, IStageController
 
         else if (type == "global_tick")
         {
-            var d = (int)value;
+            var tick = (int)value;
 
             // Fires on ticks 0, 16, 32 and so on with the default interval.
-            if (d % glowWaveTriggerInterval == 0)
+            if (tick % glowWaveTriggerInterval == 0)
             {
                 this.main.glowWave.TriggerWave();
             }
