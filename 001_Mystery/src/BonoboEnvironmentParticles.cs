@@ -46,7 +46,7 @@ public class BonoboEnvironmentParticles : MonoBehaviour
         Mesh mesh = new Mesh();
         List<Vector3> particleVertices = new List<Vector3>();
         List<Vector4> particleUVs = new List<Vector4>();
-        float offset = 0.0f;
+        float channel = 0.0f;
         for(int particle = 0; particle < particleCount; particle++) {
             Vector3 position = new Vector3(Random.Range(-bounds, bounds), Random.Range(-bounds, bounds), Random.Range(-bounds, bounds));
             for(int vertex = 0; vertex < 4; vertex++) {
@@ -55,11 +55,11 @@ public class BonoboEnvironmentParticles : MonoBehaviour
                 particleVertices.Add(position);
             }
             // The channel index goes in UV w, so particles cycle through channels 0..4.
-            offset = particle % numScaleChannels;
-            particleUVs.Add(new Vector4(-1.0f, -1.0f, 0.0f, offset));
-            particleUVs.Add(new Vector4( 1.0f, -1.0f, 0.0f, offset));
-            particleUVs.Add(new Vector4(-1.0f,  1.0f, 0.0f, offset));
-            particleUVs.Add(new Vector4( 1.0f,  1.0f, 0.0f, offset));
+            channel = particle % numScaleChannels;
+            particleUVs.Add(new Vector4(-1.0f, -1.0f, 0.0f, channel));
+            particleUVs.Add(new Vector4( 1.0f, -1.0f, 0.0f, channel));
+            particleUVs.Add(new Vector4(-1.0f,  1.0f, 0.0f, channel));
+            particleUVs.Add(new Vector4( 1.0f,  1.0f, 0.0f, channel));
         }
         List<int> particleTriangleIndices = new List<int>();
         for(int particle = 0; particle < particleVertices.Count / 4; particle++) {
