@@ -173,17 +173,17 @@ public class BonoboJellyfishes : MonoBehaviour
 				// give heights 0, 0.25, 0.5, 0.75 and 1.
 				float f = (float)yi / (lengthSteps - 1);
 
-				float y     = SampleRadius(f);
-				float by    = SampleBulgeScale(f);
-				Vector2 tan = SampleTangent(f);
+				float radius     = SampleRadius(f);
+				float bulgeScale = SampleBulgeScale(f);
+				Vector2 tan      = SampleTangent(f);
 
-				Vector3 vertex = new Vector3(y, f, t);
+				Vector3 vertex = new Vector3(radius, f, t);
 				Vector3 normal = new Vector3(tan.x, tan.y, 0f);
 
 				vertices.Add(vertex);
 				normals .Add(normal);
 				// uv.x selects this jellyfish's texel in the data textures.
-				uvs     .Add(new Vector4(jellyfishIndex, by));
+				uvs     .Add(new Vector4(jellyfishIndex, bulgeScale));
 			}
 		}
 

@@ -164,8 +164,8 @@ public partial class BonoboPoles : MonoBehaviour {
 		{
 			Pole pole = poles[i];
 			// Blends from the previous stage colour over the first 0.4 of timeInStage.
-			float lx = MathfUtils.Smoothstep( 0f, 0.4f, main.timeInStage );
-			pole.color = Color.Lerp( stages[prevStage].GetColor( i ), stages[stage].GetColor( i ), lx );
+			float t = MathfUtils.Smoothstep( 0f, 0.4f, main.timeInStage );
+			pole.color = Color.Lerp( stages[prevStage].GetColor( i ), stages[stage].GetColor( i ), t );
 		}
 	}
 

@@ -65,10 +65,10 @@ public class BonoboSandGreebles : MonoBehaviour {
 		mf.mesh = mesh;
 		MeshRenderer renderer = newObj.AddComponent<MeshRenderer>();
 		renderer.material = material;
-		BonoboIlluminated illuminated2 = newObj.AddComponent<BonoboIlluminated>();
-		illuminated2.lights = lights;
+		BonoboIlluminated illuminated = newObj.AddComponent<BonoboIlluminated>();
+		illuminated.lights = lights;
 		// Called once by hand so the lighting component is set up before the first frame.
-		illuminated2.Update();
+		illuminated.Update();
 		newObj.transform.position = new Vector3( x, 0f, front );
 		newObj.transform.localScale = Vector3.zero;
 		newObj.transform.SetParent(this.gameObject.transform , true);
@@ -107,12 +107,12 @@ public class BonoboSandGreebles : MonoBehaviour {
         foreach (Greeble greeble in activeGreebles) {
             var speed = -this.main.GetSpeed();
             greeble.z += speed;
-            float normalY = this.sands.EvaluateHeight(greeble.x, greeble.z);
+            float y = this.sands.EvaluateHeight(greeble.x, greeble.z);
             Vector3 normal = this.sands.EvaluateNormal(greeble.x, greeble.z);
-            greeble.gameObject.transform.position = new Vector3(greeble.x, normalY, greeble.z);
+            greeble.gameObject.transform.position = new Vector3(greeble.x, y, greeble.z);
             // Aiming at a point far along the surface normal turns the object's forward axis to
             // match the normal.
-            greeble.gameObject.transform.LookAt(new Vector3(greeble.x, normalY, greeble.z) + normal * 999f);
+            greeble.gameObject.transform.LookAt(new Vector3(greeble.x, y, greeble.z) + normal * 999f);
             // All greebles share one sharedMaterial, so these parameters are set repeatedly with
             // the same values.
             this.glowWave.SetMaterialParams(greeble.renderer.sharedMaterial, glowBoost);

@@ -150,11 +150,11 @@ public class BonoboStreamerEmitter : MonoBehaviour
         });
     }
 
-    public void setStreamerExposure(float x)
+    public void setStreamerExposure(float exposure)
     {
         foreach (BonoboStreamer streamer in flying)
         {
-            streamer.trail.material.SetFloat("_Gain", x);
+            streamer.trail.material.SetFloat("_Gain", exposure);
         }
     }
 }
