@@ -292,8 +292,7 @@ public class BonoboStage5Controller : StageController, IStageController {
 		main.heavy.SetFloatParameter(Hv_outlier_main_AudioLib.Parameter.Build_outro, 4); // region goes 0-4
 
 		//max drums
-		float _percussion_level = Mathf.Lerp(0.5f, 0.6f, 0.9f );
-		return _percussion_level;
+		return Mathf.Lerp(0.5f, 0.6f, 0.9f );
 	}
 
 	/// <summary>

@@ -273,9 +273,8 @@ public class Bonobocean : MonoBehaviour
             noiseTime += noiseTimeScale;
         }
 
-        float osc = front.Evaluate(main.mainProgress);
         // The surface and skirts draw only once the front curve has moved past minZ.
-        bool enableRenderers = minZ < osc;
+        bool enableRenderers = minZ < front.Evaluate(main.mainProgress);
 
         MeshRenderer mr = GetComponent<MeshRenderer>();
         // Accessing .material creates a per-renderer instance the first time, so the uniforms set

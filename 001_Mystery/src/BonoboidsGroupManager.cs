@@ -288,8 +288,7 @@ public class BonoboidsGroupManager : MonoBehaviour, IRayListener
             // float.MinValue.
             if (basePosition.z > main.sands.maxZ) { sandsHeight = float.MinValue; }
             if (basePosition.z > main.terrain.maxZ) { terrainHeight = float.MinValue; }
-            float lowest = Mathf.Max(sandsHeight, terrainHeight);
-            lastTerrainHeight = lowest;
+            lastTerrainHeight = Mathf.Max(sandsHeight, terrainHeight);
         }
         else
         {

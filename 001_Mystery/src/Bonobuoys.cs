@@ -65,8 +65,6 @@ public class Bonobuoys : MonoBehaviour
     {
         var x = Random.Range(left, right);
 
-        var zz = z;
-
         var light = new BonoboLights.Light(new Vector3(0.0f, 0.0f, 0.0f), new Vector3(0.0f, 0.0f, 0.0f));
         var color = new Vector3(lightColor.r, lightColor.g, lightColor.b);
 
@@ -79,7 +77,7 @@ public class Bonobuoys : MonoBehaviour
         var illuminated = lighthouse.AddComponent<BonoboIlluminated>();
         illuminated.lights = lights;
 
-        buoys.Add(new Buoy(light, x, zz, color, lighthouse));
+        buoys.Add(new Buoy(light, x, z, color, lighthouse));
     }
 
     void Start()
