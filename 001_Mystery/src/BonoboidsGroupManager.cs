@@ -280,8 +280,8 @@ public class BonoboidsGroupManager : MonoBehaviour, IRayListener
             }
             if (main.terrain.GetMaxZ() > 0f)
             {
-                float normal = 0f;
-                terrainHeight = main.terrain.EvaluateHeight(basePosition.x, basePosition.z, out normal, 4);
+                float depression = 0f;
+                terrainHeight = main.terrain.EvaluateHeight(basePosition.x, basePosition.z, out depression, 4);
             }
 
             // Past a surface's maxZ that surface drops out. If both drop out, the result is
