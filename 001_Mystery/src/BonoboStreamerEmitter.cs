@@ -100,9 +100,9 @@ public class BonoboStreamerEmitter : MonoBehaviour
             return;
         }
 
-        float xValue = UnityEngine.Random.Range(-xVariance, xVariance);
+        float xValue = Random.Range(-xVariance, xVariance);
 
-        float colourIndex = UnityEngine.Random.value;
+        float colourIndex = Random.value;
 
         DoFireStreamer(colourIndex, xValue);
 
@@ -150,11 +150,11 @@ public class BonoboStreamerEmitter : MonoBehaviour
         });
     }
 
-    public void setStreamerExposure(float x)
+    public void setStreamerExposure(float exposure)
     {
         foreach (BonoboStreamer streamer in flying)
         {
-            streamer.trail.material.SetFloat("_Gain", x);
+            streamer.trail.material.SetFloat("_Gain", exposure);
         }
     }
 }

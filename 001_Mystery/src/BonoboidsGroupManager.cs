@@ -71,7 +71,7 @@ public class BonoboidsGroupManager : MonoBehaviour, IRayListener
             Controller.AddRayListener(this);
 
         }
-        catch (System.Exception)
+        catch (Exception)
         {
             Debug.LogWarning("Controller not found. This may make BonoboidsGroupManager unhappy.");
             MOUSE_CONTROL_MODE = true;
@@ -280,16 +280,15 @@ public class BonoboidsGroupManager : MonoBehaviour, IRayListener
             }
             if (main.terrain.GetMaxZ() > 0f)
             {
-                float normal = 0f;
-                terrainHeight = main.terrain.EvaluateHeight(basePosition.x, basePosition.z, out normal, 4);
+                float depression = 0f;
+                terrainHeight = main.terrain.EvaluateHeight(basePosition.x, basePosition.z, out depression, 4);
             }
 
             // Past a surface's maxZ that surface drops out. If both drop out, the result is
             // float.MinValue.
             if (basePosition.z > main.sands.maxZ) { sandsHeight = float.MinValue; }
             if (basePosition.z > main.terrain.maxZ) { terrainHeight = float.MinValue; }
-            float lowest = Mathf.Max(sandsHeight, terrainHeight);
-            lastTerrainHeight = lowest;
+            lastTerrainHeight = Mathf.Max(sandsHeight, terrainHeight);
         }
         else
         {
