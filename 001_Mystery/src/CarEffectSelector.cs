@@ -59,7 +59,7 @@ public class CarEffectSelector : MonoBehaviour {
 				// centre horizontally counts as a side press.
 				if (Vector2.Distance (GvrController.TouchPos, centerPosition) < 0.1f) {
 					OpenEffects ();
-				} else if (System.Math.Abs(GvrController.TouchPos.x - 0.5f) > 0.25f && !advanceCoolOff) {
+				} else if (Math.Abs(GvrController.TouchPos.x - 0.5f) > 0.25f && !advanceCoolOff) {
 					sideButtonState.Dispatch (true);
 					OpenSectionAdvance ();
 				}

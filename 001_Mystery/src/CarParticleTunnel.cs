@@ -97,7 +97,7 @@ public class CarParticleTunnel : MonoBehaviour
 
 		int requiredQuads = horizontalDivisions * verticalDivisions;
 
-		int numberOfMeshes = Mathf.CeilToInt((float)requiredQuads / (float)maxVertsPerMesh);
+		int numberOfMeshes = Mathf.CeilToInt((float)requiredQuads / maxVertsPerMesh);
 
 		List<List<Vector3>> vertices = new List<List<Vector3>>();
 		List<List<Vector4>> uvs = new List<List<Vector4>>();

@@ -140,7 +140,7 @@ public class CarUI : MonoBehaviour
             segments[i].startAngle = seg_start;
             segments[i].endAngle = seg_stop;
             // Exact float equality: only segments of precisely zero width are hidden.
-            segments[i].enabled = !(segments[i].startAngle == segments[i].endAngle);
+            segments[i].enabled = segments[i].startAngle != segments[i].endAngle;
         }
 
         progressCircle.fraction = progress;

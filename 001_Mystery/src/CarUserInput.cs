@@ -30,11 +30,11 @@ public class CarUserInput : MonoBehaviour
     private CarControllerState state;
 
     //internal vars
-    [RangeAttribute(1, 4)] public int numEffects = 1;
-    [RangeAttribute(0f, 10f)] public float radius = 0.4f;
-    [RangeAttribute(0f, 180f)] public float tilt = 20f;
-    [RangeAttribute(0.001f, 2f)] public float defaultMarkerScale = 0.1f;
-    [RangeAttribute(0.001f, 2f)] public float highlightMarkerScale = 0.1f;
+    [Range(1, 4)] public int numEffects = 1;
+    [Range(0f, 10f)] public float radius = 0.4f;
+    [Range(0f, 180f)] public float tilt = 20f;
+    [Range(0.001f, 2f)] public float defaultMarkerScale = 0.1f;
+    [Range(0.001f, 2f)] public float highlightMarkerScale = 0.1f;
     public bool firstRun = true;
     public List<EffectState> fxState = new List<EffectState>();
     public List<CarInputEffect> fxTypes = new List<CarInputEffect>();
@@ -55,12 +55,12 @@ public class CarUserInput : MonoBehaviour
     public Vector2 debugTouchPosition;
     public bool manualOpen;
     public bool manualSetStage;
-    [RangeAttribute(-1f, 1f)] public float pitch;
-    [RangeAttribute(-1f, 1f)] public float roll;
-    [RangeAttribute(-1f, 1f)] public float yaw;
-    [RangeAttribute(-1f, 1f)] public float accelX;
-    [RangeAttribute(-1f, 1f)] public float accelY;
-    [RangeAttribute(-1f, 1f)] public float accelZ;
+    [Range(-1f, 1f)] public float pitch;
+    [Range(-1f, 1f)] public float roll;
+    [Range(-1f, 1f)] public float yaw;
+    [Range(-1f, 1f)] public float accelX;
+    [Range(-1f, 1f)] public float accelY;
+    [Range(-1f, 1f)] public float accelZ;
     private float buildProgress = 0f;
     private float markerOpacityIndex = 0f;
     private enum CarControllerState { Idle, EffectsOpen, Transition = 3 }
@@ -195,7 +195,7 @@ public class CarUserInput : MonoBehaviour
             // the hotspot angles built in SetState.
             float angleDiff = Mathf.Abs(AngleDiff(polarTouch.x - (orientations[numEffects] * Mathf.Deg2Rad), hotspot.x));
 
-            DebugGraph.MultiLog(new Color((float)i / (float)numEffects, (float)i / (float)numEffects, (float)i / (float)numEffects), angleDiff);
+            DebugGraph.MultiLog(new Color((float)i / numEffects, (float)i / numEffects, (float)i / numEffects), angleDiff);
             
             touchInRange = angleDiff < fxAngleWidth;                
 

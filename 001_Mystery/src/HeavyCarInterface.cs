@@ -108,7 +108,7 @@ public class HeavyCarInterface : HeavyInterface
     {
         if (sampleList.Count > 0)
         {
-            currentClip = ( AudioClip )sampleList[ 0 ];
+            currentClip = sampleList[ 0 ];
             sampleList.RemoveAt( 0 );
             sampleName = currentClip ? currentClip.name : string.Empty;
 
