@@ -7,8 +7,8 @@ using MonsterLove.Data;
 
 public class Bootloader : MonoBehaviour {
     public TextMeshProUGUI loadingText;
-    public UnityEngine.UI.Image controllerLayoutImage;
-    public UnityEngine.UI.Image logo;
+    public Image controllerLayoutImage;
+    public Image logo;
     public PropertyStore<bool> isVisible = new PropertyStore<bool>(false);
 
 

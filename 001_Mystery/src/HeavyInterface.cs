@@ -27,7 +27,7 @@ public class HeavyInterface : MonoBehaviour
     {
     }
 
-    public virtual void loadSampleList(System.Collections.ArrayList newSampleList)
+    public virtual void loadSampleList(ArrayList newSampleList)
     {
     }
 

@@ -48,7 +48,7 @@ public class HeavyTortanorInterface : HeavyInterface
             extractSampleDataToHeavy( clips[ i ] );
             // Reports progress before the current clip counts as done: of 4 clips, i = 0 gives 0
             // and the last gives 0.75.
-            float p = 1-((float)clips.Count-(float)i)/(float)clips.Count;
+            float p = 1-((float)clips.Count-i)/clips.Count;
             Debug.Log( "Load progress = " + p );
         }
         // Forces a collection to free the large clip buffers made during the upload.

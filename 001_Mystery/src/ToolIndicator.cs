@@ -120,9 +120,9 @@ public class ToolIndicator : MonoBehaviour
                 dist = Mathf.Pow(dist, 3) * INDICATOR_SCALE;
 
                 if(padActive && currentStatus) {
-                    fxItem.transform.transform.localScale = new Vector3(dist, dist, dist);
+                    fxItem.transform.localScale = new Vector3(dist, dist, dist);
                 } else {
-                    fxItem.transform.transform.localScale = new Vector3(0, 0, 0);
+                    fxItem.transform.localScale = new Vector3(0, 0, 0);
                 }
             }
         }

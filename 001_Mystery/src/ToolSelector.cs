@@ -121,9 +121,9 @@ public class ToolSelector : MonoBehaviour
                 dist = Mathf.Pow(dist, 3) * INDICATOR_SCALE;
 
                 if(padTouched && currentStatus) {
-                    toolItem.transform.transform.localScale = new Vector3(dist, dist, dist);
+                    toolItem.transform.localScale = new Vector3(dist, dist, dist);
                 } else {
-                    toolItem.transform.transform.localScale = new Vector3(0, 0, 0);
+                    toolItem.transform.localScale = new Vector3(0, 0, 0);
                 }
             }
         }

@@ -11,7 +11,7 @@ namespace Mystery.Graphing
         /// </summary>
         protected override IGraphConsole LoadGraph()
         {
-            var graphs = global::DebugGraph.GetGraphEnumerator();
+            var graphs = DebugGraph.GetGraphEnumerator();
             foreach (var graph in graphs)
             {
                 if (graph.Name == GraphName)
