@@ -57,7 +57,7 @@ public class CarEffectTutorial : MonoBehaviour
                 // reset each time it is shown.
                 if (timeInState > 10f)
                 {
-                    ShowHint(text[7]);
+                    ShowHint(text[(int)CarTutorialState.TUT_LOOK_AT_CONTROLLER]);
                     timeInState = 0f;
                 }                
                 break;
@@ -201,7 +201,7 @@ public class CarEffectTutorial : MonoBehaviour
             case CarTutorialState.TUT_END:
                 if (newState == 0)
                 {
-                    ShowHint(text[6]);
+                    ShowHint(text[(int)CarTutorialState.TUT_LAP_COMPLETE]);
                     DOVirtual.DelayedCall(3f, () =>
                     {
                         HideHint();
