@@ -170,17 +170,17 @@ public class CarEffectSelector : MonoBehaviour {
 			SphericalToCartesian (radius, 0, currentRadian, out positions [i]);
 			currentRadian += fraction;
 
-			GameObject source = GameObject.Instantiate (this.source, transform);
+			GameObject cube = GameObject.Instantiate (source, transform);
 
-			var effect = source.GetComponent<CarEffectCube> ();
+			var effect = cube.GetComponent<CarEffectCube> ();
 			effect.id = i;
 			effect.collided += OnCubeCollided;
 
-			source.SetActive (true);
+			cube.SetActive (true);
 			// zAmount pushes the ring forward along local Z.
-			source.transform.localPosition = positions [i] + new Vector3 (0, 0, zAmount);
-			source.transform.rotation = controller.transform.rotation;
-			sels.Add (source);
+			cube.transform.localPosition = positions [i] + new Vector3 (0, 0, zAmount);
+			cube.transform.rotation = controller.transform.rotation;
+			sels.Add (cube);
 		}
 	}
 

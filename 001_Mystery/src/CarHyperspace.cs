@@ -173,10 +173,10 @@ public class CarHyperspace : MonoBehaviour {
             }
             mesh.triangles = tris.ToArray();
 
-            float c = 10000;
+            float boundsSize = 10000;
             // Huge bounds stop Unity from culling meshes whose real positions are only set in the
             // shader.
-            mesh.bounds = new Bounds(new Vector3(0, 0, 0), new Vector3(c, c, c));
+            mesh.bounds = new Bounds(new Vector3(0, 0, 0), new Vector3(boundsSize, boundsSize, boundsSize));
 
             GameObject meshObject = new GameObject();
             MeshFilter mf = meshObject.AddComponent<MeshFilter>();

@@ -233,10 +233,10 @@ public class CarParticleTunnel : MonoBehaviour
 		currentRow += speed * (Mathf.Min(Time.deltaTime, 0.1f)*60f);
 		// True only when this frame crossed an integer row, so a new row is written at most once
 		// per frame even at speeds above 1.
-		bool should = Mathf.Floor(currentRow) > Mathf.Floor(currentRow - speed * (Mathf.Min(Time.deltaTime, 0.1f) * 60f));
+		bool writeRow = Mathf.Floor(currentRow) > Mathf.Floor(currentRow - speed * (Mathf.Min(Time.deltaTime, 0.1f) * 60f));
 		currentRow = currentRow % verticalDivisions;
 
-		if (should) {
+		if (writeRow) {
 			setHeightMaterial.SetFloat("u_sides", sides);
 			setHeightMaterial.SetFloat("u_angleOffset", angleOffset);
 			setHeightMaterial.SetFloat("u_displacement", displacement);
