@@ -44,12 +44,12 @@ public class HeavyPluginWrapper : HeavyInterface
 
         // GetData fills frames interleaved: frame f of channel c sits at f times channels plus c.
         float[] magnitudeBuffer = new float[src.samples * src.channels];
-        List<float[]> echannelBufferList = new List<float[]>();
+        List<float[]> channelBufferList = new List<float[]>();
 
         for (int channel = 0; channel < src.channels; channel++)
         {
             float[] channelBuffer = new float[src.samples];
-            echannelBufferList.Add( channelBuffer );
+            channelBufferList.Add( channelBuffer );
         }
 
 
@@ -61,7 +61,7 @@ public class HeavyPluginWrapper : HeavyInterface
         {
             for (int channel = 0; channel < src.channels; channel++)
             {
-                echannelBufferList[ channel ][i/src.channels] = magnitudeBuffer[ i + channel ];
+                channelBufferList[ channel ][i/src.channels] = magnitudeBuffer[ i + channel ];
             }
         }
 
@@ -78,7 +78,7 @@ public class HeavyPluginWrapper : HeavyInterface
                 
                 // Even picks read the first channel and odd picks the last; for mono both are
                 // channel 0.
-                s += echannelBufferList[ i % 2 == 0 ? 0 : src.channels - 1 ][idx] + ",";
+                s += channelBufferList[ i % 2 == 0 ? 0 : src.channels - 1 ][idx] + ",";
             
             }
             Debug.Log( "random sample for " + filterName + " : " + s );
@@ -87,7 +87,7 @@ public class HeavyPluginWrapper : HeavyInterface
         for (int channel = 0; channel < src.channels; channel++)
         {
             // Tables are named clip name, dash, channel index, for example "pad-0" and "pad-1".
-            heavyWrapper.FillTableWithFloatBuffer( filterName + "-" + channel, echannelBufferList[ channel ]);
+            heavyWrapper.FillTableWithFloatBuffer( filterName + "-" + channel, channelBufferList[ channel ]);
 
         }
     }

@@ -39,18 +39,18 @@ public class SymbolController : MonoBehaviour
 
         for (int i = 0; i < symbolLibrary.Count; i++)
         {
-            List<Transform> elements = new List<Transform>();
+            List<Transform> points = new List<Transform>();
             GameObject symbol = symbolLibrary[i];
             foreach (Transform t in symbol.GetComponentsInChildren<Transform>())
             {
                 // GetComponentsInChildren also returns the root itself, so the root is skipped.
                 // Only descendants become target points, in hierarchy order, and that order
                 // decides which element flies to which point.
-                if (t != symbol.transform) elements.Add(t);
+                if (t != symbol.transform) points.Add(t);
             }
             // Dictionary.Add throws on a duplicate key, so two library symbols with the same name
             // stop Start here.
-            forms.Add(symbol.name, elements);
+            forms.Add(symbol.name, points);
         }
 
         for (int i = 0; i < numElements; i++)

@@ -33,10 +33,10 @@ public class TargeterRingBig : MonoBehaviour {
         color.a = 0.0f;
         sprite.color = color;
 
-        dataProvider.RingVisible.Bind(OnVisilbeChanged);
+        dataProvider.RingVisible.Bind(OnVisibleChanged);
     }
 
-    void OnVisilbeChanged(bool isVisible) {
+    void OnVisibleChanged(bool isVisible) {
         if (isVisible) {
             gameObject.SetActive(true);
             // Each direction kills the other so the two tweens never fight over scale and alpha.
